@@ -1,0 +1,126 @@
+using System;
+using System.Collections;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+
+namespace ChatExaminer.Business
+{
+    /// <summary>
+    /// Клас занят с запис на грешки в системата
+    /// </summary>
+
+    public class Log
+	{
+        private static string LogFileName;
+        private const int ONE = 0;
+        private static bool Initialized = false;
+
+        static Log()
+        {
+            try
+            {
+                LogFileName = System.Windows.Forms.Application.StartupPath + "\\Chat Examiner.log";
+
+                // Clearing the listeners drops the default debugger listener, so trace output goes
+                // only to the log file added below.
+                Trace.Listeners.Clear();
+
+                System.IO.FileInfo f = new System.IO.FileInfo(LogFileName);
+                // Deleting the old file first means each run starts with an empty log instead of
+                // appending to the last one.
+                if (f.Exists)
+                {
+                    f.Delete();
+                }
+
+                // If the delete or opening the file throws, Initialized stays false and Write logs
+                // nothing.
+                Trace.Listeners.Add(new TextWriterTraceListener(LogFileName));
+                Initialized = true;
+            }
+            catch (Exception ) 
+            {
+                Initialized = false;
+            }
+
+        }
+		public static void Write(Exception ex, bool critical)
+		{
+            if (Initialized)
+            {
+
+                string stmp = DateTime.Now.ToString() + " >--------------------------------------------------------<";
+                string skarte = "";
+
+                int i;
+
+                for (i = 0; i < stmp.Length; i++)
+                {
+                    int n = (int)stmp[i];
+                    skarte += (char)n;
+
+                }
+                Trace.WriteLine(skarte);
+
+                skarte = "";
+                if (critical)
+                {
+                    stmp = "!!! CRITICAL !!!";
+                    for (i = 0; i < stmp.Length; i++)
+                    {
+                        int n = (int)stmp[i];
+                        skarte += (char)n;
+
+                    }
+                    Trace.WriteLine(skarte);
+                }
+                skarte = "";
+                stmp = "Exception :" + ex.GetType().ToString();
+
+                for (i = 0; i < stmp.Length; i++)
+                {
+                    int n = (int)stmp[i];
+                    skarte += (char)n;
+
+                }
+                Trace.WriteLine(skarte);
+                skarte = "";
+                stmp = "Message :" + ex.Message;
+
+                for (i = 0; i < stmp.Length; i++)
+                {
+                    int n = (int)stmp[i];
+                    skarte += (char)n;
+
+                }
+                Trace.WriteLine(skarte);
+                // This is the stack at this call, not where ex was thrown.
+                string s = System.Environment.StackTrace;
+                // Cuts the first four lines, up to each next carriage return. With none left,
+                // IndexOf gives -1 and Substring(0) keeps the text.
+                for (i = 0; i < 4; i++)
+                {
+                    int tmp = s.IndexOf('\r');
+                    s = s.Substring(tmp + 1);
+                }
+                skarte = "";
+                stmp = "Stack :" + s;
+
+                for (i = 0; i < stmp.Length; i++)
+                {
+                    int n = (int)stmp[i];
+                    skarte += (char)n;
+
+                }
+                Trace.WriteLine(skarte);
+                Trace.WriteLine("");
+                // Flushing writes the buffered entry to disk so it survives a later crash.
+                Trace.Flush();
+            }
+
+        }
+
+    }
+}

@@ -1,0 +1,506 @@
+using System;
+
+using ChatExaminer.Business;
+using ChatExaminer.Loader;
+using ChatExaminer.Cache;
+using ChatExaminer.DataAdapters;
+using System.Collections;
+using System.IO;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+
+namespace ChatExaminer.ServiceAgents
+{
+	/// <summary>
+	/// Utility class for working with plugins 
+	/// </summary>
+	public class ServicePlugin
+	{
+        /// <summary>
+        /// Plugins are looked up in the "Plugins" folder under the application's startup directory.
+        /// </summary>
+        protected static string Path;
+        protected static CacheManager CacheMan;
+		
+		/// <summary>
+		/// Loaded plugins
+		/// </summary>
+		protected static ArrayList Parsers;
+		
+		protected static DataChatExaminer dsChatExaminer;
+
+		protected static string ChatBasePath;
+		protected static int CurrentChatType;
+		protected static int CurrentOwner;
+		protected static DataChatExaminer.ChatRow currentChatBaseRow;
+		protected static int EntityCount;
+		
+		/// <summary>
+		/// CallBack for UI
+		/// </summary>
+		public static ProgressEvent GuiProgress;
+		/// <summary>
+		/// Key of the Chat row created by the current Parse call, or -1 once an empty base has been
+		/// rolled back.
+		/// </summary>
+		protected static int NewChatBaseKey;
+
+        //this delegates for loader
+        public static ProgressEvent ParamToCallProgress = new ProgressEvent(Progress);
+        public static ContactEvent  ParamToCallUserInfo = new ContactEvent(UserInfoEvent);
+        public static ContactEvent ParamToCallContact =   new ContactEvent(ContactEvent);
+        public static MessageEvent ParamToCallMessage =   new MessageEvent(MessageEvent);
+        public static UniversalEvent ParamToCallUniversal = new UniversalEvent(UniEvent);
+
+        public delegate void PictureEventDelegate(PictureInfoData picture);
+        public static PictureEventDelegate PictureEventHolder=new PictureEventDelegate(PictureEvent);
+        
+
+        /// <summary>
+        /// Runs once, on first use of the class. It loads every plugin and hands the loader the
+        /// static callbacks, so all plugins report into the same static state below.
+        /// </summary>
+        static ServicePlugin()
+		{	
+            Path = Application.StartupPath + "\\Plugins";
+            CacheMan = new CacheManager(Application.StartupPath);
+
+            Loader.Loader.Initialize(Path, ParamToCallProgress, ParamToCallUserInfo, ParamToCallContact, ParamToCallMessage, ParamToCallUniversal);
+            Loader.Loader.get_Parsers(out Parsers);
+        }
+
+		/// <summary>
+		/// Adds one ColumnVisible row per plugin, keyed by its position in Parsers, so that a chat
+		/// type chosen in the UI indexes both the row and the parser.
+		/// </summary>
+		public static void GetPluginsInfo(DataChatExaminer dsChatExaminer)
+		{
+            int chatType = 0;
+
+            foreach (Parser loader in Parsers)
+			{
+				try
+				{
+					DataChatExaminer.ColumnVisibleRow arrow;
+					Columns shownColumns = new Columns();
+
+					loader.GetColumns(ref shownColumns);
+
+					arrow=dsChatExaminer.ColumnVisible.NewColumnVisibleRow();
+                    // The counter is advanced right after the key is taken, so a plugin failing
+                    // later in this block still uses up its number.
+                    arrow.key = chatType; chatType++;
+					arrow.nickName=(shownColumns.nickName!=0);
+					arrow.email=(shownColumns.email!=0);
+					arrow.firstName=(shownColumns.firstName!=0);
+					arrow.lastName=(shownColumns.lastName!=0);
+					arrow.age=(shownColumns.age!=0);
+					arrow.gender=(shownColumns.gender!=0);
+					arrow.richText=(shownColumns.richText!=0);
+					arrow.utf8Text=(shownColumns.utf8Text!=0);
+                    string chatbasePluginInfo = null;
+                    loader.GetChatBaseType(ref chatbasePluginInfo);
+                    // The plugin reports "name;path". For example "Name;Dir" gives name "Name" and
+                    // path "Dir"; without a ';' the whole text is the name and the path is empty.
+                    int indexOfSeparator = chatbasePluginInfo.IndexOf(';');
+                    arrow.name = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(0, indexOfSeparator) : chatbasePluginInfo;
+                    arrow.path = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(indexOfSeparator + 1, chatbasePluginInfo.Length - indexOfSeparator - 1) : String.Empty;
+                    arrow.folderFlag = (shownColumns.folderFlag != 0);
+                    arrow.fileExtension = (shownColumns.fileExtension);
+
+                    dsChatExaminer.ColumnVisible.AddColumnVisibleRow(arrow);
+				}
+				catch(Exception ex)
+				{
+					Log.Write(ex, true);
+				}
+			}
+            // remember the values just entered into the DataSet
+            dsChatExaminer.AcceptChanges(); 
+		}
+		
+		/// <summary>
+		/// Returns false when the plugin reports a progress maximum of zero, which is taken to mean
+		/// there is nothing to read.
+		/// </summary>
+		public static bool OpenChatBase( int chatBaseType,  string chatBasePath)
+		{
+			Parser loader=Parsers[chatBaseType] as Parser;
+			ChatBasePath=chatBasePath;		 
+			
+			loader.Initialize(chatBasePath);
+
+			return (0!=loader.GetProgressMax());
+		}
+		
+		public static int GetProgressMax( int chatBaseType)
+		{
+			Parser loader=Parsers[chatBaseType] as Parser;
+			return loader.GetProgressMax();
+		}
+
+		/// <summary>
+		/// Chat base parser
+		/// </summary>
+		/// <param name="chatBaseType">Type of chat base</param>
+		/// <param name="ds">Chat base dataset</param>
+		/// <returns>New chat base key</returns>
+		public static int Parse( int chatBaseType,  DataChatExaminer ds)
+		{
+            // The callbacks below read this static state, so it must be set before loader.Parse is
+            // called.
+            CurrentChatType = chatBaseType;
+			Parser loader=Parsers[chatBaseType] as Parser;
+
+            dsChatExaminer = ds;
+
+            currentChatBaseRow = dsChatExaminer.Chat.NewChatRow();			
+			currentChatBaseRow.name=ChatBasePath;
+			currentChatBaseRow.type=chatBaseType;
+			currentChatBaseRow.export=0; // set when is to be exported
+
+			currentChatBaseRow.columnWidth=0;
+			// The row is added first so its generated key exists. That key then serves as the Chat
+			// row's columnWidth and as the key of its ColumnWidth row, pairing them one to one.
+			dsChatExaminer.Chat.AddChatRow(currentChatBaseRow);
+			NewChatBaseKey = currentChatBaseRow.key;
+
+			currentChatBaseRow.columnWidth = NewChatBaseKey;
+
+            Columns shownColumns = new Columns();
+            loader.GetColumns(ref shownColumns);
+
+            DataChatExaminer.ColumnWidthRow arrow = dsChatExaminer.ColumnWidth.NewColumnWidthRow();			
+			arrow.uin = shownColumns.uin;
+			arrow.nickName = shownColumns.nickName;
+			arrow.email = shownColumns.email;
+			arrow.firstName = shownColumns.firstName;
+			arrow.lastName = shownColumns.lastName;
+			arrow.age = shownColumns.age;
+			arrow.gender = shownColumns.gender;
+			arrow.messages = shownColumns.messages;
+			arrow.text = shownColumns.text;
+			arrow.richText = shownColumns.richText;
+			arrow.utf8Text = shownColumns.utf8Text;
+			arrow.time = shownColumns.time;
+			arrow.contactExport = shownColumns.contactExport;
+			arrow.messagesExport = shownColumns.messageExport;
+			arrow.key = currentChatBaseRow.columnWidth;
+
+			dsChatExaminer.ColumnWidth.AddColumnWidthRow(arrow);		
+
+			// Constraints are off while the plugin pushes rows, so rows can arrive in any order.
+			// They are checked again below.
+			dsChatExaminer.EnforceConstraints=false;
+			EntityCount=0;
+			loader.Parse();
+
+			// EntityCount counts contacts, messages, pictures and journal entries. The owner row
+			// from UserInfoEvent is not counted.
+			if(EntityCount>0)
+			{ // count contant parsed
+				currentChatBaseRow.md5 = ChatBasesAdapter.GetMD5(dsChatExaminer);
+			}
+			else
+			{
+				// RejectChanges undoes every uncommitted change in the whole dataset, including
+				// the Chat and ColumnWidth rows added above.
+				dsChatExaminer.RejectChanges(); // cleaning empty base
+				NewChatBaseKey = -1; // mark for deleting empty base
+			}
+
+			// If turning constraints back on fails, the error is only logged and the key is still
+			// returned.
+			try
+			{
+				dsChatExaminer.EnforceConstraints=true;
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex, false);
+				return NewChatBaseKey;
+			}
+			return NewChatBaseKey;
+		}
+
+        #region Unified plugin callbacks
+
+        /// <summary>
+        /// All unified requests passes here
+        /// </summary>
+        /// <param name="dataType">info type</param>
+        /// <param name="Reserved">Reserved for future use</param>
+        /// <param name="ArrPtr">array of parameters</param>
+        /// <param name="count">element count</param>
+        public static void UniEvent(int dataType, IntPtr Reserved, ref IntPtr ArrPtr, int count)
+        {
+            // Errors are logged here so they never go back into the plugin that made the callback.
+            try
+            {
+                switch ((StoredInformationType)dataType)
+                {
+                    case StoredInformationType.JournalInformation:
+                        JournalInfoData journalInfoData = new JournalInfoData();
+                        UniParser.GetParameters(ref journalInfoData, Reserved, ref ArrPtr, count);
+                        JournalEvent(
+                            journalInfoData.time,
+                            journalInfoData.caption,
+                            journalInfoData.description);
+                        break;
+
+                    case StoredInformationType.PictureInformation:
+                        PictureInfoData pictureInfoData = new PictureInfoData();
+                        // The cache manager is set before the picture parameters are read.
+                        UniParser.CacheM = CacheMan;
+                        UniParser.GetParameters(ref pictureInfoData, Reserved, ref ArrPtr, count);
+                        PictureEvent(pictureInfoData);
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, false);
+                return;
+            }
+        }
+
+        //parse picture callback
+        static void PictureEvent(PictureInfoData picture)
+        {
+            DataChatExaminer.ImagesRow newRow = null;
+            try
+            {
+                newRow = dsChatExaminer.Images.NewImagesRow();
+                newRow.description = picture.description;
+                newRow.size = picture.fileSize;
+                newRow.incoming = picture.isIncoming;
+                newRow.fileName = picture.name;
+                newRow.fullPath = picture.path;
+                newRow.recipientUID = picture.recipientId;
+                newRow.senderUID = picture.senderId;
+                newRow.thumbnailPath = picture.thumbnailPath;
+                newRow.time = picture.time;
+                newRow.url = picture.url;
+                // Pictures, journal entries, contacts and messages are tied to the chat base
+                // through the key of the Chat row made in Parse.
+                newRow.chat = currentChatBaseRow.key;
+                newRow.exportFilePath = "";
+                newRow.exportThumbPath = "";
+                dsChatExaminer.Images.AddImagesRow(newRow);
+                EntityCount++;
+                
+            }
+            catch (Exception exeption)
+            {
+                Log.Write(exeption, false);
+            }
+        }
+
+        static void JournalEvent(DateTime Time, string caption, string description)
+        {
+            DataChatExaminer.JournalRow newRow = null;
+            try
+            {
+                newRow = dsChatExaminer.Journal.NewJournalRow();
+                newRow.time = Time;
+                newRow.caption = caption;
+                newRow.description = description;
+                newRow.chat = currentChatBaseRow.key;
+                dsChatExaminer.Journal.AddJournalRow(newRow);
+                EntityCount++;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e, false);
+            }
+        }
+        
+
+        #endregion
+        /// <summary>
+        /// Curr is capped at Max before it reaches the UI: Max 100 and Curr 120 are shown as 100 of
+        /// 100. GuiProgress must be assigned before any plugin reports progress.
+        /// </summary>
+        static void Progress(int Max, int Curr, IntPtr Description)
+		{
+			// GUI
+            GuiProgress(Max, (Max >= Curr) ? Curr : Max, Description);
+			//made this to protect from errors while curr bigger than max
+		}		
+		
+		/// <summary>
+		/// The base owner is stored with chat 0 rather than the current chat key, and the Chat row
+		/// points to it through contact. Gender 2 becomes "Male", 1 becomes "Female" and any other
+		/// value an empty string.
+		/// </summary>
+		static void UserInfoEvent(IntPtr UIN, IntPtr NickName, IntPtr Password, IntPtr FirstName, IntPtr LastName, IntPtr Email, Int32 Age, byte Gender, IntPtr allUIN, IntPtr allNickName)
+		{
+			DataChatExaminer.ContactsRow newRow = null;
+			try
+			{
+				newRow = dsChatExaminer.Contacts.NewContactsRow();
+				newRow.uin=Marshal.PtrToStringUni(UIN);
+				newRow.nickName=Marshal.PtrToStringUni(NickName);
+				newRow.chat=0;
+				newRow.email=Marshal.PtrToStringUni(Email);
+				newRow.firstName=Marshal.PtrToStringUni(FirstName);
+				newRow.lastName=Marshal.PtrToStringUni(LastName);
+				newRow.age=Age;
+				newRow.allUin=Marshal.PtrToStringUni(allUIN);
+				newRow.allNickName=Marshal.PtrToStringUni(allNickName);
+				if (Gender == 2)
+					newRow.gender="Male";
+				else if (Gender == 1)
+					newRow.gender="Female";
+				else
+					newRow.gender="";
+				newRow.export=0;
+				dsChatExaminer.Contacts.AddContactsRow(newRow);
+				// The owner row is not counted, so a base that yields only its owner is treated as
+				// empty.
+				currentChatBaseRow.contact=newRow.key; 
+			}
+			catch (Exception e)
+			{
+				Log.Write(e, false);
+			}
+		}
+
+
+		static void ContactEvent(IntPtr UIN, IntPtr NickName, IntPtr Password, IntPtr FirstName, IntPtr LastName, IntPtr Email, Int32 Age, byte Gender, IntPtr allUIN, IntPtr allNickName)
+		{
+			DataChatExaminer.ContactsRow newRow = null;
+			string male = "Male";
+			string female = "Female";
+			string unsure = "";
+			try
+			{
+				string uin = Marshal.PtrToStringUni(UIN);
+				// Single quotes are doubled for the DataTable.Select literal: O'Neil becomes
+				// O''Neil. A null UIN is matched as an empty string.
+				string filterUin = (uin ?? "").Replace("'", "''");
+				// A contact whose uin is already listed for this chat base is skipped, so repeated
+				// callbacks add only one row.
+				if (dsChatExaminer.Contacts.Select("uin='"+filterUin+"' AND chat='"+NewChatBaseKey+"'").Length == 0)
+				{
+					newRow = dsChatExaminer.Contacts.NewContactsRow();
+					newRow.uin= uin;
+					newRow.nickName=Marshal.PtrToStringUni(NickName);
+					newRow.chat = currentChatBaseRow.key;
+					newRow.email=Marshal.PtrToStringUni(Email);
+					newRow.firstName=Marshal.PtrToStringUni(FirstName);
+					newRow.lastName=Marshal.PtrToStringUni(LastName);
+					newRow.age=Age;
+					if (Gender == 1)
+						newRow.gender=female;
+					else if (Gender == 2)
+						newRow.gender=male;
+					else
+						newRow.gender=unsure;
+					newRow.export=0;
+					dsChatExaminer.Contacts.AddContactsRow(newRow);
+					EntityCount++;
+				}
+			}
+			catch (Exception e)
+			{
+				Log.Write(e, false);
+			}
+		}
+
+		static void MessageEvent(IntPtr UIN, sbyte Send, Int32 Time, IntPtr Text, IntPtr RichText, IntPtr Utf8Text, IntPtr Sender)
+		{
+			DataChatExaminer.MessageRow newRow = null;
+			try
+			{
+				newRow = dsChatExaminer.Message.NewMessageRow();
+				newRow.richText=Marshal.PtrToStringUni(RichText);
+				newRow.text=Marshal.PtrToStringUni(Text);
+				newRow.contact=Marshal.PtrToStringUni(UIN);
+				newRow.chat = currentChatBaseRow.key;
+                newRow.sent = (Send == 0) ? false : true;
+
+                // eliminated undocumented unicode characters and spurious nulls from text
+                if (newRow.text.Length > 0)
+                {
+                    char lastCharacter = newRow.text[newRow.text.Length - 1];
+                    if (lastCharacter == 1 || lastCharacter == 2)
+                    {
+                        newRow.text = newRow.text.Substring(0, newRow.text.Length - 2);
+                    }
+                }
+
+                // When there is no plain text, it is taken from the RTF through a RichTextBox.
+                // Otherwise richText is overwritten with the plain text.
+                if ("" == newRow.text)
+                {
+                    RichTextBox rtb = new RichTextBox();
+                    rtb.Rtf = newRow.richText;
+                    newRow.text = rtb.Text;
+                }
+                else
+                {
+                    newRow.richText = newRow.text;
+                }
+				// Time is reinterpreted as unsigned before conversion, so negative values become
+				// large positive ones.
+				newRow.time = Utility.getDateTime((UInt32)Time);
+				newRow.utf8Text=Marshal.PtrToStringUni(Utf8Text);
+				newRow.sender=Marshal.PtrToStringUni(Sender);
+				newRow.export = false;
+				dsChatExaminer.Message.AddMessageRow(newRow);
+				EntityCount++;
+			}
+			catch (Exception e)
+			{
+				Log.Write(e, false);
+			}
+		}
+
+	}
+
+    public class UniParser
+    {
+        public static CacheManager CacheM = null;
+
+        /// <summary>
+        /// Fills a journal entry from count UniDataStruc records laid out back to back at ArrPtr.
+        /// Missing fields keep these defaults, and unknown nDataSense values are ignored. If a
+        /// sense appears more than once, the last value wins.
+        /// </summary>
+        public static void GetParameters(ref JournalInfoData retParam, IntPtr Reserved, ref IntPtr ArrPtr, int count)
+        {
+            retParam.caption = ""; retParam.description = "";
+            retParam.time = DateTime.Parse("1/01/1979 00:00:01"); // valid start
+
+
+            IntPtr arg = ArrPtr;
+            for (int i = 0; i < count; i++, arg = (IntPtr)((int)(arg) + Marshal.SizeOf(new UniDataStruc())))
+            {
+                UniDataStruc s = (UniDataStruc)Marshal.PtrToStructure(arg, typeof(UniDataStruc));
+
+                string desc; int time; string caption;
+                switch ((DataSense_Journal)s.nDataSense)
+                {
+                    case DataSense_Journal.DS_J_Time:
+                        time = Marshal.ReadInt32(s.pData);
+                        retParam.time = Utility.getDateTime((UInt32)time);
+                        break;
+                    case DataSense_Journal.DS_J_Caption:
+                        caption = Marshal.PtrToStringUni(s.pData);
+                        retParam.caption = caption;
+                        break;
+                    case DataSense_Journal.DS_J_Description:
+                        desc = Marshal.PtrToStringUni(s.pData);
+                        retParam.description = desc;
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+
+    }
+}
