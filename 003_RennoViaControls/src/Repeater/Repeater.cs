@@ -23,6 +23,8 @@ namespace RennoVia.Controls.Repeater
             this.Repeater = repeater;
         }
     }
+    public delegate void SelectedRepeaterItemChangedEvent(SelectedRepeaterItemChangedEventArgs e);
+
     /// <summary>
     /// Scrollable list of rows laid out under a Header, keeping at most one row selected.
     /// </summary>

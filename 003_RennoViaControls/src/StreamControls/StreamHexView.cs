@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using RennoVia.Controls.Utils;
+using RennoVia.Controls.HexView;
 
 
 namespace RennoVia.Controls.StreamControls

@@ -5,6 +5,16 @@ using System.Drawing.Imaging;
 
 namespace RennoVia.Controls.TalnelorTreeView {
 	/// <summary>
+	/// Parts of a node row, in the order of the region offsets.
+	/// </summary>
+	public enum NodeRegion {
+		NR_EXPAND_COLLAPSE,
+		NR_PICTURE,
+		NR_CHECKBOX,
+		NR_TEXT
+	}
+
+	/// <summary>
 	/// Tree node that keeps its own three-state check value and paints itself and its children; its
 	/// TreeView must be a TalnelorTreeView, as the casts below require.
 	/// </summary>

@@ -6,6 +6,8 @@ using System.Resources;
 
 namespace RennoVia.Controls.WindowContainer
 {
+    public delegate void ClosingEvent(CancelEventArgs e);
+
     /// <summary>
     /// Caption bar for a tool panel: a label plus a flat close button on the right. Clicking the
     /// button raises Closing, and a handler can veto the close before the bar hides itself.

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using System;
+using RennoVia.Controls.Common;
 
 
 namespace RennoVia.Controls.Wizard
