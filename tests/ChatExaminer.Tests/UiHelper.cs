@@ -17,6 +17,25 @@ namespace ChatExaminer.Tests
 			return found[0];
 		}
 
+		/// <summary>
+		/// Shows the controls on a form, so that they have handles, sizes and real visibility.
+		/// </summary>
+		public static Form Show(params Control[] controls)
+		{
+			Form form = new Form();
+			form.ClientSize = new System.Drawing.Size(700, 500);
+			form.Controls.AddRange(controls);
+			form.Show();
+			Application.DoEvents();
+			return form;
+		}
+
+		public static void MouseDown(Control control, int x, int y)
+		{
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+		}
+
 		public static void Click(Control root, string name)
 		{
 			Control c = Find(root, name);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 using System.Drawing;
+using RennoVia.Controls.Common;
 
 namespace RennoVia.Controls.Repeater
 {
@@ -35,6 +36,25 @@ namespace RennoVia.Controls.Repeater
           SelectedRepeaterItemChanged;
 
         Panel Canvas;
+
+        public Repeater()
+        {
+            Canvas = new Panel();
+            Canvas.Location = new Point(0, 0);
+            Canvas.LocationChanged += new EventHandler(Canvas_LocationChanged);
+            Canvas.ControlAdded += new ControlEventHandler(Canvas_ControlAdded);
+            Canvas.ControlRemoved += new ControlEventHandler(Canvas_ControlRemoved);
+            header.Location = new Point(0, 0);
+            header.Height = itemHeight + 4;
+            header.ColumnsResize += new EventHandler(headerColumnsResize);
+            Canvas.Controls.Add(header);
+            items.Inserted += new CollectionChange(OnItemInserted);
+            items.Removing += new CollectionChange(OnItemRemoving);
+            items.Removed += new CollectionChange(OnItemRemoved);
+            items.Clearing += new CollectionClear(OnItemClearing);
+            Controls.Add(Canvas);
+            AutoScroll = true;
+        }
 
         bool autoSize = true;
         public bool AutoSize

@@ -196,7 +196,6 @@ namespace RennoVia.Controls.TalnelorTreeView {
 					int nIndex = IsExpanded ? 0 : 1;
 					Image img = tntv.imageListPlusMinus.Images[nIndex];
 					g.DrawImage(img, curRect, 0, 0, SystemInformation.SmallIconSize.Width, SystemInformation.SmallIconSize.Height, GraphicsUnit.Pixel, attrib);
-					attrib.Dispose();
 				}
 
 				// Рисование "чекбокса"
@@ -218,7 +217,6 @@ namespace RennoVia.Controls.TalnelorTreeView {
 					Point checkBoxPoint = new Point(tntv.regions[2].X + Bounds.X, tntv.regions[2].Y + Bounds.Y);
 					Rectangle rc = new Rectangle(checkBoxPoint, SystemInformation.SmallIconSize);
 					g.DrawImage(img, rc, 0, 0, SystemInformation.SmallIconSize.Width, SystemInformation.SmallIconSize.Height, GraphicsUnit.Pixel, attrib);
-					attrib.Dispose();
 				}
 
 				// Рисование картинки

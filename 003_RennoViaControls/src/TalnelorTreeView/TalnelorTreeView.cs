@@ -23,6 +23,12 @@ namespace RennoVia.Controls.TalnelorTreeView {
 		public Point[] regions_with_pictures;
 		public Point[] regions_without_pictures;
 
+		public TalnelorTreeView() {
+			InitializeComponent();
+			regions_with_pictures = new Point[] { new Point(0, 0), new Point(16, 0), new Point(32, 0), new Point(48, 0) };
+			regions_without_pictures = new Point[] { new Point(0, 0), new Point(16, 0), new Point(16, 0), new Point(32, 0) };
+		}
+
 		private void InitializeComponent() {
 			components = new System.ComponentModel.Container();
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TalnelorTreeView));

@@ -71,6 +71,53 @@ namespace RennoVia.Controls.TextRange
 		public event ScrollBarValueChanged	horizontalScrollBarChanged;
 		public event DataChangeDelegate		DataChanged;
 
+		public TextRangeControl()
+		{
+			textInfo = new TextInfo();
+			bData = new byte[0];
+
+			currentColor = Color.Black;
+			backgroundColor = Color.White;
+			selectionBackgroundColor = SystemColors.Highlight;
+			selectionColor = SystemColors.HighlightText;
+			currentBrush = new SolidBrush(currentColor);
+			selectionBrush = new SolidBrush(selectionBackgroundColor);
+			backgroundBrush = new SolidBrush(backgroundColor);
+
+			leftMargin = 2;
+			topMargin = 2;
+			minCharsInLine = -1;
+			maxCharsInLine = -1;
+			firstSelectedChar = -1;
+			lastSelectedChar = -1;
+			minWidth = 40;
+			minHeight = 40;
+			textFormat = new StringFormat(StringFormat.GenericTypographic);
+
+			vScrollBar = new VScrollBar();
+			vScrollBar.Dock = DockStyle.Right;
+			vScrollBar.ValueChanged += new EventHandler(vScrollBarValueChanged);
+			hScrollBar = new HScrollBar();
+			hScrollBar.Dock = DockStyle.Bottom;
+			hScrollBar.ValueChanged += new EventHandler(hScrollBarValueChanged);
+			Controls.Add(vScrollBar);
+			Controls.Add(hScrollBar);
+			scrollsVisible = true;
+
+			copyItem = new MenuItem("Copy", new EventHandler(copyItemClick));
+			selectAllItem = new MenuItem("Select All", new EventHandler(selectAllClick));
+			contextMenu = new ContextMenu(new MenuItem[] { copyItem, selectAllItem });
+			isContextMenuActive = true;
+
+			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.Opaque, true);
+			Font = new Font("Courier", 9);
+		}
+
+		protected override Size DefaultSize
+		{
+			get { return new Size(200, 100); }
+		}
+
 		
 		//copyItem & selectAll menu handlers..
 		private void copyItemClick(Object sender,EventArgs e)
@@ -701,7 +748,9 @@ namespace RennoVia.Controls.TextRange
 		{
 			// The font is replaced by Courier at the same size. The grid math assumes every char
 			// has the same width.
-			Font = new Font ("Courier", this.Font.Size);
+			Font courier = new Font ("Courier", this.Font.Size);
+			if (!courier.Equals(Font))
+				Font = courier;
 			this.countingCharSize();
 			base.OnFontChanged (e);
 		}

@@ -76,6 +76,52 @@ namespace RennoVia.Controls.TextRange
         public delegate void ScrollBarValueChanged(int newValue);
         public delegate void DataChangeDelegate(byte[] bData);
 
+        public TextRangeControl2()
+        {
+            textInfo = new TextInfo();
+            bData = new byte[0];
+
+            currentColor = Color.Black;
+            backgroundColor = Color.White;
+            selectionBackgroundColor = SystemColors.Highlight;
+            selectionColor = SystemColors.HighlightText;
+            currentBrush = new SolidBrush(currentColor);
+            selectionBrush = new SolidBrush(selectionBackgroundColor);
+            backgroundBrush = new SolidBrush(backgroundColor);
+
+            leftMargin = 2;
+            topMargin = 2;
+            minCharsInLine = -1;
+            maxCharsInLine = -1;
+            firstSelectedChar = -1;
+            lastSelectedChar = -1;
+            minWidth = 40;
+            minHeight = 40;
+            textFormat = new StringFormat(StringFormat.GenericTypographic);
+
+            vScrollBar = new VScrollBar();
+            vScrollBar.Dock = DockStyle.Right;
+            vScrollBar.ValueChanged += new EventHandler(vScrollBarValueChanged);
+            hScrollBar = new HScrollBar();
+            hScrollBar.Dock = DockStyle.Bottom;
+            hScrollBar.ValueChanged += new EventHandler(hScrollBarValueChanged);
+            Controls.Add(vScrollBar);
+            Controls.Add(hScrollBar);
+            scrollsVisible = true;
+
+            contextMenu = new ContextMenu();
+            InitContextMenu();
+            isContextMenuActive = true;
+
+            SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.Opaque, true);
+            Font = new Font(FontFamily.GenericMonospace, 9);
+        }
+
+        protected override Size DefaultSize
+        {
+            get { return new Size(200, 100); }
+        }
+
         #region Вспомогательные методы
         protected virtual void InitContextMenu()
         {
@@ -929,7 +975,9 @@ namespace RennoVia.Controls.TextRange
         {
             // The font is replaced with a monospace family of the same size, because every
             // position calculation assumes all characters have the same width.
-            Font = new Font(FontFamily.GenericMonospace, Font.Size);
+            Font monospace = new Font(FontFamily.GenericMonospace, Font.Size);
+            if (!monospace.Equals(Font))
+                Font = monospace;
             countingCharSize();
             base.OnFontChanged(e);
         }
