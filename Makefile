@@ -2,7 +2,7 @@
 # tests under Mono and Xvfb, and ends with the line "N passed, N failed".
 
 NUGET := $(shell dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
-XUNIT := $(NUGET)xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+XUNIT := $(NUGET)xunit.runner.console/2.9.3/tools/net48
 TESTDIR := tests/ChatExaminer.Tests/bin/Debug/net48
 
 .PHONY: all build test
@@ -12,8 +12,10 @@ all: build
 build:
 	dotnet build ChatExaminer.sln
 
+# the runner is copied beside the tests, so that the program's startup folder is the tests' folder
 test: build
-	@cd $(TESTDIR) && MONO_IOMAP=all xvfb-run -a mono $(XUNIT) ChatExaminer.Tests.dll -parallel none -noshadow > test.log 2>&1; \
+	@cp $(XUNIT)/* $(TESTDIR)/
+	@cd $(TESTDIR) && MONO_IOMAP=all xvfb-run -a mono xunit.console.exe ChatExaminer.Tests.dll -parallel none -noshadow > test.log 2>&1; \
 	rc=$$?; cat test.log; \
 	awk -F'[:,] *' '/Total:/ { t=$$2; e=$$4; f=$$6; s=$$8 } \
 		END { printf "%d passed, %d failed\n", t-e-f-s, e+f; exit (t == 0 || e+f > 0) }' test.log && [ $$rc -eq 0 ]

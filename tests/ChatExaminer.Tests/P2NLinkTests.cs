@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using P2NCommonLib.ClientServer;
@@ -118,6 +120,31 @@ namespace ChatExaminer.Tests
 					Thread.Sleep(20);
 				Assert.False(client.IsConnected);
 				Assert.False(client.SendAndWaitDefault(request, reply));
+			}
+		}
+	
+		[Fact]
+		public void P2ClientSendsItsHandshakeToItsPort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Any, 11000);
+			listener.Start();
+			try
+			{
+				ClientCharp.p2Client client = new ClientCharp.p2Client();
+				Assert.True(listener.Server.Poll(3000000, SelectMode.SelectRead));
+				using (TcpClient peer = listener.AcceptTcpClient())
+				{
+					peer.ReceiveTimeout = 3000;
+					byte[] buffer = new byte[256];
+					int read = peer.GetStream().Read(buffer, 0, buffer.Length);
+					Assert.Equal("P2C" + System.Diagnostics.Process.GetCurrentProcess().Id,
+						Encoding.Unicode.GetString(buffer, 0, read));
+				}
+				client.StopClient();
+			}
+			finally
+			{
+				listener.Stop();
 			}
 		}
 	}

@@ -46,6 +46,11 @@ namespace ChatExaminer.Business
             }
 
         }
+		public static void Write(Exception ex)
+		{
+			Write(ex, false);
+		}
+
 		public static void Write(Exception ex, bool critical)
 		{
             if (Initialized)

@@ -76,9 +76,7 @@ namespace ChatExaminer.Loader
 			for (i = 0; i < in_par.Length; i++) 
 			{
 				Marshal.StructureToPtr(in_par[i], par_buff, true);
-				// Pointer arithmetic through int truncates addresses above 32 bits, so this layout
-				// holds only in a 32-bit process.
-				par_buff = (IntPtr)((int)par_buff + Marshal.SizeOf(in_par[i]));
+				par_buff = (IntPtr)((long)par_buff + Marshal.SizeOf(in_par[i]));
 			}
 
 			try
@@ -100,8 +98,8 @@ namespace ChatExaminer.Loader
 				{
 					out_par[i] = (Invokees)Marshal.PtrToStructure(temp, typeof(Invokees));
 					// Each record is read at a stride of the managed Invokees size, e.g. 3 records
-					// of 12 bytes start at offsets 0, 12 and 24.
-					temp = (IntPtr)((int)temp + Marshal.SizeOf(out_par[i]));
+					// of 24 bytes start at offsets 0, 24 and 48.
+					temp = (IntPtr)((long)temp + Marshal.SizeOf(out_par[i]));
 				}
 			}
 			return rval;

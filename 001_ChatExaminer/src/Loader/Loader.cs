@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using P2Util=P2Common.Util;
-using P2Common.BusinessLogic;
 
 namespace ChatExaminer.Loader
 {

@@ -477,7 +477,7 @@ namespace ChatExaminer.ServiceAgents
 
 
             IntPtr arg = ArrPtr;
-            for (int i = 0; i < count; i++, arg = (IntPtr)((int)(arg) + Marshal.SizeOf(new UniDataStruc())))
+            for (int i = 0; i < count; i++, arg = (IntPtr)((long)(arg) + Marshal.SizeOf(new UniDataStruc())))
             {
                 UniDataStruc s = (UniDataStruc)Marshal.PtrToStructure(arg, typeof(UniDataStruc));
 
@@ -502,5 +502,63 @@ namespace ChatExaminer.ServiceAgents
             }
         }
 
+        /// <summary>
+        /// Fills a picture from count UniDataStruc records laid out back to back at ArrPtr. The
+        /// image bytes are written into the cache through CacheM under a new unique name with the
+        /// picture's extension, so files left by an earlier run are never in the way; path and
+        /// thumbnailPath then name the cached file.
+        /// </summary>
+        public static void GetParameters(ref PictureInfoData retParam, IntPtr Reserved, ref IntPtr ArrPtr, int count)
+        {
+            retParam.description = ""; retParam.name = ""; retParam.path = ""; retParam.url = "";
+            retParam.recipientId = ""; retParam.senderId = ""; retParam.thumbnailPath = "";
+            retParam.time = DateTime.Parse("1/01/1979 00:00:01");
+            IntPtr data = IntPtr.Zero;
+            int size = 0;
+
+            IntPtr arg = ArrPtr;
+            for (int i = 0; i < count; i++, arg = (IntPtr)((long)(arg) + Marshal.SizeOf(new UniDataStruc())))
+            {
+                UniDataStruc s = (UniDataStruc)Marshal.PtrToStructure(arg, typeof(UniDataStruc));
+                switch ((DataSense_Picture)s.nDataSense)
+                {
+                    case DataSense_Picture.DS_P_Time:
+                        retParam.time = Utility.getDateTime((UInt32)Marshal.ReadInt32(s.pData));
+                        break;
+                    case DataSense_Picture.DS_P_Incoming:
+                        retParam.isIncoming = Marshal.ReadInt32(s.pData) != 0;
+                        break;
+                    case DataSense_Picture.DS_P_Sender:
+                        retParam.senderId = Marshal.PtrToStringUni(s.pData);
+                        break;
+                    case DataSense_Picture.DS_P_Recipient:
+                        retParam.recipientId = Marshal.PtrToStringUni(s.pData);
+                        break;
+                    case DataSense_Picture.DS_P_FileName:
+                        retParam.name = Marshal.PtrToStringUni(s.pData);
+                        break;
+                    case DataSense_Picture.DS_P_Description:
+                        retParam.description = Marshal.PtrToStringUni(s.pData);
+                        break;
+                    case DataSense_Picture.DS_P_Data:
+                        data = s.pData;
+                        break;
+                    case DataSense_Picture.DS_P_Size:
+                        size = Marshal.ReadInt32(s.pData);
+                        break;
+                    default:
+                        break;
+                }
+            }
+
+            retParam.fileSize = size;
+            if (data != IntPtr.Zero && size > 0 && CacheM != null)
+            {
+                byte[] bytes = new byte[size];
+                Marshal.Copy(data, bytes, 0, size);
+                retParam.path = CacheM.AddFile(Guid.NewGuid().ToString("N") + Path.GetExtension(retParam.name), bytes, size);
+                retParam.thumbnailPath = retParam.path;
+            }
+        }
     }
 }
