@@ -5,7 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using RennoVia.Controls.WindowContainer;
-using ChatExaminer.Business.DataChatExaminer;
+using static ChatExaminer.Business.DataChatExaminer;
 using ChatExaminer.Process;
 
 namespace ChatExaminer.UI

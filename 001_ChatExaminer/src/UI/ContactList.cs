@@ -4,12 +4,9 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using P2P;
-using P2P.Data;
 using ChatExaminer.Business;
 using ChatExaminer.Process;
 
-using TelriDex.ChatExaminer.Delegates;
 
 
 using RennoVia.Controls.WindowContainer;
@@ -171,8 +168,6 @@ namespace ChatExaminer.UI
             this.gridContactList.CaptionForeColor = System.Drawing.Color.Navy;
             this.gridContactList.CaptionVisible = false;
             this.gridContactList.ContextMenu = this.menuContactList;
-            this.gridContactList.DataMember = "Chat.ChatContact";
-            this.gridContactList.DataSource = this.chatExaminer1;
             this.gridContactList.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gridContactList.ForeColor = System.Drawing.Color.Black;
             this.gridContactList.GridLineColor = System.Drawing.Color.Black;
@@ -426,7 +421,9 @@ namespace ChatExaminer.UI
 			// the control loads.
 			chatExaminer1	= process.chatExaminer;
 			panelContactList.Controls.Add(gridContactList);
-			gridContactList.SetDataBinding(chatExaminer1, "Chat.ChatContact");
+			// Under Mono a relation of an empty table cannot be bound.
+			if (chatExaminer1.Chat.Count > 0)
+				gridContactList.SetDataBinding(chatExaminer1, "Chat.ChatContact");
 			Synchronize(false);
 		}
 

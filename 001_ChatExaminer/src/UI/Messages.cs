@@ -268,8 +268,6 @@ namespace ChatExaminer.UI
 			this.gridMessages.BackgroundColor = System.Drawing.Color.DarkGray;
 			this.gridMessages.CaptionVisible = false;
 			this.gridMessages.ContextMenu = this.menuMessages;
-			this.gridMessages.DataMember = "Chat.ChatContact.ContactMessage";
-			this.gridMessages.DataSource = this.dataChatExaminer1;
 			this.gridMessages.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gridMessages.HeaderForeColor = System.Drawing.SystemColors.ControlText;
 			this.gridMessages.Location = new System.Drawing.Point(0, 0);
@@ -585,6 +583,9 @@ namespace ChatExaminer.UI
 
 		private void gridMessages_MouseMove(object sender, MouseEventArgs e)
 		{			 
+			// Under Mono a relation of an empty table cannot be bound.
+			if (dataChatExaminer1.Chat.Count == 0)
+				return;
 			DataGrid.HitTestInfo hit = gridMessages.HitTest(e.X,e.Y);
 
 			((DataView)this.contextMessage.List).AllowNew = false;

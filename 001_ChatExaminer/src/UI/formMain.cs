@@ -930,6 +930,9 @@ namespace ChatExaminer.UI {
 
 		[STAThread]
 		static void Main(string [] args) {
+			// An exception left unhandled by an event handler is logged and the program goes on,
+			// as on Windows after Continue; Mono would end the program.
+			Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
 			// With no arguments the constructor receives null instead of an empty array. It
 			// accepts both.
 			if (args.Length == 0) {
@@ -947,6 +950,10 @@ namespace ChatExaminer.UI {
 					Log.Write(e,true);
 				}
 			}
+		}
+
+		private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e) {
+			Log.Write(e.Exception, false);
 		}
 
 		private void bookMarkTreeView_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e) {
@@ -1201,6 +1208,9 @@ namespace ChatExaminer.UI {
 		}
 
 		public bool ContactListVisible {
+			get {
+				return this.userContactList.Visible;
+			}
 			set {
 				// Toggles only when the state differs, so the menu check mark stays in step with
 				// the control.
