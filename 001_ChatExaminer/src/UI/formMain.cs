@@ -988,7 +988,9 @@ namespace ChatExaminer.UI {
 
 			// we are loading a database from the command line. do not show a dialog box.
 			// the manner in which we load from the command line should not change.
-			this.process.AddChat(this.commandLinePath, this.CommandLineChatType);
+			// Under Mono the form's handle is complete only once Load has returned, and the load
+			// thread's Invoke calls need it, so the dialog opens right after Load.
+			this.BeginInvoke(new MethodInvoker(delegate { this.process.AddChat(this.commandLinePath, this.CommandLineChatType); }));
 		}
 
 			
