@@ -556,7 +556,9 @@ namespace ChatExaminer.ServiceAgents
             {
                 byte[] bytes = new byte[size];
                 Marshal.Copy(data, bytes, 0, size);
-                retParam.path = CacheM.AddFile(Guid.NewGuid().ToString("N") + Path.GetExtension(retParam.name), bytes, size);
+                // The cache joins its paths with '\\'; the file's own path is handed on.
+                retParam.path = CacheM.AddFile(Guid.NewGuid().ToString("N") + Path.GetExtension(retParam.name), bytes, size)
+                    .Replace('\\', Path.DirectorySeparatorChar);
                 retParam.thumbnailPath = retParam.path;
             }
         }

@@ -118,12 +118,20 @@ namespace RennoVia.Controls.WindowContainer
         /// </summary>
         protected void Control_Enter(object sender, EventArgs e)
         {
+            // Under Mono the selection below raises Enter again before it returns; that nested
+            // Enter is left alone, or the two would call each other without end.
+            if (entering)
+                return;
+            entering = true;
             headerPanel1.Focus(true);
             if (mainPanel1.Controls.Count>0)
                 ((Control)sender).SelectNextControl(this, true, true, true, false);  
             else
                 ((Control)sender).Focus();
+            entering = false;
         }
+
+        private bool entering = false;
 
         protected void Control_Leave(object sender, EventArgs e)
         {

@@ -164,6 +164,11 @@ namespace ChatExaminer.UI.OpenWizard
 		/// </summary>
 		protected void ChatBaseLoaded(System.Boolean success)
 		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new ChatExaminer.Process.LoadFinishEvent(ChatBaseLoaded), new object[] {success});
+				return;
+			}
 			this.Loaded = true;
 			if(success)
 				Switch2Success();
@@ -224,6 +229,12 @@ namespace ChatExaminer.UI.OpenWizard
 		/// </summary>
 		public void ProgressCallback(Int32 Max, Int32 Curr, IntPtr Description )
 		{
+			// The loader reports from its own thread; the page is changed on its own thread.
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new ProgressEvent(ProgressCallback), new object[] {Max, Curr, Description});
+				return;
+			}
 			this.progressBar.Maximum = Max;
 			this.progressBar.Value = Curr;
 			string Text = "";
