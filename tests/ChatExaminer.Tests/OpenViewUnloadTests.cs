@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using ChatExaminer.Business;
+using Xunit;
+
+namespace ChatExaminer.Tests
+{
+	public class OpenViewUnloadTests : IClassFixture<ProgramFixture>
+	{
+		readonly ProgramFixture program;
+		static readonly string Miranda = Path.Combine(ChatLogLoadTests.Samples, "Miranda.log");
+		static readonly string Skype = Path.Combine(ChatLogLoadTests.Samples, "Skype");
+
+		public OpenViewUnloadTests(ProgramFixture program)
+		{
+			this.program = program;
+			if (program.Process.chatExaminer.Chat.Count > 0)
+			{
+				program.Process.ClearChatBases();
+				program.WaitFor(() => program.Process.chatExaminer.Contacts.Count == 0 && program.Form.Enabled);
+			}
+		}
+
+		int Rows(DataGrid grid)
+		{
+			if (grid.DataSource == null)
+				return 0;
+			return grid.BindingContext[grid.DataSource, grid.DataMember].Count;
+		}
+
+		[Fact]
+		public void OpenedBaseFillsTheTreeContactListAndMessages()
+		{
+			Assert.True(program.Open(Miranda, "Miranda"));
+			Assert.Equal(1, program.Process.chatBase.GetCountBases);
+			Assert.NotEqual(-1, program.Process.chatBase.GetCurrentKey());
+
+			DataGrid contacts = program.Field<DataGrid>(program.Process.contactList, "gridContactList");
+			Assert.Equal(3, Rows(contacts));
+			DataChatExaminer.ContactsRow bob = program.Process.chatExaminer.Contacts.Select("uin = '2002'")[0] as DataChatExaminer.ContactsRow;
+			program.Process.ChangeContact(bob.key);
+			contacts.CurrentRowIndex = 0;
+			Application.DoEvents();
+			Assert.Equal(2, Rows(program.Form.userMessages.gridMessages));
+			Assert.Equal(2, program.Field<ListView>(program.Process.journal, "listviewJournal").Items.Count);
+			Assert.Equal(2, program.Process.images.Items.Count);
+		}
+
+		[Fact]
+		public void ClearEmptiesEveryTable()
+		{
+			Assert.True(program.Open(Skype, "Skype"));
+			program.Process.ClearChatBases();
+			program.WaitFor(() => program.Process.chatExaminer.Chat.Count == 0);
+			DataChatExaminer data = program.Process.chatExaminer;
+			foreach (System.Data.DataTable table in new System.Data.DataTable[] { data.Chat, data.Contacts, data.Message, data.Journal, data.Images, data.ColumnWidth })
+				Assert.Empty(table.Rows);
+			Assert.Equal(0, program.Process.chatBase.GetCountBases);
+		}
+
+		[Fact]
+		public void FailedLoadSelectsNoBase()
+		{
+			Assert.False(program.Open(Path.Combine(Skype, "readme.txt"), "Miranda"));
+			Assert.Equal(0, program.Process.chatBase.GetCountBases);
+			Assert.Equal(-1, program.Process.chatBase.GetCurrentKey());
+			Assert.Empty(program.Process.chatExaminer.Chat.Rows);
+		}
+	}
+}
