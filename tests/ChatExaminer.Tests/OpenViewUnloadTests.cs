@@ -48,8 +48,34 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void UnloadKeepsTheOtherBaseAndTheMenus()
+		{
+			Assert.True(program.Open(Miranda, "Miranda"));
+			Assert.True(program.Open(Skype, "Skype"));
+			DataChatExaminer data = program.Process.chatExaminer;
+			Assert.Equal(2, program.Process.chatBase.GetCountBases);
+			int skypeKey = ((DataChatExaminer.ChatRow)data.Chat.Select("type = 1")[0]).key;
+			int mirandaKey = ((DataChatExaminer.ChatRow)data.Chat.Select("type = 0")[0]).key;
+
+			program.Process.chatBase.SelectChatBase(mirandaKey);
+			program.Process.DeleteChatBase();
+			program.WaitFor(() => !program.Process.IsDeleting);
+
+			Assert.Equal(1, data.Chat.Count);
+			Assert.NotNull(data.Chat.FindBykey(skypeKey));
+			Assert.Empty(data.Contacts.Select("chat = " + mirandaKey));
+			Assert.Empty(data.Message.Select("chat = " + mirandaKey));
+			Assert.Equal(2, data.Contacts.Select("chat = " + skypeKey).Length);
+			Assert.Equal(3, data.Message.Select("chat = " + skypeKey).Length);
+			Assert.Equal(1, program.Process.chatBase.GetCountBases);
+			Assert.True(program.Field<MenuItem>(program.Form, "menuFile").Enabled);
+			Assert.True(program.Field<MenuItem>(program.Form, "menuRemove").Enabled);
+		}
+
+		[Fact]
 		public void ClearEmptiesEveryTable()
 		{
+			Assert.True(program.Open(Miranda, "Miranda"));
 			Assert.True(program.Open(Skype, "Skype"));
 			program.Process.ClearChatBases();
 			program.WaitFor(() => program.Process.chatExaminer.Chat.Count == 0);

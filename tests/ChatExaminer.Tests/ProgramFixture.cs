@@ -38,7 +38,12 @@ namespace ChatExaminer.Tests
 
 		public T Field<T>(object owner, string name)
 		{
-			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+			for (Type type = owner.GetType(); ; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (field != null)
+					return (T)field.GetValue(owner);
+			}
 		}
 
 		/// <summary>

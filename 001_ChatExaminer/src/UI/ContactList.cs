@@ -502,7 +502,17 @@ namespace ChatExaminer.UI
 
 		public void ChangeChatBase(int Index)
 		{
-			context.Position = Index;
+			try
+			{
+				context.Position = Index;
+			}
+			catch (IndexOutOfRangeException)
+			{
+				// Under Mono the contact list of the new chat reports a move before it has a
+				// position; its messages follow once it has one.
+				if (contextContact.Count > 0)
+					contextContact.Position = 0;
+			}
 			// Clears the highlight left from the previous chat before the grid is refreshed.
 			if (gridContactList.VisibleRowCount>0 && gridContactList.CurrentRowIndex != -1) gridContactList.UnSelect(gridContactList.CurrentRowIndex);
 			RefreshControl();
