@@ -211,6 +211,7 @@ namespace ChatExaminer.UI.OpenWizard
 			SelectBaseForm selectBase = new SelectBaseForm(ChatTypes.Count, this);
 			selectBase.AddDrives();
 			selectBase.ShowDialog(this);
+			selectBase.Dispose();
 		}
 	}
 }

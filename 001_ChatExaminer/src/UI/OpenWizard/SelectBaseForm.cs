@@ -66,7 +66,7 @@ namespace ChatExaminer.UI.OpenWizard
 			String pth = Application.UserAppDataPath;
 			// UserAppDataPath ends in the version folder. Cutting one segment gives the product
 			// folder, which is deleted with everything under it.
-			pth = pth.Substring(0,pth.LastIndexOf("\\"));
+			pth = pth.Substring(0,pth.LastIndexOf(Path.DirectorySeparatorChar));
 			try
 			{
 				Directory.Delete(pth, true);
@@ -77,7 +77,7 @@ namespace ChatExaminer.UI.OpenWizard
 			}
 			// Cut one more segment so SavesAutoSearch sits beside the deleted product folder and
 			// survives the delete above.
-			pth = pth.Substring(0, pth.LastIndexOf("\\"));
+			pth = pth.Substring(0, pth.LastIndexOf(Path.DirectorySeparatorChar));
 			pth += "\\SavesAutoSearch";
 			if(Directory.Exists(pth))
 			{
@@ -300,7 +300,8 @@ namespace ChatExaminer.UI.OpenWizard
 		private void buttonCancel_Click(object sender, System.EventArgs e)
 		{
 			// Closing by Cancel leaves calls untouched, so no history is chosen.
-			this.Dispose();
+			// Under Mono only Close ends the dialog's modal loop.
+			this.Close();
 		}
 		//
 		/// <summary>
@@ -338,7 +339,8 @@ namespace ChatExaminer.UI.OpenWizard
 			// работа с картинками и последующим представлением отчета.
 			this.calls.SetFolderBase(resultSearch);
 			//
-			this.Dispose();
+			// Under Mono only Close ends the dialog's modal loop.
+			this.Close();
 		}
 		// 
 		/// <summary>
@@ -579,7 +581,7 @@ namespace ChatExaminer.UI.OpenWizard
 										flag=true;
 										string base6 = f.FullName;
 										// Получение только путь без имени файла
-										base6 = base6.Substring(0,base6.LastIndexOf("\\"));
+										base6 = base6.Substring(0,base6.LastIndexOf(Path.DirectorySeparatorChar));
 										for (int j=0; j<this.listViewPaths.Items.Count && flag != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Skype") 
