@@ -28,6 +28,10 @@ namespace ChatExaminer.Tests
 		[Fact]
 		public void SearchListsOneRowPerBaseAndSavedPathsComeBackWhileTheyExist()
 		{
+			// paths saved by an earlier run are not this run's
+			string saves = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Application.UserAppDataPath)), "SavesAutoSearch");
+			if (Directory.Exists(saves))
+				Directory.Delete(saves, true);
 			string root = Path.Combine(Path.GetTempPath(), "ce-search-" + Guid.NewGuid().ToString("N"));
 			string miranda = Path.Combine(root, "a", "Miranda.log");
 			string skype = Path.Combine(root, "b", "Skype");
@@ -56,6 +60,7 @@ namespace ChatExaminer.Tests
 			Directory.Delete(skype, true);
 			Assert.Equal(new[] { "Miranda " + miranda }, Rows(program.Field<ListView>(new SelectBaseForm(2, page), "listViewPaths")));
 			dialog.Dispose();
+			Directory.Delete(root, true);
 		}
 	}
 }
