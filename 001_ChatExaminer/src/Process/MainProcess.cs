@@ -1076,7 +1076,7 @@ namespace ChatExaminer.Process
         }
 
         /// <summary>
-        /// The type is "XML" or anything else (HTML through export.xslt). The mode is "Selected",
+        /// The type is "XML" in any case or anything else (HTML through export.xslt). The mode is "Selected",
         /// "BookMarks" or anything else (everything). An empty file name does nothing.
         /// </summary>
         public void Exporting(string exportFileName, string type, string mode)
@@ -1084,7 +1084,7 @@ namespace ChatExaminer.Process
             if (exportFileName == String.Empty)
                 return;
 
-            bool isXMLExport = (type=="XML")? true : false;
+            bool isXMLExport = (String.Compare(type, "XML", true) == 0)? true : false;
 
             // The work is done on a copy, so the deletions and schema changes below never touch
             // the loaded data.
@@ -1322,15 +1322,15 @@ namespace ChatExaminer.Process
             // Save the images on the disk
             string         newDirName = exportFileName.Substring(0, exportFileName.LastIndexOf('.')) + "_files";
             // For convenient truncate
-            int lenTrunk = newDirName.LastIndexOf("\\") + 1;
+            int lenTrunk = newDirName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 			// For default thumb image
             string stubFileName = "stubForDeleted.jpg";
             string stubFilePath = Application.StartupPath + "\\" + stubFileName;
             FileInfo stubFile = new FileInfo(stubFilePath);
 
             CacheManager cmg = new CacheManager(newDirName);
-            cmg.CacheDirName = newDirName.Substring(newDirName.LastIndexOf('\\') + 1);
-            cmg.Initialize(newDirName.Substring(0, newDirName.LastIndexOf('\\')));
+            cmg.CacheDirName = newDirName.Substring(newDirName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            cmg.Initialize(newDirName.Substring(0, newDirName.LastIndexOf(Path.DirectorySeparatorChar)));
 
             const string cacheSubDirName = "TH";
             // Images are copied only when the cache folder can be set up and the stub image
@@ -1349,7 +1349,7 @@ namespace ChatExaminer.Process
 
                     // Thumbnail section
                     pathFull = image["thumbnailPath"].ToString();
-                    pathThumb = cacheSubDirName + "\\" + pathFull.Substring(pathFull.LastIndexOf('\\') + 1);
+                    pathThumb = cacheSubDirName + "\\" + pathFull.Substring(pathFull.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     SnewPath = cmg.AddFile(pathThumb, pathFull);
                     // Thumbnails go into the TH subfolder. An empty result from AddFile leaves the
                     // path empty.
