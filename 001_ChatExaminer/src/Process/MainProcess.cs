@@ -1015,11 +1015,10 @@ namespace ChatExaminer.Process
 
                         IDictionaryEnumerator enumerator = ht.GetEnumerator();
                         string s = "";
-                        // This keeps the content of the last entry the enumerator visits in this
-                        // base's table. That entry is not necessarily the clicked node.
+                        // This takes the content of the clicked node's entry in this base's table.
                         while(enumerator.MoveNext())
                         {
-                            if(ht.ContainsKey(enumerator.Key))
+                            if(enumerator.Key == node)
                             {
                                 s = ((BookmarkData)(enumerator.Value)).Content;
                             }
