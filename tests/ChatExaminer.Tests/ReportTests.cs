@@ -51,6 +51,12 @@ namespace ChatExaminer.Tests
 			return set.Tables.Contains(table) ? set.Tables[table].Rows.Count : 0;
 		}
 
+		// the bookmark lists are shared by every window of the process, so other tests' bookmarks may be there too
+		static int Marks(DataSet set)
+		{
+			return set.Tables.Contains("BookMarks") ? set.Tables["BookMarks"].Select("NameBookMark = 'mark'").Length : 0;
+		}
+
 		[Fact]
 		public void EachModeKeepsWhatItShould()
 		{
@@ -58,18 +64,18 @@ namespace ChatExaminer.Tests
 			Assert.Equal(2, Count(all, "Chat"));
 			Assert.Equal(5, Count(all, "Contacts"));
 			Assert.Equal(8, Count(all, "Message"));
-			Assert.Equal(1, Count(all, "BookMarks"));
+			Assert.Equal(1, Marks(all));
 
 			DataSet selected = Export("Selected");
 			Assert.Equal(1, Count(selected, "Chat"));
 			Assert.Equal(new[] { "2002", "3003" }, new[] { (string)selected.Tables["Contacts"].Rows[0]["uin"], (string)selected.Tables["Contacts"].Rows[1]["uin"] });
 			Assert.Equal(3, Count(selected, "Message"));
-			Assert.Equal(1, Count(selected, "BookMarks"));
+			Assert.Equal(1, Marks(selected));
 
 			DataSet bookmarks = Export("BookMarks");
 			Assert.Equal(0, Count(bookmarks, "Chat"));
 			Assert.Equal(0, Count(bookmarks, "Message"));
-			Assert.Equal("mark", bookmarks.Tables["BookMarks"].Rows[0]["NameBookMark"]);
+			Assert.Equal(1, Marks(bookmarks));
 		}
 
 		[Fact]

@@ -478,10 +478,11 @@ namespace ChatExaminer.UI
 				{
 					if (hTest.Column == gridContactList.TableStyles["Contacts"].GridColumnStyles.IndexOf(csContactExport))
 					{
-						// Toggles the export flag: a bool cell is inverted, and any other value
-						// (including DBNull) becomes Unchecked, so the first click on an unset row
-						// clears it rather than ticking it.
-						CheckState cs = gridContactList[hTest.Row, hTest.Column] is bool?(!(bool)gridContactList[hTest.Row, hTest.Column]?CheckState.Checked:CheckState.Unchecked):CheckState.Unchecked;
+						// Toggles the export flag of the clicked row: a ticked contact (1) is
+						// unticked, an unticked (0) or mixed (2) one is ticked. The row's value is
+						// read, since under Mono the cell does not give it as a bool.
+						object export = ((DataRowView)contextContact.List[hTest.Row])["export"];
+						CheckState cs = (export is int && (int)export == 1) ? CheckState.Unchecked : CheckState.Checked;
 						gridContactList.BeginEdit(csContactExport, hTest.Row);
 						object obj = gridContactList.BindingContext[chatExaminer1, "Chat.ChatContact"].Current;
 						// The key is read from the binding's current row, so this relies on the

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using ChatExaminer.Business;
+using ChatExaminer.Process;
+using ChatExaminer.UI;
+using Xunit;
+
+namespace ChatExaminer.Tests
+{
+	public class MarkFilterSearchTests : IClassFixture<ProgramFixture>
+	{
+		readonly ProgramFixture program;
+		readonly DataChatExaminer data;
+
+		public MarkFilterSearchTests(ProgramFixture program)
+		{
+			this.program = program;
+			data = program.Process.chatExaminer;
+			if (data.Chat.Count == 0)
+			{
+				Assert.True(program.Open(Path.Combine(ChatLogLoadTests.Samples, "Miranda.log"), "Miranda"));
+				Assert.True(program.Open(Path.Combine(ChatLogLoadTests.Samples, "Skype"), "Skype"));
+			}
+		}
+
+		DataChatExaminer.ContactsRow Contact(string uin)
+		{
+			return (DataChatExaminer.ContactsRow)data.Contacts.Select("uin = '" + uin + "'")[0];
+		}
+
+		[Fact]
+		public void MarksCascadeDownAndSumUpThreeWays()
+		{
+			DataChatExaminer.ContactsRow bob = Contact("2002"), carol = Contact("3003"), dave = Contact("4004");
+			program.Process.ChangeContactExport(bob.key, CheckState.Checked);
+			foreach (DataChatExaminer.MessageRow m in bob.GetChildRows("ContactMessage"))
+				Assert.True(m.export);
+			Assert.Equal(2, bob.ChatRow.export);
+
+			DataChatExaminer.MessageRow[] carols = (DataChatExaminer.MessageRow[])carol.GetChildRows("ContactMessage");
+			program.Process.ChangeMessageExport(carols[0].key, true);
+			Assert.Equal((int)CheckState.Indeterminate, carol.export);
+			program.Process.ChangeMessageExport(carols[1].key, true);
+			Assert.Equal((int)CheckState.Checked, carol.export);
+
+			program.Process.ChangeContactExport(dave.key, CheckState.Checked);
+			Assert.Equal(1, bob.ChatRow.export);
+			program.Process.ChangeContactExport(bob.key, CheckState.Unchecked);
+			foreach (DataChatExaminer.MessageRow m in bob.GetChildRows("ContactMessage"))
+				Assert.False(m.export);
+			Assert.Equal(2, bob.ChatRow.export);
+			program.Process.ChangeContactExport(carol.key, CheckState.Unchecked);
+			program.Process.ChangeContactExport(dave.key, CheckState.Unchecked);
+			Assert.Equal(0, bob.ChatRow.export);
+		}
+
+		[Fact]
+		public void FilterKeepsTheMessagesOfItsDirectionAndDate()
+		{
+			DataChatExaminer.ContactsRow bob = Contact("2002");
+			program.Process.chatBase.SelectChatBase(bob.chat);
+			program.Process.ChangeContact(bob.key);
+			MessagesProperties filter = program.Field<MessagesProperties>(program.Form, "ctrlMessageProperties");
+			filter.Direction = MessagesDirectionEnum.Out;
+			program.Process.MessageFilter = filter.FilterString;
+			Assert.Equal(1, program.Process.messages.contextMessage.Count);
+
+			filter.Direction = MessagesDirectionEnum.InOut;
+			filter.Period = MessagesPeriodEnum.Date;
+			DateTimePicker date = program.Field<DateTimePicker>(filter, "dtpDate");
+			date.Value = new DateTime(2010, 1, 1);
+			program.Process.MessageFilter = filter.FilterString;
+			Assert.Equal(2, program.Process.messages.contextMessage.Count);
+			date.Value = new DateTime(2010, 1, 2);
+			program.Process.MessageFilter = filter.FilterString;
+			Assert.Equal(0, program.Process.messages.contextMessage.Count);
+
+			filter.Period = MessagesPeriodEnum.All;
+			program.Process.MessageFilter = filter.FilterString;
+			Assert.Equal(2, program.Process.messages.contextMessage.Count);
+		}
+
+		[Fact]
+		public void FindCountsTheHitsOfItsContextAndNextWalksThem()
+		{
+			SearchProperties search = program.Process.SearchMain;
+			search.SearchContext = SearchProperties.SearchPropertiesEnum.All;
+			search.Text = true;
+			search.Uin = search.NickName = true;
+			search.Case = search.WholeWord = false;
+			// "you" is in three message texts, one of them received from Carol
+			Assert.Equal(3, program.Process.Find("you"));
+			search.Case = true;
+			Assert.Equal(0, program.Process.Find("YOU"));
+			search.Case = false;
+			search.WholeWord = true;
+			Assert.Equal(1, program.Process.Find("Bob,"));
+			search.WholeWord = false;
+
+			// the Skype contacts' uins; Next visits each hit once, then starts again
+			int found = program.Process.Find("live:");
+			Assert.True(found >= 2);
+			Assert.True(program.Process.SelectNextFounded());
+			int firstKey = program.Process.contactList.GetCurrentKey();
+			for (int i = 1; i < found; i++)
+				Assert.True(program.Process.SelectNextFounded());
+			Assert.NotEqual(firstKey, program.Process.contactList.GetCurrentKey());
+			Assert.False(program.Process.SelectNextFounded());
+			Assert.True(program.Process.SelectNextFounded());
+			Assert.Equal(firstKey, program.Process.contactList.GetCurrentKey());
+
+			// only the current base: the Miranda base has no Skype uin
+			DataChatExaminer.ContactsRow bob = Contact("2002");
+			program.Process.chatBase.SelectChatBase(bob.chat);
+			search.SearchContext = SearchProperties.SearchPropertiesEnum.CurrentChatBase;
+			Assert.Equal(0, program.Process.Find("live:"));
+			Assert.Equal(3, program.Process.Find("you"));
+		}
+	}
+}
