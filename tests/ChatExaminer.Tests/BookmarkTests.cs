@@ -64,6 +64,10 @@ namespace ChatExaminer.Tests
 			program.Process.DeleteNode(message);
 			Assert.Equal(count - 1, program.Form.bookMarkTreeView.Nodes.Count);
 			Assert.Null(program.Process.getBookMark(message));
+			// the bookmark lists are shared by the process's windows: the report tests want
+			// only bookmarks on messages
+			program.Process.DeleteNode(rtf);
+			program.Process.DeleteNode(entry);
 		}
 
 		[Fact]
