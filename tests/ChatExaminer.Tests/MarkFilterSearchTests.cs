@@ -41,6 +41,15 @@ namespace ChatExaminer.Tests
 			DataChatExaminer.MessageRow[] carols = (DataChatExaminer.MessageRow[])carol.GetChildRows("ContactMessage");
 			program.Process.ChangeMessageExport(carols[0].key, true);
 			Assert.Equal((int)CheckState.Indeterminate, carol.export);
+			// the contact grid's export cell gives the three states as they are
+			program.Process.chatBase.SelectChatBase(carol.chat);
+			DataGrid grid = program.Field<DataGrid>(program.Process.contactList, "gridContactList");
+			CurrencyManager contacts = (CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
+			for (int row = 0; row < contacts.Count; row++)
+			{
+				DataChatExaminer.ContactsRow shown = (DataChatExaminer.ContactsRow)((System.Data.DataRowView)contacts.List[row]).Row;
+				Assert.Equal((object)shown.export, grid[row, 0]);
+			}
 			program.Process.ChangeMessageExport(carols[1].key, true);
 			Assert.Equal((int)CheckState.Checked, carol.export);
 

@@ -173,6 +173,8 @@ namespace ChatExaminer.Process
 						if (crow.export != e.Row.export)
 							crow.export = e.Row.export;
 					}
+					// Under Mono the contact grid repaints a changed row only while it edits it.
+					contactList.Refresh();
 					EnsureWaitIsClosed();
 				}
 			}
@@ -1421,6 +1423,7 @@ namespace ChatExaminer.Process
                         newchatState = 2;
 					contact.ChatRow.export = newchatState;
                     chatBase.Refresh();
+                    contactList.Refresh();
 				SynchronizeDbExports(false);
                 EnsureWaitIsClosed();
 			}
@@ -1466,6 +1469,8 @@ namespace ChatExaminer.Process
                 wait = new Wait();
                 wait.Owner = mainForm;
                 wait.Show();
+                // Mono paints a new window only once its events are handled.
+                Application.DoEvents();
                 wait.Refresh();
             }
         }

@@ -871,9 +871,34 @@ namespace ChatExaminer.UI
 		protected override void SetColumnValueAtRow(CurrencyManager source, int rowNum, object value)
 		{
 		}
+		static readonly bool mono = Type.GetType("Mono.Runtime") != null;
 		protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly)
 		{
 			base.Edit(source, rowNum, bounds, readOnly);
+		}
+		/// <summary>
+		/// Mono's column paints the row it edits from a copy of the value taken when the edit
+		/// began (row 0 before any edit), so flags set by the export cascade did not show. Its
+		/// edits are never written back, so under Mono the edit is dropped and the row's value
+		/// is painted.
+		/// </summary>
+		protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
+		{
+			if (mono)
+				Abort(rowNum);
+			base.Paint(g, bounds, source, rowNum, backBrush, foreBrush, alignToRight);
+		}
+		/// <summary>
+		/// Mono's column gives every value that is not a bool as FalseValue, so the contacts'
+		/// export (0, 1, 2) always showed unticked. Under Mono the row's value is given as it is,
+		/// and its painting compares it with TrueValue and NullValue.
+		/// </summary>
+		protected override object GetColumnValueAtRow(CurrencyManager source, int rowNum)
+		{
+			if (!mono)
+				return base.GetColumnValueAtRow(source, rowNum);
+			object value = PropertyDescriptor.GetValue(source.List[rowNum]);
+			return value == DBNull.Value ? NullValue : value;
 		}
 	}
 

@@ -501,6 +501,15 @@ namespace ChatExaminer.UI
 		}
 
 
+		/// <summary>
+		/// Under Mono a refresh does not reach the grid, which lies two panels down.
+		/// </summary>
+		public override void Refresh()
+		{
+			base.Refresh();
+			gridContactList.Refresh();
+		}
+
 		public void ChangeChatBase(int Index)
 		{
 			try
