@@ -186,6 +186,8 @@ namespace ChatExaminer.Tests
 				UiHelper.Click(panel, "closeButton");
 				Assert.True(panel.Visible);
 				cancel = false;
+				// a click focuses the button first
+				UiHelper.Find(panel, "closeButton").Focus();
 				UiHelper.Click(panel, "closeButton");
 				Assert.False(panel.Visible);
 			}

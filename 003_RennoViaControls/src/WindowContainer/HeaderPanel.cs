@@ -148,8 +148,16 @@ namespace RennoVia.Controls.WindowContainer
 
         protected void Button_Enter(object sender, EventArgs e)         
         {
+            // Under Mono the selection below raises the button's Enter again before it returns;
+            // that nested Enter is left alone, or the two would call each other without end.
+            if (entering)
+                return;
+            entering = true;
             SelectNextControl(this, true, true, true, false);  
+            entering = false;
         }
+
+        private bool entering = false;
 
         protected void Control_Enter(object sender, EventArgs e)        
         {
