@@ -125,6 +125,10 @@ namespace ChatExaminer.Tests
 			search.SearchContext = SearchProperties.SearchPropertiesEnum.CurrentChatBase;
 			Assert.Equal(0, program.Process.Find("live:"));
 			Assert.Equal(3, program.Process.Find("you"));
+			// only the current contact: two of Bob's messages
+			program.Process.ChangeContact(bob.key);
+			search.SearchContext = SearchProperties.SearchPropertiesEnum.CurrentContact;
+			Assert.Equal(2, program.Process.Find("you"));
 		}
 	}
 }
