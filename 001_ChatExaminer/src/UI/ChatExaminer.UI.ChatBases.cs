@@ -865,13 +865,14 @@ namespace ChatExaminer.UI
 
 	public class CheckBoxColumn:DataGridBoolColumn
 	{
+		static readonly bool mono = Type.GetType("Mono.Runtime") != null;
+
 		/// <summary>
 		/// This is left empty, so grid edits are never written back to the row.
 		/// </summary>
 		protected override void SetColumnValueAtRow(CurrencyManager source, int rowNum, object value)
 		{
 		}
-		static readonly bool mono = Type.GetType("Mono.Runtime") != null;
 		protected override void Edit(CurrencyManager source, int rowNum, Rectangle bounds, bool readOnly)
 		{
 			base.Edit(source, rowNum, bounds, readOnly);
