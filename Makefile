@@ -12,10 +12,11 @@ all: build
 build:
 	dotnet build ChatExaminer.sln
 
-# the runner is copied beside the tests, so that the program's startup folder is the tests' folder
+# the runner is copied beside the tests, so that the program's startup folder is the tests' folder;
+# the tests keep their settings in a folder of their own, apart from the user's
 test: build
 	@cp $(XUNIT)/* $(TESTDIR)/
-	@cd $(TESTDIR) && MONO_IOMAP=all xvfb-run -a mono xunit.console.exe ChatExaminer.Tests.dll -parallel none -noshadow > test.log 2>&1; \
+	@cd $(TESTDIR) && XDG_CONFIG_HOME=$$PWD/config MONO_IOMAP=all xvfb-run -a mono xunit.console.exe ChatExaminer.Tests.dll -parallel none -noshadow > test.log 2>&1; \
 	rc=$$?; cat test.log; \
 	awk -F'[:,] *' '/Total:/ { t=$$2; e=$$4; f=$$6; s=$$8 } \
 		END { printf "%d passed, %d failed\n", t-e-f-s, e+f; exit (t == 0 || e+f > 0) }' test.log && [ $$rc -eq 0 ]

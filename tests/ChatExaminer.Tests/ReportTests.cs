@@ -79,6 +79,29 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void SelectedReportKeepsAJournalBookmark()
+		{
+			BookmarkData journal = new BookmarkData();
+			journal.Name = "journal";
+			journal.Description = "entry";
+			journal.Content = "Journal record:01.01.2010 9:00:00" + Environment.NewLine + "Alice signed in";
+			journal.InfoType = (int)ChatExaminer.Loader.StoredInformationType.JournalInformation;
+			program.Process.AddBookmark(journal);
+			TreeNodeCollection roots = program.Form.bookMarkTreeView.Nodes;
+			TreeNode entry = roots[roots.Count - 1].Nodes[0];
+			try
+			{
+				DataSet selected = Export("Selected");
+				Assert.Single(selected.Tables["BookMarks"].Select("NameBookMark = 'journal'"));
+				Assert.Equal(1, Marks(selected));
+			}
+			finally
+			{
+				program.Process.DeleteNode(entry);
+			}
+		}
+
+		[Fact]
 		public void HtmlReportShowsTheBasesAndCopiesThePictures()
 		{
 			string target = Path.Combine(folder, "report.html");

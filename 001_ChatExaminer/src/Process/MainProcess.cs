@@ -1122,8 +1122,8 @@ namespace ChatExaminer.Process
             #endregion
 
             // Bookmarks that match an unexported message are dropped. A match needs the same time
-            // and the names as they are stored in the bookmark. Each bookmark content has to
-            // follow the timestamp pattern, or the parsing below throws out of Exporting.
+            // and the names as they are stored in the bookmark. A content that does not follow the
+            // message pattern (journal, picture or selected text) matches no message and stays.
             if (mode == "Selected")
             {
                 #region delete from bookmark whats not exports
@@ -1145,6 +1145,8 @@ namespace ChatExaminer.Process
                                 {
                                     DataRow row = dtb.Rows[i];
                                     string bookMess = (string)row[2];
+                                    if (!System.Text.RegularExpressions.Regex.IsMatch(bookMess, @"^\d\d\.\d\d\.\d{4}  \d\d:\d\d:\d\d From:.* To:.*:"))
+                                        continue;
                                     string strTemp = bookMess;
                                     string dateStr = strTemp.Substring(strTemp.IndexOf(".") + 1, strTemp.Length - strTemp.IndexOf(".") - 1);
                                     string yearStr = dateStr.Substring(dateStr.IndexOf(".") + 1, dateStr.Length - dateStr.IndexOf(".") - 1);

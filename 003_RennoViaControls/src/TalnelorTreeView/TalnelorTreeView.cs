@@ -3,8 +3,7 @@ using System.Drawing;
 
 namespace RennoVia.Controls.TalnelorTreeView {
 	/// <summary>
-	/// Owner-painted tree; regions_with_pictures and regions_without_pictures must be set before
-	/// the first paint.
+	/// Owner-painted tree.
 	/// </summary>
 	public class TalnelorTreeView : TreeView {
 		private System.ComponentModel.IContainer components;
