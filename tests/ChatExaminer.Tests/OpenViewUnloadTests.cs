@@ -48,6 +48,32 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void FilePropertiesAfterAClickOnTheTreeShowsTheBase()
+		{
+			Assert.True(program.Open(Miranda, "Miranda"));
+			TreeView tree = program.Field<TreeView>(program.Process.chatBase, "treeChatBases");
+			System.Drawing.Rectangle node = tree.SelectedNode.Bounds;
+			UiHelper.MouseDown(tree, node.Right - 2, node.Y + node.Height / 2);
+			bool shown = false;
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form is ChatExaminer.UI.UserInfoAll)
+					{
+						shown = true;
+						form.Close();
+						return;
+					}
+			};
+			timer.Start();
+			program.Field<MenuItem>(program.Form, "menuProperties").PerformClick();
+			timer.Stop();
+			Assert.True(shown);
+		}
+
+		[Fact]
 		public void UnloadKeepsTheOtherBaseAndTheMenus()
 		{
 			Assert.True(program.Open(Miranda, "Miranda"));

@@ -97,6 +97,9 @@ namespace RennoVia.Controls.TalnelorTreeView {
 		// Mouse click event handling
 		//****************************************************
 		protected override void OnMouseDown(MouseEventArgs e) {
+			// Mono hands a clicked control the focus only while its form holds it, which it
+			// never does without a window manager.
+			Focus();
 			// Base handling runs first so selection is updated before the node repaints.
 			base.OnMouseDown(e);
 			TalnelorTreeNode absoluteNode = (TalnelorTreeNode)GetNodeAt(e.X, e.Y);
