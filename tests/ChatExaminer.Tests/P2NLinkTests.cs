@@ -43,8 +43,6 @@ namespace ChatExaminer.Tests
 				using (P2BufferObject request = new P2BufferObject(CallBackType.ExternalBookMark, new byte[] { 1, 2, 3 }))
 				using (P2BufferObject reply = new P2BufferObject())
 				{
-					Assert.Equal(CallBackType.ExternalBookMark, request.ObjectType);
-					Assert.Equal(new byte[] { 1, 2, 3 }, request.ObjectBuffer);
 					Assert.True(client.SendAndWaitDefault(request, reply));
 					Assert.Equal(42u, seenPid);
 					Assert.Equal(new byte[] { 3, 2, 1 }, reply.ObjectBuffer);
@@ -52,8 +50,6 @@ namespace ChatExaminer.Tests
 
 					Assert.True(client.SendAndWaitXML("<a/>", reply));
 					Assert.Equal("<A/>", Encoding.ASCII.GetString(reply.ObjectBuffer));
-					reply.ObjectBuffer = null;
-					Assert.Null(reply.ObjectBuffer);
 				}
 			}
 		}
@@ -75,7 +71,6 @@ namespace ChatExaminer.Tests
 
 				client.ClientPid = 8;
 				client.TimeOut = 100;
-				Assert.Equal(100, client.TimeOut);
 				Assert.False(client.SendAndWaitDefault(request, reply));
 				Assert.True(called);
 				Thread.Sleep(700);

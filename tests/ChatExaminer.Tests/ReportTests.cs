@@ -12,7 +12,6 @@ namespace ChatExaminer.Tests
 		readonly ProgramFixture program;
 		readonly string folder = Path.Combine(Path.GetTempPath(), "ce-report-" + Guid.NewGuid().ToString("N"));
 		DataChatExaminer data;
-		int miranda;
 
 		public ReportTests(ProgramFixture program)
 		{
@@ -23,7 +22,6 @@ namespace ChatExaminer.Tests
 				Assert.True(program.Open(Path.Combine(ChatLogLoadTests.Samples, "Miranda.log"), "Miranda"));
 				Assert.True(program.Open(Path.Combine(ChatLogLoadTests.Samples, "Skype"), "Skype"));
 				data = program.Process.chatExaminer;
-				miranda = ((DataChatExaminer.ChatRow)data.Chat.Select("type = 0")[0]).key;
 				// Carol as a whole and one of Bob's messages are marked; a bookmark on Bob's message
 				DataChatExaminer.ContactsRow carol = (DataChatExaminer.ContactsRow)data.Contacts.Select("uin = '3003'")[0];
 				program.Process.ChangeContactExport(carol.key, CheckState.Checked);
@@ -32,8 +30,6 @@ namespace ChatExaminer.Tests
 				program.Process.AddingBookMark("mark", "first", program.Process.messages, program.Form.userMessages.gridMessages,
 					hello.key, "Alice", "Bob", hello.text, hello.time, program.Process.chatBase.GetIndexOfCurrentInBase);
 			}
-			data = program.Process.chatExaminer;
-			miranda = ((DataChatExaminer.ChatRow)data.Chat.Select("type = 0")[0]).key;
 		}
 
 		DataSet Export(string mode)

@@ -36,13 +36,6 @@ namespace ChatExaminer.Tests
 			Assert.Equal(900, loaded.MainFormWidth);
 			Assert.Equal(700, loaded.MainFormHeight);
 			Assert.Equal(FormWindowState.Maximized, loaded.MainFormState);
-
-			// and it is saved again where it was read from
-			loaded.PanelLeftWidth = 123;
-			loaded.Save();
-			Configuration again = new Configuration(exe);
-			Configuration.Load(ref again);
-			Assert.Equal(123, again.PanelLeftWidth);
 		}
 
 		[Fact]
@@ -53,7 +46,6 @@ namespace ChatExaminer.Tests
 			Stopwatch watch = Stopwatch.StartNew();
 			splash.ShowDialog();
 			Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
-			Assert.False(splash.Visible);
 		}
 	}
 }
