@@ -26,7 +26,7 @@ namespace ChatExaminer
 		public static string GetMD5(string fileName)
 		{   string hash="";
 			try
-				{using (FileStream file = new FileStream(fileName, System.IO.FileMode.Open))
+				{using (FileStream file = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read))
 				{
 				MD5 md5 = MD5.Create();
 				byte [] buffer = md5.ComputeHash(file);

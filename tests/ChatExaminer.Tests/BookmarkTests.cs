@@ -73,6 +73,11 @@ namespace ChatExaminer.Tests
 		[Fact]
 		public void GoingToABookmarkSelectsItsMessage()
 		{
+			// a double-click on the tree with no node selected goes nowhere
+			program.Form.bookMarkTreeView.SelectedNode = null;
+			typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(program.Form.bookMarkTreeView, new object[] { EventArgs.Empty });
+
 			TreeNode one = Mark(first, "one");
 			TreeNode two = Mark(second, "two");
 			program.Process.GoToSelectedBase(one);
@@ -108,6 +113,7 @@ namespace ChatExaminer.Tests
 					send.PerformClick();
 					Assert.Contains("<Name>sent</Name>", received);
 					Assert.Contains("<Description>to the peer</Description>", received);
+					Assert.EndsWith("</TextBookmark>", received);
 				}
 			}
 		}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ChatExaminer.Business;
+using ChatExaminer.Cache;
 using ChatExaminer.ServiceAgents;
 using Xunit;
 
@@ -111,6 +112,35 @@ namespace ChatExaminer.Tests
 			DataChatExaminer again = NewDataSet();
 			int key2 = Load(again, 1, Path.Combine(Samples, "Skype"));
 			Assert.Equal(md5, again.Chat.FindBykey(key2).md5);
+		}
+
+		[Fact]
+		public void TrailingControlCodesAreCutAndAHeldLogIsHashed()
+		{
+			string log = Path.Combine(Path.GetTempPath(), "control-codes.log");
+			File.WriteAllText(log, "#CHATLOG Miranda\nowner\t1\tMe\t\t\t\t0\t0\ncontact\t2\tYou\t\t\t\t0\t0\n"
+				+ "message\t2\t0\t1262340000\tHi\u0001\nmessage\t2\t1\t1262340060\tOk\u0002\n");
+			DataChatExaminer ds = NewDataSet();
+			int key;
+			// a viewer holds the log open for reading
+			using (new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.Read))
+				key = Load(ds, 0, log);
+			Assert.Equal(new[] { "Hi", "Ok" }, ds.Message.Rows.Cast<DataChatExaminer.MessageRow>().Select(m => m.text));
+			Assert.Equal(32, ds.Chat.FindBykey(key).md5.Length);
+		}
+
+		[Fact]
+		public void CacheKeepsItsFilesInItsFolderAlsoAfterClearing()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "ce-cache-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(root);
+			CacheManager cache = new CacheManager();
+			cache.Root = root;
+			string first = cache.AddFile("a.png", new byte[] { 1, 2, 3 }, 3);
+			Assert.Equal(Path.Combine(root, "Cache", "a.png"), first.Replace('\\', Path.DirectorySeparatorChar));
+			cache.ClearCache();
+			Assert.False(File.Exists(first));
+			Assert.True(File.Exists(cache.AddFile("b.png", new byte[] { 4 }, 1)));
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using RennoVia.Controls.HexView;
@@ -27,7 +28,24 @@ namespace ChatExaminer.Tests
 		{
 			public byte[] Window { get { return buffer; } }
 			public int FirstByte { get { return firstVisibleByte; } }
+			public int FirstSelected { get { return firstSelectedByte; } }
+			public int LastSelected { get { return lastSelectedByte; } }
 			public void ScrollTo(int line) { vScrollBar.Value = line; }
+		}
+
+		static object Call(Control control, string method, params object[] args)
+		{
+			for (Type type = control.GetType(); ; type = type.BaseType)
+			{
+				MethodInfo found = type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+				if (found != null)
+					return found.Invoke(control, args);
+			}
+		}
+
+		static void MouseMove(Control control, int x, int y)
+		{
+			Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, x, y, 0));
 		}
 
 		[Fact]
@@ -55,6 +73,16 @@ namespace ChatExaminer.Tests
 				text.LastSelectedChar = 10;
 				Assert.Equal(10, hex.FirstSelectedChar);
 				Assert.Equal(12, hex.LastSelectedChar);
+
+				// a drag from the offset column to below the view near the end stops at the last byte
+				manager.Data = Bytes(100);
+				hex.Height = 40;
+				hex.Refresh();
+				hex.VerticalPosition = 5;
+				hex.Refresh();
+				UiHelper.MouseDown(hex, 3, 3);
+				MouseMove(hex, 3, hex.Height + 30);
+				Assert.Equal(99, manager.SecondPos);
 			}
 		}
 
@@ -87,6 +115,12 @@ namespace ChatExaminer.Tests
 				// the last line of the stream is reachable and read
 				view.ScrollTo(255);
 				Assert.Equal(data[4095], view.Window[view[4095]]);
+
+				// a click in the offset column selects the line shown there
+				view.ScrollTo(10);
+				UiHelper.MouseDown(view, 3, 3);
+				Assert.Equal(160, view.FirstSelected);
+				Assert.Equal(175, view.LastSelected);
 			}
 		}
 
@@ -113,6 +147,56 @@ namespace ChatExaminer.Tests
 					control.clear();
 					Assert.Empty((byte[])control.BinaryData);
 					Assert.Equal(-1, (int)control.FirstSelectedChar);
+				}
+			}
+		}
+
+		[Fact]
+		public void TextRangeControlsPassKeysOnAndKeepPositionsInRange()
+		{
+			TextRangeControl text = new TextRangeControl();
+			TextRangeControl2 text2 = new TextRangeControl2();
+			text2.Location = new Point(0, 150);
+			using (UiHelper.Show(text, text2))
+			{
+				// without a selection nothing is copied
+				text.copyToClipboard();
+				foreach (Control control in new Control[] { text, text2 })
+				{
+					dynamic range = control;
+					range.addText(new string('x', 2000));
+					control.Refresh();
+					// only the arrows are taken; Tab goes on to the form
+					Assert.False((bool)Call(control, "ProcessCmdKey", new Message(), Keys.Tab));
+					Assert.True((bool)Call(control, "ProcessCmdKey", new Message(), Keys.Left));
+
+					// a drag from the text to above it ends on the first char
+					UiHelper.MouseDown(control, 20, 10);
+					MouseMove(control, 20, -40);
+					Assert.Equal(0, (int)range.LastSelectedChar);
+					Call(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, -40, 0));
+
+					// lines shorter than the window: Left onto the previous line's last column
+					range.MaxCharsInLine = 4;
+					control.Refresh();
+					range.selectRegion(4, 1);
+					Call(control, "ProcessCmdKey", new Message(), Keys.Left);
+					Assert.Equal(3, (int)range.FirstSelectedChar);
+					range.MaxCharsInLine = -1;
+					control.Refresh();
+				}
+
+				// Page Up with less than a page above goes to the top; the first column can be set
+				text2.VerticalPosition = 2;
+				Call(text2, "OnKeyUp", new KeyEventArgs(Keys.PageUp));
+				Assert.Equal(0, text2.VerticalPosition);
+				text2.HorizontalPosition = 0;
+
+				// a window narrower than one char
+				foreach (Control control in new Control[] { text, text2 })
+				{
+					control.Width = 3;
+					((dynamic)control).countingParametrs();
 				}
 			}
 		}
@@ -145,9 +229,30 @@ namespace ChatExaminer.Tests
 				Assert.Same(first, seen.OldSelection);
 				Assert.False(first.IsSelected);
 
+				// clearing the selection deselects the row, which can then be selected again
+				repeater.SelectedRow = null;
+				Assert.False(second.IsSelected);
+				repeater.SelectedRow = second;
+				Assert.Same(second, repeater.SelectedRow);
+				repeater.Items.Remove(second);
+				Assert.Null(repeater.SelectedRow);
+				// a row's cleared items leave it
+				first.Items.Clear();
+				Assert.Empty(first.Controls);
+
+				first.IsSelected = true;
 				repeater.Clear();
 				Assert.Empty(repeater.Items);
 				Assert.True(first.IsDisposed);
+				Assert.Null(repeater.SelectedRow);
+
+				// a new column collection is laid out: its only column takes the header's spare width
+				RepeaterColumnCollection columns = new RepeaterColumnCollection();
+				repeater.Columns = columns;
+				RepeaterColumn column = new RepeaterColumn("C", 100);
+				columns.Add(column);
+				column.Width = 120;
+				Assert.True(column.Width > 120);
 			}
 		}
 
@@ -172,6 +277,31 @@ namespace ChatExaminer.Tests
 				// a click on the text leaves it
 				UiHelper.MouseDown(tree, b.X + 40, b.Y + 2);
 				Assert.Equal(CheckState.Unchecked, node.CheckStatus);
+			}
+		}
+
+		[Fact]
+		public void TreeRedrawsAfterACancelledExpandOrCollapseAndRaisesKeyDown()
+		{
+			TalnelorTreeView tree = new TalnelorTreeView();
+			TalnelorTreeNode node = new TalnelorTreeNode("node", -1, -1);
+			node.Nodes.Add(new TalnelorTreeNode("child", -1, -1));
+			tree.Nodes.Add(node);
+			using (UiHelper.Show(tree))
+			{
+				FieldInfo updates = typeof(TreeView).GetField("update_stack", BindingFlags.NonPublic | BindingFlags.Instance);
+				tree.BeforeExpand += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = true; };
+				node.Expand();
+				Assert.False(node.IsExpanded);
+				Assert.Equal(0, (int)updates.GetValue(tree));
+				tree.BeforeCollapse += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = true; };
+				node.Collapse();
+				Assert.Equal(0, (int)updates.GetValue(tree));
+
+				Keys pressed = Keys.None;
+				tree.KeyDown += delegate(object sender, KeyEventArgs e) { pressed = e.KeyCode; };
+				Call(tree, "OnKeyDown", new KeyEventArgs(Keys.F2));
+				Assert.Equal(Keys.F2, pressed);
 			}
 		}
 

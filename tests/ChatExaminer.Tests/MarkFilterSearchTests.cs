@@ -65,6 +65,35 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void AClickOnTheExportCellOfTheMergedViewMarksThatMessage()
+		{
+			DataChatExaminer.ContactsRow bob = Contact("2002"), carol = Contact("3003");
+			program.Process.ChangeContactExport(bob.key, CheckState.Checked);
+			program.Process.ChangeContactExport(carol.key, CheckState.Checked);
+			program.Process.chatBase.SelectChatBase(bob.chat);
+			program.Process.ChangeContact(bob.key);
+			program.Process.ShowMergedMessages = true;
+			Application.DoEvents();
+			DataGrid grid = program.Form.userMessages.gridMessages;
+			DataChatExaminer.MessageRow clicked = (DataChatExaminer.MessageRow)((System.Data.DataRowView)((CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember]).List[2]).Row;
+			System.Drawing.Rectangle cell = grid.GetCellBounds(2, 0);
+			MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+			typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { click });
+			typeof(Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { click });
+			try
+			{
+				Assert.False(clicked.export);
+				Assert.Equal(3, data.Message.Select("export = true AND (contact = '2002' OR contact = '3003')").Length);
+			}
+			finally
+			{
+				program.Process.ShowMergedMessages = false;
+				program.Process.ChangeContactExport(bob.key, CheckState.Unchecked);
+				program.Process.ChangeContactExport(carol.key, CheckState.Unchecked);
+			}
+		}
+
+		[Fact]
 		public void FilterKeepsTheMessagesOfItsDirectionAndDate()
 		{
 			DataChatExaminer.ContactsRow bob = Contact("2002");

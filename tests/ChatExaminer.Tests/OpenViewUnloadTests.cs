@@ -74,6 +74,37 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void RtfTabShowsBackslashesAndBracesAndHoveringKeepsTheTextMenu()
+		{
+			string log = Path.Combine(Path.GetTempPath(), "rtf-characters.log");
+			File.WriteAllText(log, "#CHATLOG Miranda\nowner\t1\tMe\t\t\t\t0\t0\ncontact\t2\tYou\t\t\t\t0\t0\n"
+				+ "message\t2\t0\t1262340000\tC:\\\\temp {x}\n");
+			Assert.True(program.Open(log, "Miranda"));
+			program.Process.ChangeContact(((DataChatExaminer.ContactsRow)program.Process.chatExaminer.Contacts.Select("uin = '2'")[0]).key);
+			Application.DoEvents();
+			ChatExaminer.UI.Messages messages = program.Form.userMessages;
+			DataGrid grid = messages.gridMessages;
+			// the mouse rests on the message's rich text cell
+			System.Drawing.Rectangle cell = grid.GetCellBounds(0, 4);
+			typeof(Control).GetMethod("OnMouseMove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.None, 0, cell.X + 5, cell.Y + 5, 0) });
+			Assert.True(program.Field<MenuItem>(messages, "menuText").Checked);
+
+			messages.tabMessages.SelectedIndex = 1;
+			messages.RefreshControl();
+			Assert.Contains(@"C:\temp {x}", program.Field<RichTextBox>(messages, "rtfMessages").Text);
+
+			// with the rich text tab shown, a base opened after Clear is drawn once a contact is chosen
+			program.Process.ClearChatBases();
+			program.WaitFor(() => program.Process.chatExaminer.Contacts.Count == 0 && program.Form.Enabled);
+			Assert.True(program.Open(log, "Miranda"));
+			program.Process.ChangeContact(((DataChatExaminer.ContactsRow)program.Process.chatExaminer.Contacts.Select("uin = '2'")[0]).key);
+			messages.RefreshControl();
+			Assert.Contains(@"C:\temp {x}", program.Field<RichTextBox>(messages, "rtfMessages").Text);
+			messages.tabMessages.SelectedIndex = 0;
+		}
+
+		[Fact]
 		public void UnloadKeepsTheOtherBaseAndTheMenus()
 		{
 			Assert.True(program.Open(Miranda, "Miranda"));

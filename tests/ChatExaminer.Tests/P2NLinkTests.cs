@@ -1,6 +1,12 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using P2NCommonLib.ClientServer;
@@ -118,6 +124,76 @@ namespace ChatExaminer.Tests
 			}
 		}
 	
+		/// <summary>
+		/// The next sink of the server channel: by the request's "mode" header it ends the call
+		/// one way, fails, or returns the request's body.
+		/// </summary>
+		class ModeSink : IServerChannelSink
+		{
+			public ServerProcessing ProcessMessage(IServerChannelSinkStack sinkStack, IMessage requestMsg, ITransportHeaders requestHeaders,
+				Stream requestStream, out IMessage responseMsg, out ITransportHeaders responseHeaders, out Stream responseStream)
+			{
+				responseMsg = null;
+				responseHeaders = new TransportHeaders();
+				responseStream = requestStream;
+				if ((string)requestHeaders["mode"] == "oneway")
+					return ServerProcessing.OneWay;
+				if ((string)requestHeaders["mode"] == "fail")
+					throw new RemotingException("refused");
+				return ServerProcessing.Complete;
+			}
+
+			public void AsyncProcessResponse(IServerResponseChannelSinkStack sinkStack, object state, IMessage msg, ITransportHeaders headers, Stream stream)
+			{
+			}
+
+			public Stream GetResponseStream(IServerResponseChannelSinkStack sinkStack, object state, IMessage msg, ITransportHeaders headers)
+			{
+				return null;
+			}
+
+			public IServerChannelSink NextChannelSink { get { return null; } }
+
+			public IDictionary Properties { get { return null; } }
+		}
+
+		class UriMessage : IMessage
+		{
+			public IDictionary Properties { get { Hashtable properties = new Hashtable(); properties["__Uri"] = "/chat.rem"; return properties; } }
+		}
+
+		[Fact]
+		public void RemotingChannelSinksAnswerEveryRequest()
+		{
+			BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			Assembly library = typeof(P2NServer).Assembly;
+			object server = Activator.CreateInstance(library.GetType("P2NCommonLib.P2NRemoting.P2NServerChannelSink"), any, null,
+				new object[] { new ModeSink(), "127.0.0.1", (ushort)20104 }, null);
+			MethodInfo listen = server.GetType().GetMethod("ListenAndProcessMessage", any);
+			Thread listener = new Thread(delegate() { try { listen.Invoke(server, null); } catch (Exception) { } });
+			listener.IsBackground = true;
+			listener.Start();
+			object client = Activator.CreateInstance(library.GetType("P2NCommonLib.P2NRemoting.P2NClientChannelSink"), any, null,
+				new object[] { "127.0.0.1", (ushort)20104, 2000 }, null);
+			try
+			{
+				// a one-way call and a failing one are answered (empty), and the listener goes on
+				foreach (string mode in new[] { "oneway", "fail", "echo" })
+				{
+					TransportHeaders headers = new TransportHeaders();
+					headers["mode"] = mode;
+					object[] args = { new UriMessage(), headers, new MemoryStream(new byte[] { 1, 2, 3 }), null, null };
+					client.GetType().GetMethod("ProcessMessage").Invoke(client, args);
+					Assert.Equal(mode == "echo" ? 3 : 0, ((Stream)args[4]).Length);
+				}
+			}
+			finally
+			{
+				((IDisposable)client).Dispose();
+			}
+			((IDisposable)server).Dispose();
+		}
+
 		[Fact]
 		public void P2ClientSendsItsHandshakeToItsPort()
 		{

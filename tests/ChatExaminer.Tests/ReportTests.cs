@@ -101,7 +101,10 @@ namespace ChatExaminer.Tests
 		public void HtmlReportShowsTheBasesAndCopiesThePictures()
 		{
 			string target = Path.Combine(folder, "report.html");
-			program.Process.Exporting(target, "Html", "All");
+			// a viewer holds the received picture open for reading
+			DataChatExaminer.ImagesRow received = (DataChatExaminer.ImagesRow)program.Process.chatExaminer.Images.Select("incoming = true")[0];
+			using (new FileStream(received.fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+				program.Process.Exporting(target, "Html", "All");
 			string html = File.ReadAllText(target);
 			Assert.Contains("<h2>Chat base", html);
 			Assert.Contains("Hello Bob, how are you?", html);

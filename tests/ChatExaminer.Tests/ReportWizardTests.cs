@@ -62,6 +62,15 @@ namespace ChatExaminer.Tests
 			UiHelper.Click(wizard, "buttonFinish");
 			Assert.Equal(1, finishes);
 			Assert.Equal(new[] { "start", "scheme", "start", "scheme", "target", "finish" }, entered);
+
+			// a removed page's name can be given to another page
+			wizard.RemovePage(2);
+			wizard.AddPage(2, new InteriorPage());
+
+			// a watermark symbol is shown
+			finish.WatermarkSymbol = new System.Drawing.Bitmap(16, 16);
+			using (UiHelper.Show(finish))
+				Assert.True(UiHelper.Find(finish, "pictureBoxSymbol").Visible);
 		}
 	}
 }

@@ -103,14 +103,14 @@ namespace ChatExaminer.Business
 		public void Append(string str, Color color)
 		{
 			rtf.Append(colors[color]);
-			rtf.Append(str);
+			rtf.Append(str.Replace(@"\", @"\\").Replace("{", @"\{"));
 		}
 
 		public void Append(string str, Color fontColor, Color styleColor)
 		{
 			rtf.Append(colors[fontColor]);
 			rtf.Append(styleColors[styleColor]);
-			rtf.Append(str);
+			rtf.Append(str.Replace(@"\", @"\\").Replace("{", @"\{"));
 		}
 
 		public void AppendLine(string str, Color color)
@@ -123,8 +123,9 @@ namespace ChatExaminer.Business
 		}
 
 		/// <summary>
-		/// Must be called exactly once, after all appends. It escapes "}" and turns "\r" into \par
-		/// in the body only, skipping the header, then closes the group.
+		/// Must be called exactly once, after all appends. It escapes "}" (the appends escape "\"
+		/// and "{" of their text) and turns "\r" into \par in the body only, skipping the header,
+		/// then closes the group.
 		/// </summary>
 		public void Flush()
 		{

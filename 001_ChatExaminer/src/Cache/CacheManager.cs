@@ -37,12 +37,11 @@ namespace ChatExaminer.Cache
 			}
 			set
 			{
-				// Initialize already sets root to Root\Cache, and this then overwrites it with the
-				// bare value, so later paths leave out the Cache folder.
+				// Initialize sets root to Root\Cache, the folder that later paths are built under.
 				Initialize(value);
 				if (this.initialized)
 				{
-					this.root = value;
+					this.root = value + '\\' + this.CacheDirName;
 				}
 			}
 		}
@@ -253,7 +252,7 @@ namespace ChatExaminer.Cache
 				if (bExists)
 					return "";
 				
-				fsSrc=new FileStream(RealFullName, FileMode.Open);
+				fsSrc=new FileStream(RealFullName, FileMode.Open, FileAccess.Read);
 				if (fsSrc==null) 
 					return "";
 				inBinary = new BinaryReader(fsSrc);
@@ -285,7 +284,11 @@ namespace ChatExaminer.Cache
 			{
 				if (this.rootDi==null) return;
 				if (this.initialized && this.rootDi.Exists)
+				{
 					this.rootDi.Delete(true);
+					// the emptied cache stays usable for the files added next
+					this.rootDi.Create();
+				}
 				this.existentNames.Clear();				
 			}
 			catch (System.Exception e)

@@ -31,6 +31,7 @@ namespace ChatExaminer.Loader
 			// Buffer sized for one Invokees record; the native side may replace the pointer
 			// through the ref argument.
 			IntPtr par = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof (Invokees)));
+			IntPtr par_own = par;
 			out_par = null;
 			try
 			{
@@ -48,6 +49,7 @@ namespace ChatExaminer.Loader
 			catch {
 
 			}
+			Marshal.FreeCoTaskMem(par_own);
 			// Always returns 0, even when the native call throws; success shows only as a non-null
 			// out_par.
 			return 0;
@@ -70,6 +72,7 @@ namespace ChatExaminer.Loader
 			// expects.
 			IntPtr par_buff = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof (Invokees)) * in_size);
 			IntPtr par_ptr = Marshal.AllocCoTaskMem(1);
+			IntPtr par_ptr_own = par_ptr;
 			IntPtr par_buff_ptr = par_buff;
 
 			// copy the input parameters into a byte buffer
@@ -102,6 +105,10 @@ namespace ChatExaminer.Loader
 					temp = (IntPtr)((long)temp + Marshal.SizeOf(out_par[i]));
 				}
 			}
+			// Only the two blocks allocated here are freed; the records returned belong to the
+			// native side.
+			Marshal.FreeCoTaskMem(par_buff_ptr);
+			Marshal.FreeCoTaskMem(par_ptr_own);
 			return rval;
 		}
 	}

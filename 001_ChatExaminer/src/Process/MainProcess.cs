@@ -1542,8 +1542,9 @@ namespace ChatExaminer.Process
         }
 
         /// <summary>
-        /// CurrentChatBase reads the chat number from the current contact, so it needs a contact to
-        /// be selected. "chat&gt;0" leaves out contacts that belong to no chat.
+        /// CurrentChatBase reads the chat number from the current contact, so with no contact
+        /// selected it, like CurrentContact, searches nothing. "chat&gt;0" leaves out contacts that
+        /// belong to no chat.
         /// </summary>
         protected void DetermineSearchingRows()
         {
@@ -1556,14 +1557,16 @@ namespace ChatExaminer.Process
                     break;
                 case SearchProperties.SearchPropertiesEnum.CurrentChatBase:
                     {
-                        int chatNumber = ((DataChatExaminer.ContactsRow)this.dsChatExaminer.Contacts.Rows.Find(this.contactList.GetCurrentKey())).chat;
-                        searchingContacts.AddRange(this.dsChatExaminer.Contacts.Select("chat=" + chatNumber));
+                        DataChatExaminer.ContactsRow current = (DataChatExaminer.ContactsRow)this.dsChatExaminer.Contacts.Rows.Find(this.contactList.GetCurrentKey());
+                        if (current != null)
+                            searchingContacts.AddRange(this.dsChatExaminer.Contacts.Select("chat=" + current.chat));
                         break;
                     }
                 case SearchProperties.SearchPropertiesEnum.CurrentContact:
                     {
                         DataRow rw = this.dsChatExaminer.Contacts.Rows.Find(this.contactList.GetCurrentKey());
-                        searchingContacts.Add(rw);
+                        if (rw != null)
+                            searchingContacts.Add(rw);
                         break;
                     }
             }
@@ -1603,9 +1606,11 @@ namespace ChatExaminer.Process
                     foundedContacts.Add(con);
                     // With CheckAll, hit contacts and the contacts of hit messages are marked
                     // mixed (2), and each chat with a mixed contact becomes mixed too.
-                    chatBase.SetChatState(con.chat, CheckState.Indeterminate);
                     if (SearchMain.CheckAll)
+					{
+						chatBase.SetChatState(con.chat, CheckState.Indeterminate);
 						con.export = 2;						
+					}
                 }
             }
 

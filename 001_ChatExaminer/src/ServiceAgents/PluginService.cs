@@ -428,7 +428,7 @@ namespace ChatExaminer.ServiceAgents
                     char lastCharacter = newRow.text[newRow.text.Length - 1];
                     if (lastCharacter == 1 || lastCharacter == 2)
                     {
-                        newRow.text = newRow.text.Substring(0, newRow.text.Length - 2);
+                        newRow.text = newRow.text.Substring(0, newRow.text.Length - 1);
                     }
                 }
 
@@ -439,6 +439,7 @@ namespace ChatExaminer.ServiceAgents
                     RichTextBox rtb = new RichTextBox();
                     rtb.Rtf = newRow.richText;
                     newRow.text = rtb.Text;
+                    rtb.Dispose();
                 }
                 else
                 {

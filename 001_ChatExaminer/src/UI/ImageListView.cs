@@ -150,6 +150,9 @@ namespace ChatExaminer.UI
                 this.imageListThumbnails.ImageSize = new System.Drawing.Size(100, 100);
                 this.imageListThumbnails.ColorDepth = System.Windows.Forms.ColorDepth.Depth24Bit;
                 this.imageListThumbnails.TransparentColor = System.Drawing.Color.Transparent;
+                // Once its handle exists, the list copies each image as it is added, so every
+                // loaded thumbnail can be disposed at once.
+                IntPtr listHandle = this.imageListThumbnails.Handle;
 
                 //Insert images
                 if (dataChatExaminer1 != null)
@@ -164,6 +167,7 @@ namespace ChatExaminer.UI
                         // stay, and the error is logged below.
                         System.Drawing.Image img = System.Drawing.Image.FromFile(dataChatExaminer1.Images[i].thumbnailPath);
                         this.imageListThumbnails.Images.Add(img);
+                        img.Dispose();
                         // The image index i matches because image i is added just before item i.
                         listViewItem1 = new ListViewItem(dataChatExaminer1.Images[i].fileName, i);
                         // Subitem order is relied on elsewhere: 0 file name, 1 full path, 2 time,

@@ -239,6 +239,7 @@ namespace ChatExaminer.UI
                 bookmarkData1.Content = GetItemDescription(listviewJournal.SelectedItems[0]);
                 BookMark bookMark1 = new BookMark(process, bookmarkData1);
                 bookMark1.ShowDialog();
+                bookMark1.Dispose();
             }
         }
 

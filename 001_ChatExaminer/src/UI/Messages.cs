@@ -573,7 +573,7 @@ namespace ChatExaminer.UI
 						t = !(bool)gridMessages[hit.Row,hit.Column];
 
 					gridMessages.BeginEdit(csExport,hit.Row);
-					process.ChangeMessageExport(((DataChatExaminer.MessageRow)((DataRowView)this.BindingContext[dataChatExaminer1, "Chat.ChatContact.ContactMessage"].Current).Row).key,t);
+					process.ChangeMessageExport(((DataChatExaminer.MessageRow)((DataRowView)((CurrencyManager)this.BindingContext[gridMessages.DataSource, gridMessages.DataMember]).List[hit.Row]).Row).key,t);
 					gridMessages.EndEdit(csExport,hit.Row,false);
 				}			 
 
@@ -601,13 +601,6 @@ namespace ChatExaminer.UI
 						if(hit.Column == gridMessages.TableStyles["Message"].GridColumnStyles.IndexOf(this.csRichText))
 						{
 							text = process.TransformRichText(text);
-							menuText.Enabled = false;
-							menuText.Checked = false;
-						}
-						else
-						{
-							menuText.Enabled = true;
-							menuText.Checked = true;
 						}
 
 						// The tooltip is reset only when its text changes, so the tip does not
@@ -912,6 +905,13 @@ namespace ChatExaminer.UI
 
 				if(synchronyzed)
 				{			 
+					// Under Mono the contact list of a base opened after Clear has no position yet;
+					// the messages are drawn once it has one.
+					if(contextContact.Position < 0 || contextContact.Position >= contextContact.Count)
+					{
+						this.rtfMessageView = null;
+						return;
+					}
 					nextRow = (DataChatExaminer.ContactsRow)((DataRowView)contextContact.Current).Row;
 					name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
 				}

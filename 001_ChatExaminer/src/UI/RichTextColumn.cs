@@ -43,6 +43,9 @@ namespace ChatExaminer.UI {
      
        g.FillRectangle(backcolor,bounds);
        g.DrawString(RichText.Text,grid.Font,forecolor,bounds);
+       forecolor.Dispose();
+       backcolor.Dispose();
+       RichText.ResumeLayout(false);
     }
 
     protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum) {

@@ -429,12 +429,16 @@ namespace ChatExaminer.UI
 		private void SearchingThread()
 		{
 			int founded = Process.Find( cbxFind.Text );
-			// With zero hits First, Next and Mark All stay disabled.
-			btnFirst.Enabled = btnNext.Enabled = btnCheckAll.Enabled = founded > 0;
-			Process.InvokeSelectNextFounded();
-			this.Text = founded.ToString() + " Items Found";
-			btnFind.Enabled = true;
-			btnStop.Enabled = false;
+			// The dialog's controls are set on its own thread.
+			Invoke( new MethodInvoker( delegate
+			{
+				// With zero hits First, Next and Mark All stay disabled.
+				btnFirst.Enabled = btnNext.Enabled = btnCheckAll.Enabled = founded > 0;
+				Process.InvokeSelectNextFounded();
+				this.Text = founded.ToString() + " Items Found";
+				btnFind.Enabled = true;
+				btnStop.Enabled = false;
+			} ) );
 		}
 
 		private void btnFirst_Click(object sender, EventArgs e)
@@ -447,7 +451,8 @@ namespace ChatExaminer.UI
 		private void btnNext_Click(object sender, EventArgs e)
 		{
 			if( !Process.SelectNextFounded() )
-				MessageBox.Show( this, "The search has reached the end of the database. Would you like to start at the beginning?", "Zenvador's Chat Examiner" );
+				if( MessageBox.Show( this, "The search has reached the end of the database. Would you like to start at the beginning?", "Zenvador's Chat Examiner", MessageBoxButtons.YesNo ) == DialogResult.Yes )
+					Process.SelectNextFounded();
 		}
 
 		private void btnCheckAll_Click(object sender, EventArgs e)

@@ -203,7 +203,7 @@ namespace ChatExaminer.UI {
 			// Create the P2Commander bookmark client to interact with an external P2Commander instance
 			try {
 				Process proc = Process.GetCurrentProcess();
-				p2nClient = new P2NClient((UInt32)Convert.ToUInt16(proc.Id));
+				p2nClient = new P2NClient((UInt32)proc.Id);
 				p2nClient.Connect(ipaddress,port);
 				p2nClient.TimeOut = 1000;
 				// Send a test default message to P2Commander
@@ -968,6 +968,9 @@ namespace ChatExaminer.UI {
 		}
 
 		private void bookMarkTreeView_DoubleClick(object sender, System.EventArgs e) {
+			if (bookMarkTreeView.SelectedNode == null) {
+				return;
+			}
 			// A node with exactly one child stands for that child, so a double-click goes straight
 			// to the single bookmark.
 			if (bookMarkTreeView.SelectedNode.Nodes.Count==1) {
@@ -1385,7 +1388,7 @@ namespace ChatExaminer.UI {
 			// it goes into the buffer.
 			serializer.Serialize(memstream,bookmark);
 
-			byte [] b1 = memstream.GetBuffer();
+			byte [] b1 = memstream.ToArray();
 			string postxml = Encoding.UTF8.GetString(b1);
 			byte [] b2 = Encoding.Unicode.GetBytes(postxml);
 

@@ -29,9 +29,10 @@ namespace P2NCommonLib.ClientServer
         public P2BufferObject(CallBackType callbackType, byte[] buffer)
         {
             self = create_IP2BufferObject();
+            if (self != IntPtr.Zero)
+                setBufferType_IP2BufferObject(self,(UInt32)callbackType);
             if (buffer != null && self != IntPtr.Zero)
             {
-                setBufferType_IP2BufferObject(self,(UInt32)callbackType);
                 IntPtr rawdata = Marshal.AllocCoTaskMem(buffer.Length);
                 Marshal.Copy(buffer, 0, rawdata, buffer.Length);
                 write_IP2BufferObject(self, rawdata, (UInt32)buffer.Length);

@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Remoting.Channels;
+using System.Runtime.Serialization;
 
 namespace P2NCommonLib.P2NRemoting
 {
@@ -30,6 +34,26 @@ namespace P2NCommonLib.P2NRemoting
         public Stream stream
         {
             get { return new MemoryStream(body, false); }
+        }
+    }
+
+    /// <summary>
+    /// Reads back only the types that a ChannelP2NData carries (its transport headers and their
+    /// collections); any other type in the bytes from the link is refused.
+    /// </summary>
+    internal sealed class ChannelP2NDataBinder : SerializationBinder
+    {
+        private static readonly Type[] allowed = { typeof(ChannelP2NData), typeof(TransportHeaders), typeof(Hashtable),
+            typeof(ArrayList), typeof(DictionaryEntry), typeof(CaseInsensitiveComparer),
+            typeof(CaseInsensitiveHashCodeProvider), typeof(CompareInfo) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            string assembly = new AssemblyName(assemblyName).Name;
+            foreach (Type type in allowed)
+                if (type.FullName == typeName && type.Assembly.GetName().Name == assembly)
+                    return type;
+            throw new SerializationException("Type not allowed on the link: " + typeName);
         }
     }
 

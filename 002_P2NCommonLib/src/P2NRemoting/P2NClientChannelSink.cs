@@ -246,6 +246,8 @@ namespace P2NCommonLib.P2NRemoting
 
             IFormatter formatter = new BinaryFormatter();
 
+            formatter.Binder = new ChannelP2NDataBinder();
+
             MemoryStream dataStream = new MemoryStream();
 
 

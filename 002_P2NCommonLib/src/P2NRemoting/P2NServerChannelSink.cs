@@ -141,94 +141,119 @@ namespace P2NCommonLib.P2NRemoting
         {
             while (true)
             {
-
-                ChannelP2NData request = WaitForClientAndGetChannelP2NData();
-
-                ITransportHeaders requestHeaders = request.header;
-
-                requestHeaders["__RequestUri"] = request.URI;
-
-                Stream requestStream = request.stream;
-
-
-
-                // now we can invoke the next sink - right after our channel
-
-                ServerChannelSinkStack sinkStack = new ServerChannelSinkStack();
-
-                sinkStack.Push(this, null);
-
-
-
-                IMessage dummy;
-
-
-
-                ITransportHeaders responseHeaders;
-
-                Stream responseStream;
-
-
-
-                ServerProcessing srvProcessing = m_NextSink.ProcessMessage(
-
-                            sinkStack, // current recieve stack
-
-                            null, //we have no IMessage here
-
-                            requestHeaders,
-
-                            requestStream,
-
-                            out dummy,
-
-                            out responseHeaders,
-
-                            out responseStream);
-
-
-
-                // building up return information
-
-                ChannelP2NData responseData;
-
-
-
-                switch (srvProcessing)
+                try
                 {
 
-                    case ServerProcessing.Complete:
-                        sinkStack.Pop(this);
+                    ChannelP2NData request = WaitForClientAndGetChannelP2NData();
 
-                        responseData = new ChannelP2NData(null, responseHeaders, responseStream);
+                    ITransportHeaders requestHeaders = request.header;
 
-                        RespondToClient(responseData);
+                    requestHeaders["__RequestUri"] = request.URI;
 
-                        break;
+                    Stream requestStream = request.stream;
 
-                    case ServerProcessing.Async:
 
-                        sinkStack.StoreAndDispatch(m_NextSink, null);
 
-                        break;
+                    // now we can invoke the next sink - right after our channel
 
-                    case ServerProcessing.OneWay:
+                    ServerChannelSinkStack sinkStack = new ServerChannelSinkStack();
 
-                        // Here we have a bit of a problem. Since we must terminate the call, and we cannot signal it to the other side.
+                    sinkStack.Push(this, null);
 
-                        // This is ( in this implementation ) a bad thing. ( We hand a responsibility to the client. )
 
-                        // Actually this is not the case because we will never gain an ability to process such a message - we honor everything
 
-                        // Because of this we can dump ( simply do not send ) these calls
+                    IMessage dummy;
 
-                        break;
 
-                    default:
 
-                        // this cannot actually happen
+                    ITransportHeaders responseHeaders;
 
-                        continue;
+                    Stream responseStream;
+
+
+
+                    ServerProcessing srvProcessing = m_NextSink.ProcessMessage(
+
+                                sinkStack, // current recieve stack
+
+                                null, //we have no IMessage here
+
+                                requestHeaders,
+
+                                requestStream,
+
+                                out dummy,
+
+                                out responseHeaders,
+
+                                out responseStream);
+
+
+
+                    // building up return information
+
+                    ChannelP2NData responseData;
+
+
+
+                    switch (srvProcessing)
+                    {
+
+                        case ServerProcessing.Complete:
+                            sinkStack.Pop(this);
+
+                            responseData = new ChannelP2NData(null, responseHeaders, responseStream);
+
+                            RespondToClient(responseData);
+
+                            break;
+
+                        case ServerProcessing.Async:
+
+                            sinkStack.StoreAndDispatch(m_NextSink, null);
+
+                            // no later reply comes back on this link: an empty one releases the waiting callback
+
+                            RespondToClient(new ChannelP2NData(null, null, null));
+
+                            break;
+
+                        case ServerProcessing.OneWay:
+
+                            // Here we have a bit of a problem. Since we must terminate the call, and we cannot signal it to the other side.
+
+                            // This is ( in this implementation ) a bad thing. ( We hand a responsibility to the client. )
+
+                            // Actually this is not the case because we will never gain an ability to process such a message - we honor everything
+
+                            // Because of this these calls get an empty reply, so that the waiting callback returns
+
+                            RespondToClient(new ChannelP2NData(null, null, null));
+
+                            break;
+
+                        default:
+
+                            // this cannot actually happen
+
+                            continue;
+
+                    }
+                }
+                catch (ThreadAbortException)
+                {
+
+                    throw;
+
+                }
+                catch (Exception)
+                {
+
+                    // a request that cannot be read or processed still gets an (empty) reply, so that
+
+                    // its callback returns and the next request is served
+
+                    RespondToClient(new ChannelP2NData(null, null, null));
 
                 }
             }
@@ -244,11 +269,17 @@ namespace P2NCommonLib.P2NRemoting
 
             receiveEvent.WaitOne();
 
+            // taken: the same request is not read again while its callback waits for the reply
+
+            receiveEvent.Reset();
+
             // Deserialize this ChannelP2NData and return
 
             MemoryStream dataStream = new MemoryStream(receivebuffer);
 
             IFormatter formatter = new BinaryFormatter();
+
+            formatter.Binder = new ChannelP2NDataBinder();
 
             ChannelP2NData data = (ChannelP2NData)formatter.Deserialize(dataStream);
 

@@ -71,6 +71,7 @@ namespace P2NCommonLib.P2NRemoting
                 using (MemoryStream memoryStream = new MemoryStream(this.receivebuffer))
                 {
                     IFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new ChannelP2NDataBinder();
                     ChannelP2NData data = (ChannelP2NData)formatter.Deserialize(memoryStream);
                     memoryStream.Close();
                     /*send back to Remoting chanel*/

@@ -377,7 +377,8 @@ namespace RennoVia.Controls.HexView
 					// Only the changed range is redrawn onto the off-screen bitmap, which is then
 					// copied straight to the window.
 					DrawHexRegion(newFirstCh,LastSelectedChar,shadowGraph);
-					System.Drawing.Graphics.FromHwnd(this.Handle).DrawImage(drawBitmap,0,0);
+					using(System.Drawing.Graphics gh = System.Drawing.Graphics.FromHwnd(this.Handle))
+						gh.DrawImage(drawBitmap,0,0);
 
 				}
 				if(nowSelectType == NowSelection.Binary && isBinary(x,y))
@@ -385,7 +386,8 @@ namespace RennoVia.Controls.HexView
 					int newFirstCh = LastSelectedChar;
 					LastSelectedChar = num;
 					DrawHexRegion(newFirstCh,LastSelectedChar,shadowGraph);
-					System.Drawing.Graphics.FromHwnd(this.Handle).DrawImage(drawBitmap,0,0);
+					using(System.Drawing.Graphics gh = System.Drawing.Graphics.FromHwnd(this.Handle))
+						gh.DrawImage(drawBitmap,0,0);
 				}
 				if(nowSelectType == NowSelection.Position)
 				{
@@ -410,7 +412,7 @@ namespace RennoVia.Controls.HexView
 				// Pointer above the visible area scrolls up one row while dragging.
 				if(e.Y<visibleRectangle().Location.Y && vScrollBar.Value>vScrollBar.Minimum)
 				{
-					lastVisibleChar = firstVisibleRow*binaryCharsCount;
+					LastSelectedChar = firstVisibleRow*binaryCharsCount;
 					int val = vScrollBar.Value;
 					val--;
 					controlVerticalValue(ref val);
@@ -424,11 +426,11 @@ namespace RennoVia.Controls.HexView
 					int tmpLast = LastSelectedChar;
 					LastSelectedChar = (firstVisibleRow+visibleLinesCount+1)
 						*binaryCharsCount-1;
-					if(LastSelectedChar >= bData.Length)
-						LastSelectedChar = bData.Length-1;
+					if(LastSelectedChar >= binary.Length)
+						LastSelectedChar = binary.Length-1;
 					DrawHexRegion(tmpLast,LastSelectedChar,shadowGraph);
-					System.Drawing.Graphics.FromHwnd(this.Handle).
-						DrawImage(drawBitmap,0,0);
+					using(System.Drawing.Graphics gh = System.Drawing.Graphics.FromHwnd(this.Handle))
+						gh.DrawImage(drawBitmap,0,0);
 					int val=vScrollBar.Value;
 					val++;
 					controlVerticalValue(ref val);

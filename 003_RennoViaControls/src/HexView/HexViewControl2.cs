@@ -602,7 +602,7 @@ namespace RennoVia.Controls.HexView
 				//если вышли за пределы сверху
 				if (e.Y < this.visibleRectangle().Location.Y && this.vScrollBar.Value > this.vScrollBar.Minimum)
 				{
-					lastVisibleChar = firstVisibleRow * binaryCharsCount;
+					LastSelectedChar = firstVisibleRow * binaryCharsCount;
 					int value = vScrollBar.Value;
 					value--;
 					controlVerticalValue(ref value);
@@ -619,6 +619,7 @@ namespace RennoVia.Controls.HexView
 					this.DrawHexRegion(old, LastSelectedChar, shadowGraph);
 					Graphics gr = Graphics.FromHwnd(this.Handle);
 					gr.DrawImage(this.drawBitmap, 0, 0);
+					gr.Dispose();
 
 					int value = vScrollBar.Value;
 					value++;
@@ -714,7 +715,7 @@ namespace RennoVia.Controls.HexView
 				if (nowSelectType == NowSelection.Position)
 				{
 					lastSelectedLine = y;
-					LastSelectedChar = (lastSelectedLine + 1) * binaryCharsCount;
+					LastSelectedChar = (lastSelectedLine + 1) * binaryCharsCount - 1;
 				}
 			}
 			isNowSelect = true;
@@ -764,6 +765,8 @@ namespace RennoVia.Controls.HexView
 				Brush sbrush = new SolidBrush(backgroundColor);
 				countingParametrs();
 				buildScrolls();
+				if (shadowGraph != null) shadowGraph.Dispose();
+				if (drawBitmap != null) drawBitmap.Dispose();
 				// The back buffer is at least as wide as a full row so horizontal scrolling can
 				// copy any part of it.
 				drawBitmap = new Bitmap(Math.Max(charSize.Width * charsInLine2, visibleSize.Width), visibleSize.Height + topMargin + bottomMargin);
@@ -777,6 +780,7 @@ namespace RennoVia.Controls.HexView
 				// which does horizontal scrolling.
 				Rectangle srcRect = new Rectangle(charSize.Width * hScrollBar.Value, 0, visibleSize.Width + leftMargin + rightMargin, visibleSize.Height + topMargin + bottomMargin);
 				gc.DrawImage(drawBitmap, destRect, srcRect, GraphicsUnit.Pixel);
+				sbrush.Dispose();
 			}
 			else
 				e.Graphics.FillRectangle(new SolidBrush(Color.FromKnownColor(KnownColor.Window)), this.ClientRectangle);

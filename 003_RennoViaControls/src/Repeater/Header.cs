@@ -21,6 +21,9 @@ namespace RennoVia.Controls.Repeater
             set
             {
                 columns = value;
+                columns.Cleared += new RennoVia.Controls.Common.CollectionClear(OnColumnCleared);
+                columns.Inserted += new RennoVia.Controls.Common.CollectionChange(OnColumnInserted);
+                columns.Removed += new RennoVia.Controls.Common.CollectionChange(OnColumnRemoved);
             }
         }
 
@@ -164,14 +167,17 @@ namespace RennoVia.Controls.Repeater
                     col.RigthPosition - 2 - (col.LeftPosition + 4),
                     Height - 1);
                 e.Graphics.DrawString(col.Name, Font,
-                    new SolidBrush(SystemColors.ControlText),
+                    SystemBrushes.ControlText,
                     rect, sf);
                 // Dark then bright line give a raised separator at the column's right edge.
                 e.Graphics.DrawLine(penDark,
                     col.RigthPosition - 1, 2, col.RigthPosition - 1, Height - 3);
                 e.Graphics.DrawLine(penBright,
                     col.RigthPosition, 2, col.RigthPosition, Height - 3);
+                pen.Dispose();
             }
+            penDark.Dispose();
+            penBright.Dispose();
         }
 
         /// <summary>

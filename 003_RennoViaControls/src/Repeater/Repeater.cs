@@ -84,6 +84,9 @@ namespace RennoVia.Controls.Repeater
                 int res = Items.IndexOf(r);
                 if (res == -1)
                 {
+                    // the row that was selected lets go of its selection too
+                    if (selectedRow != null)
+                        selectedRow.IsSelected = false;
                     selectedRow = null;
                 }
                 else
@@ -302,6 +305,8 @@ namespace RennoVia.Controls.Repeater
 
         protected void OnItemRemoved(int index, object value)
         {
+            if (value == selectedRow)
+                selectedRow = null;
             Canvas.Controls.Remove(value as Control);
             RecalculateItemsLocation();
         }
@@ -312,6 +317,7 @@ namespace RennoVia.Controls.Repeater
         /// </summary>
         protected void OnItemClearing()
         {
+            selectedRow = null;
             foreach (RepeaterRow row in Items)
             {
                 row.Dispose();

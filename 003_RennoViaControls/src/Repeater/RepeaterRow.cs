@@ -177,6 +177,7 @@ namespace RennoVia.Controls.Repeater
 
         protected void OnItemsCleared()
         {
+            Controls.Clear();
             SetLocation();
         }
 
@@ -198,8 +199,9 @@ namespace RennoVia.Controls.Repeater
             set
             {
                 parentRepeater = value;
-                parentRepeater.Header.ColumnsResize +=
-                    new System.EventHandler(HeaderColumnsResize);
+                if (parentRepeater != null)
+                    parentRepeater.Header.ColumnsResize +=
+                        new System.EventHandler(HeaderColumnsResize);
             }
         }
 

@@ -312,7 +312,7 @@ namespace RennoVia.Controls.StreamControls
             int scry = line * charSize.Height + this.visibleRectangle().Location.Y;
 
             size = gg.MeasureString(s2.Substring(0, 3 * seli), this.Font);
-            string str = s2.Substring(seli, 3 * (seli2 - seli) - 1);
+            string str = s2.Substring(3 * seli, 3 * (seli2 - seli) - 1);
             // MeasureString leaves out trailing spaces by default, so spaces are replaced for
             // measuring only. The width is at least two cells so that a single byte is fully
             // covered.
@@ -569,7 +569,7 @@ namespace RennoVia.Controls.StreamControls
                 }
                 if (nowSelectType == NowSelection.Position)
                 {
-                    lastSelectedLine = y;
+                    lastSelectedLine = firstVisibleLine + y;
                     // Line selection always spans whole lines. When dragging upward the byte ends
                     // are swapped, so each end still lands on a line boundary.
                     if (lastSelectedLine >= firstSelectedLine)
@@ -591,7 +591,7 @@ namespace RennoVia.Controls.StreamControls
                 {
                     if (vScrollBar.Value > vScrollBar.Minimum)
                     {
-                        lastVisibleByte = firstVisibleLine * binaryCharsCount;
+                        lastSelectedByte = firstVisibleLine * binaryCharsCount;
                         int xxx = vScrollBar.Value;
                         xxx--;
                         controlVerticalValue(ref xxx);
@@ -642,7 +642,7 @@ namespace RennoVia.Controls.StreamControls
                 }
                 if (nowSelectType == NowSelection.Position)
                 {
-                    lastSelectedLine = y;
+                    lastSelectedLine = firstVisibleLine + y;
                     if (lastSelectedLine >= firstSelectedLine)
                     {
                         firstSelectedByte = firstSelectedLine * binaryCharsCount;
@@ -696,10 +696,10 @@ namespace RennoVia.Controls.StreamControls
                     }
                     if (isPosition(x, y))
                     {
-                        firstSelectedLine = y;
+                        firstSelectedLine = firstVisibleLine + y;
                         firstSelectedByte = firstSelectedLine * binaryCharsCount;
-                        lastSelectedLine = y;
-                        lastSelectedByte = (y + 1) * binaryCharsCount - 1;
+                        lastSelectedLine = firstVisibleLine + y;
+                        lastSelectedByte = (lastSelectedLine + 1) * binaryCharsCount - 1;
                         nowSelectType = NowSelection.Position;
                     }
                 }
@@ -714,8 +714,8 @@ namespace RennoVia.Controls.StreamControls
                 }
                 if (nowSelectType == NowSelection.Position)
                 {
-                    lastSelectedLine = y;
-                    lastSelectedByte = (lastSelectedLine + 1) * binaryCharsCount;
+                    lastSelectedLine = firstVisibleLine + y;
+                    lastSelectedByte = (lastSelectedLine + 1) * binaryCharsCount - 1;
                 }
 
             }

@@ -150,6 +150,9 @@ namespace RennoVia.Controls.TalnelorTreeView {
 				Point nextNodePt = new Point(prevNodePt.X, nextNodeY);
 				// Рисование вертикальной скобки закрытия/открытия узлов 
 				g.DrawLine(p, prevNodePt, nextNodePt);
+				p.Dispose();
+				hb.Dispose();
+				attrib.Dispose();
 			}
 
 			// Если узел видим ... 

@@ -56,6 +56,9 @@ namespace RennoVia.Controls.TalnelorTreeView {
 			// one repaint.
 			BeginUpdate();
 			base.OnBeforeExpand(e);
+			// A cancelled expansion gets no OnAfterExpand, so redraw is resumed here.
+			if (e.Cancel)
+				EndUpdate();
 
 		}
 
@@ -70,6 +73,8 @@ namespace RennoVia.Controls.TalnelorTreeView {
 		protected override void OnBeforeCollapse(TreeViewCancelEventArgs e) {
 			BeginUpdate();
 			base.OnBeforeCollapse(e);
+			if (e.Cancel)
+				EndUpdate();
 		}
 
 		protected override void OnAfterCollapse(TreeViewEventArgs e) {
@@ -123,6 +128,7 @@ namespace RennoVia.Controls.TalnelorTreeView {
 					EndUpdate();
 					break;
 			}
+			base.OnKeyDown(e);
 		}
 
 		protected override void WndProc(ref Message m) {

@@ -170,6 +170,8 @@ namespace RennoVia.Controls.TextRange
 			Brush backgroundBrush = new SolidBrush(backgroundColor);
 			countingParametrs();
 			buildScrolls();
+			if (shadowGraph != null) shadowGraph.Dispose();
+			if (drawBitmap != null) drawBitmap.Dispose();
 			drawBitmap = new Bitmap(visibleSize.Width + (leftMargin + rightMargin), visibleSize.Height + (topMargin + bottomMargin));
 			shadowGraph = Graphics.FromImage(drawBitmap);
 			Rectangle rect = new Rectangle(0, 0, drawBitmap.Width, drawBitmap.Height);
@@ -182,6 +184,7 @@ namespace RennoVia.Controls.TextRange
 				drawText();
 			}
 			g.DrawImage(drawBitmap, 0, 0);
+			backgroundBrush.Dispose();
 			base.OnPaint (e);
 		}
 		
@@ -252,20 +255,24 @@ namespace RennoVia.Controls.TextRange
 		// process Key..
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
 		{
+			Keys pressed = keyData;
 			if (keyData == Keys.Left) { MoveLeft(); }
 			if (keyData == Keys.Right) { MoveRight(); }
 			if (keyData == Keys.Up) { MoveUp(); }
 			if (keyData == Keys.Down) { MoveDown(); }				
 			// Subtracting the Shift flag turns Shift+Left into plain Left, so the second group
 			// fires only for Shift+arrow. A plain arrow minus Shift no longer equals any arrow
-			// key, so it cannot trigger both groups. Returning true consumes every command key,
-			// whether or not it was handled here.
+			// key, so it cannot trigger both groups. Only the arrows handled here are consumed;
+			// every other command key goes on to the base class and the form.
 			keyData -= Keys.Shift;
 			if (keyData == Keys.Left) { MoveShiftLeft(); }
 			if (keyData == Keys.Right) { MoveShiftRight(); }
 			if (keyData == Keys.Up) { MoveShiftUp(); }
 			if (keyData == Keys.Down) { MoveShiftDown(); }
-			return true;
+			Keys arrow = pressed & ~Keys.Shift;
+			if (arrow == Keys.Left || arrow == Keys.Right || arrow == Keys.Up || arrow == Keys.Down)
+				return true;
+			return base.ProcessCmdKey(ref msg, pressed);
 		}
 
 		// change scroll position
@@ -356,6 +363,7 @@ namespace RennoVia.Controls.TextRange
 						drawText(lastSelectedChar, old_, shadowGraph);
 						Graphics g = Graphics.FromHwnd (Handle);
 						g.DrawImage(drawBitmap, 0, 0);
+						g.Dispose();
 					}
 
 					// Dragging above or below the text area scrolls one line per mouse move, so a
@@ -621,6 +629,11 @@ namespace RennoVia.Controls.TextRange
 			{
 				this.charsInLine = this.minCharsInLine;
 			}
+			// A window narrower than one char still holds one char a line.
+			if (this.charsInLine < 1)
+			{
+				this.charsInLine = 1;
+			}
 		}
 
 		// counting row size..
@@ -741,6 +754,7 @@ namespace RennoVia.Controls.TextRange
 			SizeF sizeF = new SizeF();
 			sizeF = gh.MeasureString(Text, this.Font, this.visibleSize.Width);
 	        gh.MeasureString(this.Text, this.Font, sizeF, this.textFormat, out count, out  linesCount);
+			gh.Dispose();
 		}
         
 		// font handler
@@ -761,6 +775,7 @@ namespace RennoVia.Controls.TextRange
 			Graphics gh = Graphics.FromHwnd(Handle);
 			string s = "iopas";
 			SizeF ch = gh.MeasureString(s, Font, visibleSize, textFormat);
+			gh.Dispose();
 			charSize.Height = (int)ch.Height;
 			// The width is averaged over a five-char sample and truncated to whole pixels. A
 			// sample 41 pixels wide gives a char width of 8.
@@ -793,6 +808,11 @@ namespace RennoVia.Controls.TextRange
 			{
 				n = lastVisibleChar;
 			}
+			// A point above the first line lands on the first char.
+			if (n < 0)
+			{
+				n = 0;
+			}
 			return n;
 		}
 
@@ -801,6 +821,11 @@ namespace RennoVia.Controls.TextRange
 		{
 			int min = Math.Min(FirstSelectedChar, LastSelectedChar);
 			int max = Math.Max(FirstSelectedChar, LastSelectedChar);
+			// Nothing is copied without a selection (-1) or past the end of the data.
+			if (min < 0 || max >= BinaryData.Length)
+			{
+				return;
+			}
 			// Both ends are inclusive, so selecting 10..14 copies 5 bytes.
 			byte[] bar = new byte[max - min + 1];
 			Array.Copy(BinaryData, min, bar, 0, bar.Length);
@@ -935,7 +960,7 @@ namespace RennoVia.Controls.TextRange
 			// view jumps to the rightmost columns.
 			if (FirstSelectedChar % charsInLine == charsInLine - 1)
 			{
-				hScrollBar.Value = hScrollBar.Maximum - visibleCharsInLine;
+				hScrollBar.Value = Math.Max(hScrollBar.Minimum, hScrollBar.Maximum - visibleCharsInLine);
 			}
 			if (FirstSelectedChar / charsInLine < firstVisibleRow)
 			{

@@ -190,6 +190,8 @@ namespace RennoVia.Controls.TextRange
             buildScrolls();
             // The paint bitmap is created again on every paint at the current size; the mouse-move
             // handler reuses the last one for partial redraws.
+            if (shadowGraph != null) shadowGraph.Dispose();
+            if (drawBitmap != null) drawBitmap.Dispose();
             drawBitmap = new Bitmap(visibleSize.Width + leftMargin + rightMargin,
                                     visibleSize.Height + topMargin + bottomMargin);
             shadowGraph = Graphics.FromImage(drawBitmap);
@@ -204,6 +206,7 @@ namespace RennoVia.Controls.TextRange
             }
 
             graph.DrawImage(drawBitmap, 0, 0);
+            brush.Dispose();
             base.OnPaint(e);
         }
 
@@ -235,7 +238,7 @@ namespace RennoVia.Controls.TextRange
                     k = VerticalPosition;
                     k += VisibleLinesCount;
                     // Page Down stops at Maximum - 1, and the VerticalPosition setter also ignores
-                    // 0 and Maximum.
+                    // Maximum.
                     VerticalPosition = Math.Min(k, (vScrollBar.Maximum - 1));
                     break;
                 case Keys.PageUp:
@@ -278,14 +281,17 @@ namespace RennoVia.Controls.TextRange
             if (keyData == Keys.Up) { MoveUp(); }
             if (keyData == Keys.Down) { MoveDown(); }
 
+            Keys arrow = keyData & ~Keys.Shift;
             // Нажат ли шифт?
             if (keyData - (int)Keys.Shift == Keys.Left) { MoveShiftLeft(); }
             if (keyData - (int)Keys.Shift == Keys.Right) { MoveShiftRight(); }
             if (keyData - (int)Keys.Shift == Keys.Up) { MoveShiftUp(); }
             if (keyData - (int)Keys.Shift == Keys.Down) { MoveShiftDown(); }
-            // Returning true reports every command key as handled, including keys none of the
-            // lines above react to, so they are not passed on to the base class or to the form.
-            return (true);
+            // Only the arrows handled above are reported as handled; every other command key is
+            // passed on to the base class and to the form.
+            if (arrow == Keys.Left || arrow == Keys.Right || arrow == Keys.Up || arrow == Keys.Down)
+                return (true);
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         /// <summary>
@@ -345,6 +351,7 @@ namespace RennoVia.Controls.TextRange
                         drawText(lastSelectedChar, prevLastSelectedChar, shadowGraph);
                         Graphics graph = Graphics.FromHwnd(this.Handle);
                         graph.DrawImage(drawBitmap, 0, 0);
+                        graph.Dispose();
                     }
                     // Dragging above or below the text area scrolls one line for each mouse move,
                     // so a selection can extend past the visible rows.
@@ -845,6 +852,11 @@ namespace RennoVia.Controls.TextRange
             {
                 charsInLine = minCharsInLine;
             }
+            // A window narrower than one character still holds one character a line.
+            if (charsInLine < 1)
+            {
+                charsInLine = 1;
+            }
         }
 
         /// <summary>
@@ -969,6 +981,7 @@ namespace RennoVia.Controls.TextRange
             Graphics graph = Graphics.FromHwnd(Handle);
             SizeF textSize = graph.MeasureString(this.Text, Font, visibleSize.Width);
             graph.MeasureString(Text, Font, textSize, textFormat, out charFitted, out linesCount);
+            graph.Dispose();
         }
 
         protected override void OnFontChanged(EventArgs e)
@@ -990,6 +1003,7 @@ namespace RennoVia.Controls.TextRange
             Graphics graph = Graphics.FromHwnd(Handle);
             string testStr = "iopas"; // среднешириный символ
             SizeF textSize = graph.MeasureString(testStr, Font, visibleSize, textFormat);
+            graph.Dispose();
             charSize.Height = (int)textSize.Height;
             // The character width is the average over five sample characters, truncated to whole
             // pixels; the font is forced to monospace, so every character uses this one width.
@@ -1035,6 +1049,8 @@ namespace RennoVia.Controls.TextRange
             // A point past the visible data is clamped to the last visible character, so a drag
             // below the text selects up to the end.
             if (k > lastVisibleChar) { k = lastVisibleChar; }
+            // A point above the first line or left of the text lands on the first character.
+            if (k < 0) { k = 0; }
             return (k);
         }
 
@@ -1176,7 +1192,7 @@ namespace RennoVia.Controls.TextRange
             }
             if (FirstSelectedChar % charsInLine == charsInLine - 1)
             {
-                hScrollBar.Value = hScrollBar.Maximum - visibleCharsInLine;
+                hScrollBar.Value = Math.Max(hScrollBar.Minimum, hScrollBar.Maximum - visibleCharsInLine);
             }
             if (FirstSelectedChar / charsInLine < firstVisibleRow)
             {
@@ -1547,8 +1563,8 @@ namespace RennoVia.Controls.TextRange
             }
             set
             {
-                // Both bounds are exclusive, so setting 0 or Maximum is ignored without an error.
-                if ((vScrollBar.Maximum > value) && (vScrollBar.Minimum < value))
+                // Maximum is exclusive, so setting it is ignored without an error.
+                if ((vScrollBar.Maximum > value) && (vScrollBar.Minimum <= value))
                 {
                     vScrollBar.Value = value;
                 }
@@ -1566,8 +1582,8 @@ namespace RennoVia.Controls.TextRange
             }
             set
             {
-                // Unlike VerticalPosition, a value out of range, including 0, throws an exception.
-                if ((hScrollBar.Maximum > value) && (hScrollBar.Minimum < value))
+                // Unlike VerticalPosition, a value out of range throws an exception.
+                if ((hScrollBar.Maximum > value) && (hScrollBar.Minimum <= value))
                 {
                     hScrollBar.Value = value;
                 }

@@ -140,17 +140,18 @@ namespace RennoVia.Controls.WindowContainer
 
         /// <summary>
         /// Only the two internal panels reach the base handler. Any other control is reparented
-        /// into mainPanel1, which takes it out of this panel's Controls.
+        /// into mainPanel1, which takes it out of this panel's Controls and hooks it through
+        /// mainPanel1's ControlAdded.
         /// </summary>
         protected override void OnControlAdded(ControlEventArgs e)
         {
-            SetChildControlEvents(e.Control);
-            
-
             if ((e.Control!=headerPanel1) && (e.Control!=mainPanel1))
                 mainPanel1.Controls.Add(e.Control);
             else
+            {
+                SetChildControlEvents(e.Control);
                 base.OnControlAdded(e);
+            }
         }
 
         protected void SetChildControlEvents(Control control)

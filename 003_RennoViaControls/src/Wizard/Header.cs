@@ -65,8 +65,7 @@ namespace RennoVia.Controls.Wizard
 			// The names do not match their roles; the line runs from (0, Height-2) to (Width,
 			// Height-2). For the 490x67 size that is a horizontal line at y = 65.
 			int sy = 0, ex = base.Size.Width, ey = base.Size.Height-2, sx = base.Size.Height-2;
-			// A new Pen is created on every paint.
-			e.Graphics.DrawLine(new Pen(SystemColors.ControlDark), sy, ey, ex, sx);		
+			e.Graphics.DrawLine(SystemPens.ControlDark, sy, ey, ex, sx);		
 		}
 
 		#endregion

@@ -80,7 +80,11 @@ namespace RennoVia.Controls.Wizard
 		public Image Symbol
 		{
 			get { return pictureBoxSymbol.Image; }
-			set { pictureBoxSymbol.Image = value; }
+			set
+			{
+				pictureBoxSymbol.Image = value;
+				pictureBoxSymbol.Visible = value != null;
+			}
 		}
 		#endregion
 

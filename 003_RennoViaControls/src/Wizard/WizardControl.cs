@@ -214,18 +214,17 @@ namespace RennoVia.Controls.Wizard
 		/// <param name="WizardPage">IWizardPage interface</param>
 		public void AddPage(int symbolicName, IWizardPage WizardPage)
 		{	
-			// The page is added to the panel and the ordered list before the duplicate check, so a
-			// duplicate name still leaves the page in both and then throws.
+			// A duplicate name throws before the page is added anywhere.
+			if ( PageNameExist(symbolicName) )
+				throw new TwoPagesIsIdentical("Two WizardPages is indicate");
+
 			panelPage.Controls.Add(WizardPage as Control);
 			pages.Add(WizardPage);		
 			WizardPage.SymbolicName = symbolicName;
 			WizardPage.VisibleWizardPage = false;
 			WizardPage.Wizard = this;
 			
-			if ( !PageNameExist(symbolicName) )
-				hashtablePages[symbolicName] = WizardPage;
-			else
-				throw new TwoPagesIsIdentical("Two WizardPages is indicate");
+			hashtablePages[symbolicName] = WizardPage;
 		}
 
 		/// <summary>
@@ -235,9 +234,12 @@ namespace RennoVia.Controls.Wizard
 		/// <returns></returns>
 		public bool RemovePage(int symbolicName)
 		{
-			// Only the ordered list is updated; the panel control and the hashtable entry stay, so
-			// the name still resolves in lookups and cannot be added again.
-			pages.Remove(hashtablePages[symbolicName] as IWizardPage);
+			// The page leaves the ordered list, the panel and the name lookup, so the name can be
+			// added again.
+			IWizardPage page = hashtablePages[symbolicName] as IWizardPage;
+			pages.Remove(page);
+			panelPage.Controls.Remove(page as Control);
+			hashtablePages.Remove(symbolicName);
 			return true;
 		}
 

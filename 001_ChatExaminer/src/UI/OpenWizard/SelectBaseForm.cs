@@ -89,10 +89,11 @@ namespace ChatExaminer.UI.OpenWizard
 					// The file name is the messenger type name plus ".xml", the same name
 					// SerializeBase writes.
 					pth = pth + "\\" + calls.GetNameBase(i) + ".xml";
+					FileStream fs = null;
 					try
 					{
 						// Загружаем ранее сохраненные пути к базам
-						FileStream fs = new FileStream(pth, FileMode.Open);
+						fs = new FileStream(pth, FileMode.Open);
 						ChatExaminer.Business.SavePaths deserializePaths =
 							(ChatExaminer.Business.SavePaths) serializer.Deserialize(fs);
 						// Добавляем базы в таблицу отоброжения результата 
@@ -115,6 +116,8 @@ namespace ChatExaminer.UI.OpenWizard
 					}
 					catch(Exception e)
 					{
+						if (fs != null)
+							fs.Close();
 						Log.Write(e, false);
 					}
 					// Trim back to the folder on every pass, including after a failed read, so the

@@ -117,10 +117,16 @@ namespace ChatExaminer.UI.ReportsComponent
 
 		#region Manager events processors
 		/// <summary>
-		/// Raised from the report thread, not the UI thread.
+		/// Raised from the report thread, not the UI thread, so the button is enabled on the
+		/// page's own thread.
 		/// </summary>
 		private void ManagerReported(ReportManager Manager)
 		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new ReportedEventHandler(ManagerReported), new object[] {Manager});
+				return;
+			}
 			Wizard.EnableButton(RennoVia.Controls.Wizard.WizardButtons.Next, true);			
 		}
 		#endregion

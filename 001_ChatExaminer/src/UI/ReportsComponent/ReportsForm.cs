@@ -63,7 +63,7 @@ namespace ChatExaminer.UI.ReportsComponent
 			ReportWizard.AddPage(preprocess, this._preprocess);
 			ReportWizard.AddPage(process, this._process);
 			ReportWizard.AddPage(finish, this._finish);
-			ResumeLayout(true);
+			ReportWizard.ResumeLayout(true);
 
 			//set welcome and finish page indices
 			ReportWizard.WelcomePage = 0;
