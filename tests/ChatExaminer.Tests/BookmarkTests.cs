@@ -104,7 +104,9 @@ namespace ChatExaminer.Tests
 				{
 					Assert.True(withPeer.Open(Path.Combine(ChatLogLoadTests.Samples, "Miranda.log"), "Miranda"));
 					DataChatExaminer.MessageRow hello = (DataChatExaminer.MessageRow)withPeer.Process.chatExaminer.Message.Select("text LIKE 'Hello Bob*'")[0];
-					withPeer.Process.AddingBookMark("sent", "to the peer", withPeer.Process.messages, withPeer.Form.userMessages.gridMessages,
+					// a description long enough that the serializer's buffer outgrows what it holds
+					string description = "to the peer " + new string('x', 5000);
+					withPeer.Process.AddingBookMark("sent", description, withPeer.Process.messages, withPeer.Form.userMessages.gridMessages,
 						hello.key, "Alice", "Bob", hello.text, hello.time, withPeer.Process.chatBase.GetIndexOfCurrentInBase);
 					withPeer.Form.bookMarkTreeView.SelectedNode = withPeer.Form.bookMarkTreeView.Nodes[0].Nodes[0];
 					Assert.True(withPeer.Field<MenuItem>(withPeer.Form, "menuItem6").Enabled);
@@ -112,8 +114,8 @@ namespace ChatExaminer.Tests
 					MenuItem send = withPeer.Field<MenuItem>(withPeer.Form, "menuItem7");
 					send.PerformClick();
 					Assert.Contains("<Name>sent</Name>", received);
-					Assert.Contains("<Description>to the peer</Description>", received);
-					Assert.EndsWith("</TextBookmark>", received);
+					Assert.Contains("<Description>" + description + "</Description>", received);
+					Assert.EndsWith("</TextBookmark>", received, StringComparison.Ordinal);
 				}
 			}
 		}

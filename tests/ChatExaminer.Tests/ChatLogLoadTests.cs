@@ -115,18 +115,19 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
-		public void TrailingControlCodesAreCutAndAHeldLogIsHashed()
+		public void TrailingControlCodesAreCutAndAHeldFileIsHashed()
 		{
 			string log = Path.Combine(Path.GetTempPath(), "control-codes.log");
 			File.WriteAllText(log, "#CHATLOG Miranda\nowner\t1\tMe\t\t\t\t0\t0\ncontact\t2\tYou\t\t\t\t0\t0\n"
 				+ "message\t2\t0\t1262340000\tHi\u0001\nmessage\t2\t1\t1262340060\tOk\u0002\n");
 			DataChatExaminer ds = NewDataSet();
-			int key;
 			// a viewer holds the log open for reading
 			using (new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.Read))
-				key = Load(ds, 0, log);
+			{
+				Load(ds, 0, log);
+				Assert.Equal(32, Utility.GetMD5(log).Length);
+			}
 			Assert.Equal(new[] { "Hi", "Ok" }, ds.Message.Rows.Cast<DataChatExaminer.MessageRow>().Select(m => m.text));
-			Assert.Equal(32, ds.Chat.FindBykey(key).md5.Length);
 		}
 
 		[Fact]

@@ -290,12 +290,17 @@ namespace ChatExaminer.Tests
 			using (UiHelper.Show(tree))
 			{
 				FieldInfo updates = typeof(TreeView).GetField("update_stack", BindingFlags.NonPublic | BindingFlags.Instance);
-				tree.BeforeExpand += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = true; };
+				bool cancel = true;
+				tree.BeforeExpand += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = cancel; };
+				tree.BeforeCollapse += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = cancel; };
 				node.Expand();
 				Assert.False(node.IsExpanded);
 				Assert.Equal(0, (int)updates.GetValue(tree));
-				tree.BeforeCollapse += delegate(object sender, TreeViewCancelEventArgs e) { e.Cancel = true; };
+				cancel = false;
+				node.Expand();
+				cancel = true;
 				node.Collapse();
+				Assert.True(node.IsExpanded);
 				Assert.Equal(0, (int)updates.GetValue(tree));
 
 				Keys pressed = Keys.None;

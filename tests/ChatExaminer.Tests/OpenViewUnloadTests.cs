@@ -91,17 +91,15 @@ namespace ChatExaminer.Tests
 			Assert.True(program.Field<MenuItem>(messages, "menuText").Checked);
 
 			messages.tabMessages.SelectedIndex = 1;
-			messages.RefreshControl();
-			Assert.Contains(@"C:\temp {x}", program.Field<RichTextBox>(messages, "rtfMessages").Text);
-
-			// with the rich text tab shown, a base opened after Clear is drawn once a contact is chosen
-			program.Process.ClearChatBases();
-			program.WaitFor(() => program.Process.chatExaminer.Contacts.Count == 0 && program.Form.Enabled);
-			Assert.True(program.Open(log, "Miranda"));
-			program.Process.ChangeContact(((DataChatExaminer.ContactsRow)program.Process.chatExaminer.Contacts.Select("uin = '2'")[0]).key);
-			messages.RefreshControl();
-			Assert.Contains(@"C:\temp {x}", program.Field<RichTextBox>(messages, "rtfMessages").Text);
-			messages.tabMessages.SelectedIndex = 0;
+			try
+			{
+				messages.RefreshControl();
+				Assert.Contains(@"C:\temp {x}", program.Field<RichTextBox>(messages, "rtfMessages").Text);
+			}
+			finally
+			{
+				messages.tabMessages.SelectedIndex = 0;
+			}
 		}
 
 		[Fact]

@@ -905,13 +905,6 @@ namespace ChatExaminer.UI
 
 				if(synchronyzed)
 				{			 
-					// Under Mono the contact list of a base opened after Clear has no position yet;
-					// the messages are drawn once it has one.
-					if(contextContact.Position < 0 || contextContact.Position >= contextContact.Count)
-					{
-						this.rtfMessageView = null;
-						return;
-					}
 					nextRow = (DataChatExaminer.ContactsRow)((DataRowView)contextContact.Current).Row;
 					name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
 				}

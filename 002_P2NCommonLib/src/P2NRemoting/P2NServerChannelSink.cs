@@ -269,10 +269,6 @@ namespace P2NCommonLib.P2NRemoting
 
             receiveEvent.WaitOne();
 
-            // taken: the same request is not read again while its callback waits for the reply
-
-            receiveEvent.Reset();
-
             // Deserialize this ChannelP2NData and return
 
             MemoryStream dataStream = new MemoryStream(receivebuffer);
