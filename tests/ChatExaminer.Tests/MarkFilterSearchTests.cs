@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using ChatExaminer.Business;
 using ChatExaminer.Process;
@@ -158,6 +159,29 @@ namespace ChatExaminer.Tests
 			program.Process.ChangeContact(bob.key);
 			search.SearchContext = SearchProperties.SearchPropertiesEnum.CurrentContact;
 			Assert.Equal(2, program.Process.Find("you"));
+
+			// Mark All from the dialog: its search thread touches no control of another thread
+			Search dialog = new Search(program.Process);
+			dialog.Show();
+			UiHelper.Find(dialog, "cbxFind").Text = "you";
+			Control.CheckForIllegalCrossThreadCalls = true;
+			try
+			{
+				UiHelper.Click(dialog, "btnCheckAll");
+				for (int i = 0; i < 500 && dialog.Text != "2 Items Found"; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(10);
+				}
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = false;
+				dialog.Close();
+			}
+			Assert.Equal("2 Items Found", dialog.Text);
+			Assert.Equal(2, bob.export);
+			program.Process.ChangeContactExport(bob.key, CheckState.Unchecked);
 		}
 	}
 }

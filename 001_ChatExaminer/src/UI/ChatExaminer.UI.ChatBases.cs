@@ -337,6 +337,12 @@ namespace ChatExaminer.UI
 
 		public void SetChatState(int Key, CheckState state)
 		{
+			// Mark All calls this from the search thread; the tree is set on its own thread.
+			if (InvokeRequired)
+			{
+				Invoke(new MethodInvoker(delegate { SetChatState(Key, state); }));
+				return;
+			}
 			foreach(CheckBoxNode columnNode in treeChatBases.Nodes)
 			{
 				foreach(ChatBaseLeaf chatNode in columnNode.Nodes)

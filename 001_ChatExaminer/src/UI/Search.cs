@@ -428,8 +428,8 @@ namespace ChatExaminer.UI
 
 		private void SearchingThread()
 		{
-			int founded = Process.Find( cbxFind.Text );
-			// The dialog's controls are set on its own thread.
+			// The dialog's controls are read and set on its own thread.
+			int founded = Process.Find( (string)Invoke( new Func<string>( delegate { return cbxFind.Text; } ) ) );
 			Invoke( new MethodInvoker( delegate
 			{
 				// With zero hits First, Next and Mark All stay disabled.

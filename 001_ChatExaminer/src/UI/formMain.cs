@@ -1197,6 +1197,9 @@ namespace ChatExaminer.UI {
 		}
 
 		public string TransformRichText(string rich) {
+			// The search and report threads call this too; the hidden box is used on the form's thread.
+			if (InvokeRequired)
+				return (string)Invoke(new Func<string, string>(TransformRichText), rich);
 			try {
 				// Invalid RTF throws, and the input is returned unchanged. Otherwise the plain
 				// text is returned.
