@@ -16,7 +16,7 @@ namespace ChatExaminer
 		/// </summary>
 		public static DateTime getDateTime(uint Time)
 		{
-			return Utility.timeBase.AddSeconds((double)Time);
+			return Utility.timeBase.AddSeconds(Time);
 		}
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace ChatExaminer
 				}
 				hash=hash.ToUpper();				
 			}
-			catch(Exception Ex)
+			catch
 			{hash="NO HASH";}
 			return hash;
 		}
@@ -61,36 +61,36 @@ namespace ChatExaminer
 
 				// When the path has a backslash, a missing leaf whose parent exists resolves to
 				// that parent folder.
-				bool noFile=(-1!=oldPath.LastIndexOf(@"\"))?true:false;	
+				bool noFile=-1!=oldPath.LastIndexOf(@"\");	
 					
-				DirectoryInfo _info=new DirectoryInfo(oldPath);
-				if (_info.Exists) return oldPath;
+				DirectoryInfo info=new DirectoryInfo(oldPath);
+				if (info.Exists) return oldPath;
 				// If Parent is null (for example, for a drive root), the exception is caught and
 				// the original path is returned.
-				if (_info.Parent.Exists)  if (noFile)return _info.Parent.FullName;
+				if (info.Parent.Exists)  if (noFile)return info.Parent.FullName;
 
-				string __x=System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-				string _x=oldPath;
-				_x=_x.Replace("Program Files\\","");
-				bool _y=(-1!=_x.LastIndexOf(@"\"))?true:false;	
-				_x=__x+"\\"+_x;
-				_info=new DirectoryInfo(_x);
-				if (_info.Exists) return _x;
-				if (_info.Parent.Exists)if (noFile) if(_y)return _info.Parent.FullName;
+				string specialFolder=System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+				string candidate=oldPath;
+				candidate=candidate.Replace("Program Files\\","");
+				bool candidateHasFolder=-1!=candidate.LastIndexOf(@"\");	
+				candidate=specialFolder+"\\"+candidate;
+				info=new DirectoryInfo(candidate);
+				if (info.Exists) return candidate;
+				if (info.Parent.Exists)if (noFile) if(candidateHasFolder)return info.Parent.FullName;
 			
-				__x=System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-				_info=new DirectoryInfo(__x);
-				_x=_info.Parent.FullName+"\\"+oldPath;
-				_info=new DirectoryInfo(_x);
-				if (_info.Exists) return _x;
-				if (_info.Parent.Exists) if (noFile)return _info.Parent.FullName;
+				specialFolder=System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+				info=new DirectoryInfo(specialFolder);
+				candidate=info.Parent.FullName+"\\"+oldPath;
+				info=new DirectoryInfo(candidate);
+				if (info.Exists) return candidate;
+				if (info.Parent.Exists) if (noFile)return info.Parent.FullName;
 
-				__x=System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-				_info=new DirectoryInfo(__x);
-				_x=_info.Parent.FullName+"\\"+oldPath;
-				_info=new DirectoryInfo(_x);
-				if (_info.Exists) return _x;
-				if (_info.Parent.Exists)if (noFile)return _info.Parent.FullName;
+				specialFolder=System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				info=new DirectoryInfo(specialFolder);
+				candidate=info.Parent.FullName+"\\"+oldPath;
+				info=new DirectoryInfo(candidate);
+				if (info.Exists) return candidate;
+				if (info.Parent.Exists)if (noFile)return info.Parent.FullName;
 			}
 			catch
 			{

@@ -14,7 +14,6 @@ namespace ChatExaminer.Business
     public class Log
 	{
         private static string LogFileName;
-        private const int ONE = 0;
         private static bool Initialized = false;
 
         static Log()
@@ -56,70 +55,22 @@ namespace ChatExaminer.Business
             if (Initialized)
             {
 
-                string stmp = DateTime.Now.ToString() + " >--------------------------------------------------------<";
-                string skarte = "";
-
-                int i;
-
-                for (i = 0; i < stmp.Length; i++)
-                {
-                    int n = (int)stmp[i];
-                    skarte += (char)n;
-
-                }
-                Trace.WriteLine(skarte);
-
-                skarte = "";
+                Trace.WriteLine(DateTime.Now.ToString() + " >--------------------------------------------------------<");
                 if (critical)
                 {
-                    stmp = "!!! CRITICAL !!!";
-                    for (i = 0; i < stmp.Length; i++)
-                    {
-                        int n = (int)stmp[i];
-                        skarte += (char)n;
-
-                    }
-                    Trace.WriteLine(skarte);
+                    Trace.WriteLine("!!! CRITICAL !!!");
                 }
-                skarte = "";
-                stmp = "Exception :" + ex.GetType().ToString();
-
-                for (i = 0; i < stmp.Length; i++)
-                {
-                    int n = (int)stmp[i];
-                    skarte += (char)n;
-
-                }
-                Trace.WriteLine(skarte);
-                skarte = "";
-                stmp = "Message :" + ex.Message;
-
-                for (i = 0; i < stmp.Length; i++)
-                {
-                    int n = (int)stmp[i];
-                    skarte += (char)n;
-
-                }
-                Trace.WriteLine(skarte);
+                Trace.WriteLine("Exception :" + ex.GetType().ToString());
+                Trace.WriteLine("Message :" + ex.Message);
                 // This is the stack at this call, not where ex was thrown.
                 string s = System.Environment.StackTrace;
                 // Cuts the first four lines, up to each next carriage return. With none left,
                 // IndexOf gives -1 and Substring(0) keeps the text.
-                for (i = 0; i < 4; i++)
+                for (int i = 0; i < 4; i++)
                 {
-                    int tmp = s.IndexOf('\r');
-                    s = s.Substring(tmp + 1);
+                    s = s.Substring(s.IndexOf('\r') + 1);
                 }
-                skarte = "";
-                stmp = "Stack :" + s;
-
-                for (i = 0; i < stmp.Length; i++)
-                {
-                    int n = (int)stmp[i];
-                    skarte += (char)n;
-
-                }
-                Trace.WriteLine(skarte);
+                Trace.WriteLine("Stack :" + s);
                 Trace.WriteLine("");
                 // Flushing writes the buffered entry to disk so it survives a later crash.
                 Trace.Flush();

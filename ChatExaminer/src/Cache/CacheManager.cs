@@ -144,11 +144,11 @@ namespace ChatExaminer.Cache
 			bool bRs = false;
 			IEnumerator e = this.existentNames.GetEnumerator();
 			// Comparison is case-insensitive because the stored entries are lowercased.
-			string fppointer = FullFilePath.ToLower();
+			string lowerPath = FullFilePath.ToLower();
 			while (!bRs && e.MoveNext())
 			{
-				string pointer = e.Current.ToString();
-				bRs = pointer == fppointer;
+				string listedPath = e.Current.ToString();
+				bRs = listedPath == lowerPath;
 			}
 			return bRs;
 		}

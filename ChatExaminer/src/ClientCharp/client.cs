@@ -109,8 +109,7 @@ public class p2Client {
 			client.EndConnect(ar);
 
 			System.Diagnostics.Trace.WriteLine(String.Format("Socket connected to {0}", client.RemoteEndPoint.ToString()));
-			StateObject state = new StateObject();
-			System.Diagnostics.Trace.WriteLine(String.Format("Start Read"));
+			System.Diagnostics.Trace.WriteLine("Start Read");
 			// The receive loop is started before the handshake is sent, so the reply cannot arrive
 			// before anything is listening for it.
 			Receive();

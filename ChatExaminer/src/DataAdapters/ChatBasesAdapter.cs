@@ -19,68 +19,68 @@ namespace ChatExaminer.DataAdapters
 			try
 			{
 				
-				ChatExaminer.Business.DataChatExaminer _ds =(ChatExaminer.Business.DataChatExaminer)dsChatExaminer.GetChanges(DataRowState.Added);
+				ChatExaminer.Business.DataChatExaminer addedRows =(ChatExaminer.Business.DataChatExaminer)dsChatExaminer.GetChanges(DataRowState.Added);
 				// Side effect: this commits all pending changes in the caller's dataset, so the
 				// same rows are not hashed again.
 				dsChatExaminer.AcceptChanges();
-				_ds.EnforceConstraints = false;
+				addedRows.EnforceConstraints = false;
 
 				//Relations
-				_ds.Relations.Clear();
+				addedRows.Relations.Clear();
 
 				// Constraints and relations must be removed before their tables and columns,
 				// because a referenced column or table cannot be removed.
-				_ds.Chat.Constraints.Remove("ChatOwner");
+				addedRows.Chat.Constraints.Remove("ChatOwner");
 
 				//Contacts
 
-				_ds.Contacts.Constraints.Clear();
+				addedRows.Contacts.Constraints.Clear();
 
 				//ColumnWidth
-				_ds.ColumnWidth.Constraints.Remove("ChatColumnWidth");
-				_ds.Tables.Remove(_ds.ColumnWidth);
+				addedRows.ColumnWidth.Constraints.Remove("ChatColumnWidth");
+				addedRows.Tables.Remove(addedRows.ColumnWidth);
 
 				//Chat
-				_ds.Chat.Constraints.Remove("ColumnVisibleChat");
+				addedRows.Chat.Constraints.Remove("ColumnVisibleChat");
 
 				//Journal
-				_ds.Tables["Journal"].Constraints.Remove("ChatJournal");
+				addedRows.Tables["Journal"].Constraints.Remove("ChatJournal");
 				
 				//Images
-				_ds.Tables["Images"].Constraints.Remove("ChatImages");
+				addedRows.Tables["Images"].Constraints.Remove("ChatImages");
 
-				_ds.Tables.Remove(_ds.Chat);
-				_ds.Tables.Remove(_ds.ColumnVisible);
+				addedRows.Tables.Remove(addedRows.Chat);
+				addedRows.Tables.Remove(addedRows.ColumnVisible);
 
 				//Contacts.Key
-				_ds.Contacts.Columns.Remove(_ds.Contacts.keyColumn);
+				addedRows.Contacts.Columns.Remove(addedRows.Contacts.keyColumn);
 
 				//Contacts.Export
-				_ds.Contacts.Columns.Remove(_ds.Contacts.exportColumn);
+				addedRows.Contacts.Columns.Remove(addedRows.Contacts.exportColumn);
 
 				//Message
-				_ds.Message.Constraints.Remove("ContactMessage");
+				addedRows.Message.Constraints.Remove("ContactMessage");
 				//Contacts.Chat
-				_ds.Contacts.Columns.Remove(_ds.Contacts.chatColumn);
-				_ds.Message.Constraints.Clear();
+				addedRows.Contacts.Columns.Remove(addedRows.Contacts.chatColumn);
+				addedRows.Message.Constraints.Clear();
 
 
-				_ds.Contacts.Columns.Remove(_ds.Contacts.messagesColumn);
+				addedRows.Contacts.Columns.Remove(addedRows.Contacts.messagesColumn);
 				//Message.Key
-				_ds.Message.Columns.Remove(_ds.Message.keyColumn);
+				addedRows.Message.Columns.Remove(addedRows.Message.keyColumn);
 
 				//Message.Export
-				_ds.Message.Columns.Remove(_ds.Message.exportColumn);
+				addedRows.Message.Columns.Remove(addedRows.Message.exportColumn);
 
 				//Message.Chat
-				_ds.Message.Columns.Remove(_ds.Message.chatColumn);
+				addedRows.Message.Columns.Remove(addedRows.Message.chatColumn);
 
-				_ds.Tables.Remove(_ds.Message);
+				addedRows.Tables.Remove(addedRows.Message);
 				
 				// Transform data to binary representation
 				MemoryStream ms=new MemoryStream();
 				// The schema is left out, so only the remaining data determines the hash.
-				_ds.WriteXml(ms,XmlWriteMode.IgnoreSchema);
+				addedRows.WriteXml(ms,XmlWriteMode.IgnoreSchema);
 				ms.Position=0;
 				// Compute MD5 for input data
 				MD5 md5 = MD5.Create();

@@ -202,7 +202,7 @@ namespace ChatExaminer.Process
 					EnsureWaitIsShown();
 					// Message export is a bool, so only 1 counts as checked here. State 2 is
 					// already filtered out above.
-					bool exportFlag = (e.Row.export==1)? true : false;
+					bool exportFlag = e.Row.export==1;
 					foreach(DataChatExaminer.MessageRow mrow in e.Row.GetChildRows("ContactMessage"))
 					{
 						if (mrow.export != exportFlag)
@@ -278,19 +278,19 @@ namespace ChatExaminer.Process
 		/// </summary>
 		public int CountPlugins()
 		{	
-			int pin = 0;
+			int pluginCount = 0;
 			try
 			{
 				foreach(DataChatExaminer.ColumnVisibleRow row in this.chatExaminer.ColumnVisible.Rows)
 				{
-					pin++;
+					pluginCount++;
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.Write(ex);
 			}
-			return pin;
+			return pluginCount;
 		}
 
 		#endregion
@@ -425,9 +425,7 @@ namespace ChatExaminer.Process
             {
                 dsChatExaminer.Chat.RemoveChatRow(deletedRow);
                 dsChatExaminer.AcceptChanges();
-                object[] Params;
-				Params = new object[] {0, IntPtr.Zero};
-				mainForm.Invoke(mainForm.ProgressFinished, Params);
+				mainForm.Invoke(mainForm.ProgressFinished, new object[] {0, IntPtr.Zero});
                 IsDeleting = false;
             }
             catch(Exception ex)
@@ -517,9 +515,7 @@ namespace ChatExaminer.Process
  			dsChatExaminer.Contacts.Clear();
 			dsChatExaminer.ColumnWidth.Clear();
             dsChatExaminer.Chat.Clear();
-            object[] Params;
-            Params = new object[] {0, IntPtr.Zero};
-            mainForm.Invoke(mainForm.ProgressFinished, Params);
+            mainForm.Invoke(mainForm.ProgressFinished, new object[] {0, IntPtr.Zero});
 			mainForm.EnableSearch();
 
         }
@@ -615,14 +611,14 @@ namespace ChatExaminer.Process
                 ChatExaminer.Business.DataChatExaminer.MessageRow messageRow = (ChatExaminer.Business.DataChatExaminer.MessageRow)dsChatExaminer.Message.Rows.Find(key);
                 if(messageRow == null)
                     messageRow = (ChatExaminer.Business.DataChatExaminer.MessageRow)dsChatExaminer.Message.Rows.Find(key);
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow1 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
-                ChatExaminer.Business.DataChatExaminer.ChatRow chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow1.GetParentRow("ChatContact");
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow2 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
+                ChatExaminer.Business.DataChatExaminer.ChatRow chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow.GetParentRow("ChatContact");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow ownerRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
 
                 // For a sent message, the chat owner is the sender and the contact is the
                 // recipient. For a received message it is the other way round.
-                string nickStr1 = messageRow.sent ? contactRow2.nickName : contactRow1.nickName;
-                string nickStr2 = messageRow.sent ? contactRow1.nickName : contactRow2.nickName;
+                string nickFrom = messageRow.sent ? ownerRow.nickName : contactRow.nickName;
+                string nickTo = messageRow.sent ? contactRow.nickName : ownerRow.nickName;
                 string textStr = messageRow.text;
                 DateTime dateTime = messageRow.time;
 
@@ -635,8 +631,8 @@ namespace ChatExaminer.Process
                     textStr = r.Text;
                 }
                 
-                BookMark bookMark = new BookMark(this, message, mes, indexOfCurrentInBase, nickStr1,
-                            nickStr2, textStr, dateTime);
+                BookMark bookMark = new BookMark(this, message, mes, indexOfCurrentInBase, nickFrom,
+                            nickTo, textStr, dateTime);
                 bookMark.ShowDialog();
             }
         }
@@ -712,12 +708,12 @@ namespace ChatExaminer.Process
                 ChatExaminer.Business.DataChatExaminer.MessageRow messageRow = (ChatExaminer.Business.DataChatExaminer.MessageRow)dsChatExaminer.Message.Rows.Find(key);
                 if(messageRow == null)
                     messageRow = (ChatExaminer.Business.DataChatExaminer.MessageRow)dsChatExaminer.Message.Rows.Find(key);
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow1 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
-                ChatExaminer.Business.DataChatExaminer.ChatRow	chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow1.GetParentRow("ChatContact");
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow2 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
+                ChatExaminer.Business.DataChatExaminer.ChatRow	chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow.GetParentRow("ChatContact");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow ownerRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
 
-                string nickStr1 = messageRow.sent ? contactRow2.nickName : contactRow1.nickName;
-                string nickStr2 = messageRow.sent ? contactRow1.nickName : contactRow2.nickName;
+                string nickFrom = messageRow.sent ? ownerRow.nickName : contactRow.nickName;
+                string nickTo = messageRow.sent ? contactRow.nickName : ownerRow.nickName;
                 string textStr = messageRow.text;
                 DateTime dateTime = messageRow.time;
 
@@ -729,8 +725,8 @@ namespace ChatExaminer.Process
                 }
 
                 int indexOfCurrentInBase = chatBase.GetIndexOfCurrentInBase;
-                BookMark bookMark = new BookMark(this, message, grid, key, nickStr1,
-                            nickStr2, textStr, dateTime, indexOfCurrentInBase);
+                BookMark bookMark = new BookMark(this, message, grid, key, nickFrom,
+                            nickTo, textStr, dateTime, indexOfCurrentInBase);
                 bookMark.ShowDialog();
             }
         }        
@@ -840,14 +836,14 @@ namespace ChatExaminer.Process
             if(key != -1 && key != 0)
             {
                 ChatExaminer.Business.DataChatExaminer.MessageRow messageRow =(ChatExaminer.Business.DataChatExaminer.MessageRow)dsChatExaminer.Message.Rows.Find(key);
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow1 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
-                ChatExaminer.Business.DataChatExaminer.ChatRow chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow1.GetParentRow("ChatContact");
-                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow2 = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow contactRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)messageRow.GetParentRow("ContactMessage");
+                ChatExaminer.Business.DataChatExaminer.ChatRow chatRow = (ChatExaminer.Business.DataChatExaminer.ChatRow)contactRow.GetParentRow("ChatContact");
+                ChatExaminer.Business.DataChatExaminer.ContactsRow ownerRow = (ChatExaminer.Business.DataChatExaminer.ContactsRow)chatRow.GetParentRow("ChatOwner");
 
-                string  nickStr1 = (messageRow.sent)? contactRow2.nickName : contactRow1.nickName;
-                string  nickStr2 = (messageRow.sent)? contactRow1.nickName : contactRow2.nickName;
+                string  nickFrom = (messageRow.sent)? ownerRow.nickName : contactRow.nickName;
+                string  nickTo = (messageRow.sent)? contactRow.nickName : ownerRow.nickName;
 
-                DialogMessage messageInfo = new DialogMessage(nickStr1, nickStr2,messageRow);
+                DialogMessage messageInfo = new DialogMessage(nickFrom, nickTo,messageRow);
                 messageInfo.ShowDialog();
             }
         }
@@ -857,12 +853,12 @@ namespace ChatExaminer.Process
         /// </summary>
         public void ShowText(Messages mes, TreeNode node)
         {
-            bool flag = false;
+            bool found = false;
             foreach(Hashtable ht in hTList)
             {
                 if(ht.ContainsKey(node))
                 {
-                    flag = true;
+                    found = true;
                     IDictionaryEnumerator enumerator = ht.GetEnumerator();
                     while(enumerator.MoveNext())
                     {
@@ -873,7 +869,7 @@ namespace ChatExaminer.Process
                     }
                 }
             }
-            if(!flag)
+            if(!found)
             {
                 mainForm.messageTextBox.Text = "";
             }
@@ -939,7 +935,7 @@ namespace ChatExaminer.Process
             chatBase.GoToCurrentBase(numberOfBase);
             foreach(Hashtable ht in hTList)
             {
-                bool flag = false;
+                bool flagRTF = false;
                 if(ht.ContainsKey(node))
                 {
                     foreach(Hashtable htRTF in hTListRTF)
@@ -947,7 +943,7 @@ namespace ChatExaminer.Process
                         if(htRTF.ContainsKey(node))
                         {
                             contactList.SetCurrentKey(htRTF, node);
-                            flag = true;
+                            flagRTF = true;
 
                             messages.tabMessages.SelectedTab = messages.pageRtf;
                             bool flRich = true;
@@ -964,7 +960,7 @@ namespace ChatExaminer.Process
                     }
 
                     bool flagJournal = false;
-                    if (!flag)
+                    if (!flagRTF)
                     {
                         foreach(Hashtable htJournal in hTListJournal)
                         {
@@ -986,7 +982,7 @@ namespace ChatExaminer.Process
                         }
                     }
                     bool flagPictures = false;
-                    if (!flag && !flagJournal)
+                    if (!flagRTF && !flagJournal)
                     {
                         foreach(Hashtable htPictures in hTListPictures)
                         {
@@ -1008,7 +1004,7 @@ namespace ChatExaminer.Process
                         }
                     }
 
-                    if (!flag && !flagJournal && !flagPictures)
+                    if (!flagRTF && !flagJournal && !flagPictures)
                     {
                         contactList.SetCurrentKey(ht, node);
 
@@ -1016,37 +1012,36 @@ namespace ChatExaminer.Process
                         messages.tabMessages.SelectedTab = messages.pageTable;
 
                         IDictionaryEnumerator enumerator = ht.GetEnumerator();
-                        string s = "";
+                        string dayStr = "";
                         // This takes the content of the clicked node's entry in this base's table.
                         while(enumerator.MoveNext())
                         {
                             if(enumerator.Key == node)
                             {
-                                s = ((BookmarkData)(enumerator.Value)).Content;
+                                dayStr = ((BookmarkData)(enumerator.Value)).Content;
                             }
                         }
-                        string strTemp = s;
                         // These steps parse the "dd.MM.yyyy  HH:mm:ss" prefix. Example:
                         // "05.03.2011  09:07:02 From:A..." gives 5, 3, 2011, 9, 7 and 2. The date
                         // is used to select the grid row. Content that does not match this layout
                         // throws, and the exception is logged.
-                        string dateStr = strTemp.Substring(strTemp.IndexOf(".")+1, strTemp.Length - strTemp.IndexOf(".")-1);
-                        string yearStr = dateStr.Substring(dateStr.IndexOf(".")+1, dateStr.Length - dateStr.IndexOf(".")-1);
-                        string timeStr = yearStr.Substring(yearStr.IndexOf(" ")+2, yearStr.Length - yearStr.IndexOf(" ")-2);
-                        string minStr = timeStr.Substring(timeStr.IndexOf(":")+1, timeStr.Length - timeStr.IndexOf(":")-1);
+                        string monthStr = dayStr.Substring(dayStr.IndexOf(".")+1, dayStr.Length - dayStr.IndexOf(".")-1);
+                        string yearStr = monthStr.Substring(monthStr.IndexOf(".")+1, monthStr.Length - monthStr.IndexOf(".")-1);
+                        string hourStr = yearStr.Substring(yearStr.IndexOf(" ")+2, yearStr.Length - yearStr.IndexOf(" ")-2);
+                        string minStr = hourStr.Substring(hourStr.IndexOf(":")+1, hourStr.Length - hourStr.IndexOf(":")-1);
                         string secStr = minStr.Substring(minStr.IndexOf(":")+1, 2);
 
-                        strTemp = strTemp.Substring(0, 2);
-                        dateStr = dateStr.Substring(0, 2);
+                        dayStr = dayStr.Substring(0, 2);
+                        monthStr = monthStr.Substring(0, 2);
                         yearStr = yearStr.Substring(0, 4);
-                        timeStr = timeStr.Substring(0, 2);
+                        hourStr = hourStr.Substring(0, 2);
                         minStr = minStr.Substring(0, 2);
-                        if(strTemp[0] == '0')
-                            strTemp = strTemp.Substring(1,1);
-                        if(dateStr[0] == '0')
-                            dateStr = dateStr.Substring(1,1);
-                        if(timeStr[0] == '0')
-                            timeStr = timeStr.Substring(1,1);
+                        if(dayStr[0] == '0')
+                            dayStr = dayStr.Substring(1,1);
+                        if(monthStr[0] == '0')
+                            monthStr = monthStr.Substring(1,1);
+                        if(hourStr[0] == '0')
+                            hourStr = hourStr.Substring(1,1);
                         if(minStr[0] == '0')
                             minStr = minStr.Substring(1,1);
                         if(secStr[0] == '0')
@@ -1054,7 +1049,7 @@ namespace ChatExaminer.Process
 
                         try
                         {
-                            DateTime dateTime = new DateTime(Convert.ToInt32(yearStr), Convert.ToInt32(dateStr), Convert.ToInt32(strTemp), Convert.ToInt32(timeStr), Convert.ToInt32(minStr), Convert.ToInt32(secStr));
+                            DateTime dateTime = new DateTime(Convert.ToInt32(yearStr), Convert.ToInt32(monthStr), Convert.ToInt32(dayStr), Convert.ToInt32(hourStr), Convert.ToInt32(minStr), Convert.ToInt32(secStr));
                             messages.ChangeCell(dateTime);
                         }
                         catch (Exception ex)
@@ -1085,7 +1080,7 @@ namespace ChatExaminer.Process
             if (exportFileName == String.Empty)
                 return;
 
-            bool isXMLExport = (String.Compare(type, "XML", true) == 0)? true : false;
+            bool isXMLExport = String.Compare(type, "XML", true) == 0;
 
             // The work is done on a copy, so the deletions and schema changes below never touch
             // the loaded data.
@@ -1094,16 +1089,10 @@ namespace ChatExaminer.Process
 
             // Every bookmark of every base becomes a row here: parent node text, child node text
             // and content. The table is added to the exported set at the end.
-            DataTable dtb = new DataTable("BookMarks");
-            DataColumn dtc0= new DataColumn();
-                dtc0.ColumnName = "NameBookMark";
-            dtb.Columns.Add(dtc0);
-            DataColumn dtc1= new DataColumn();
-                dtc1.ColumnName = "DescriptionBookMark";
-            dtb.Columns.Add(dtc1);
-            DataColumn dtc2= new DataColumn();
-                dtc2.ColumnName = "MessageBookMark";
-            dtb.Columns.Add(dtc2);
+            DataTable bookmarkTable = new DataTable("BookMarks");
+            bookmarkTable.Columns.Add("NameBookMark");
+            bookmarkTable.Columns.Add("DescriptionBookMark");
+            bookmarkTable.Columns.Add("MessageBookMark");
 
             DataRow drw;
             foreach(Hashtable ht in hTList)
@@ -1111,12 +1100,12 @@ namespace ChatExaminer.Process
                 IDictionaryEnumerator enumer = ht.GetEnumerator();
                 while(enumer.MoveNext())
                 {
-                    drw=dtb.NewRow();
+                    drw=bookmarkTable.NewRow();
                     TreeNode nodeBookMark = (TreeNode)enumer.Key;
                     drw[0]=nodeBookMark.Parent.Text;
                     drw[1]=nodeBookMark.Text;
                     drw[2]=((BookmarkData)enumer.Value).Content;
-                    dtb.Rows.Add(drw);
+                    bookmarkTable.Rows.Add(drw);
                 }
             }
             #endregion
@@ -1136,53 +1125,53 @@ namespace ChatExaminer.Process
                         {
                             if (!mes.export)
                             {
-                                DataChatExaminer.ContactsRow contact2 = (DataChatExaminer.ContactsRow)ch.GetParentRow("ChatOwner");
-                                string nicknameFrom = (mes.sent) ? cont.nickName : contact2.nickName;
-                                string nicknameTo = (mes.sent) ? contact2.nickName : cont.nickName;
+                                DataChatExaminer.ContactsRow owner = (DataChatExaminer.ContactsRow)ch.GetParentRow("ChatOwner");
+                                string nicknameTo = (mes.sent) ? cont.nickName : owner.nickName;
+                                string nicknameFrom = (mes.sent) ? owner.nickName : cont.nickName;
                                 DateTime messTime = mes.time;
 
-                                for (int i = 0; i < dtb.Rows.Count; ++i)
+                                for (int i = 0; i < bookmarkTable.Rows.Count; ++i)
                                 {
-                                    DataRow row = dtb.Rows[i];
+                                    DataRow row = bookmarkTable.Rows[i];
                                     string bookMess = (string)row[2];
                                     if (!System.Text.RegularExpressions.Regex.IsMatch(bookMess, @"^\d\d\.\d\d\.\d{4}  \d\d:\d\d:\d\d From:.* To:.*:"))
                                         continue;
-                                    string strTemp = bookMess;
-                                    string dateStr = strTemp.Substring(strTemp.IndexOf(".") + 1, strTemp.Length - strTemp.IndexOf(".") - 1);
-                                    string yearStr = dateStr.Substring(dateStr.IndexOf(".") + 1, dateStr.Length - dateStr.IndexOf(".") - 1);
-                                    string timeStr = yearStr.Substring(yearStr.IndexOf(" ") + 2, yearStr.Length - yearStr.IndexOf(" ") - 2);
-                                    string minStr = timeStr.Substring(timeStr.IndexOf(":") + 1, timeStr.Length - timeStr.IndexOf(":") - 1);
+                                    string dayStr = bookMess;
+                                    string monthStr = dayStr.Substring(dayStr.IndexOf(".") + 1, dayStr.Length - dayStr.IndexOf(".") - 1);
+                                    string yearStr = monthStr.Substring(monthStr.IndexOf(".") + 1, monthStr.Length - monthStr.IndexOf(".") - 1);
+                                    string hourStr = yearStr.Substring(yearStr.IndexOf(" ") + 2, yearStr.Length - yearStr.IndexOf(" ") - 2);
+                                    string minStr = hourStr.Substring(hourStr.IndexOf(":") + 1, hourStr.Length - hourStr.IndexOf(":") - 1);
                                     string secStr = minStr.Substring(minStr.IndexOf(":") + 1, 2);
 
-                                    strTemp = strTemp.Substring(0, 2);
-                                    dateStr = dateStr.Substring(0, 2);
+                                    dayStr = dayStr.Substring(0, 2);
+                                    monthStr = monthStr.Substring(0, 2);
                                     yearStr = yearStr.Substring(0, 4);
-                                    timeStr = timeStr.Substring(0, 2);
+                                    hourStr = hourStr.Substring(0, 2);
                                     minStr = minStr.Substring(0, 2);
-                                    if (strTemp[0] == '0')
-                                        strTemp = strTemp.Substring(1, 1);
-                                    if (dateStr[0] == '0')
-                                        dateStr = dateStr.Substring(1, 1);
-                                    if (timeStr[0] == '0')
-                                        timeStr = timeStr.Substring(1, 1);
+                                    if (dayStr[0] == '0')
+                                        dayStr = dayStr.Substring(1, 1);
+                                    if (monthStr[0] == '0')
+                                        monthStr = monthStr.Substring(1, 1);
+                                    if (hourStr[0] == '0')
+                                        hourStr = hourStr.Substring(1, 1);
                                     if (minStr[0] == '0')
                                         minStr = minStr.Substring(1, 1);
                                     if (secStr[0] == '0')
                                         secStr = secStr.Substring(1, 1);
 
-                                    DateTime dateTime = new DateTime(Convert.ToInt32(yearStr), Convert.ToInt32(dateStr), Convert.ToInt32(strTemp), Convert.ToInt32(timeStr), Convert.ToInt32(minStr), Convert.ToInt32(secStr));
+                                    DateTime dateTime = new DateTime(Convert.ToInt32(yearStr), Convert.ToInt32(monthStr), Convert.ToInt32(dayStr), Convert.ToInt32(hourStr), Convert.ToInt32(minStr), Convert.ToInt32(secStr));
 
 
                                     // From "... From:Ann To:Bob:    hi", this takes "Ann" up to
                                     // the first space and "Bob" up to the next colon.
-                                    string strDate = bookMess.Substring(bookMess.IndexOf("From:") + 5, bookMess.Length - bookMess.IndexOf("From:") - 5);
-                                    string strRead = strDate.Substring(strDate.IndexOf("To:") + 3, strDate.Length - strDate.IndexOf("To:") - 3);
-                                    strDate = strDate.Substring(0, strDate.IndexOf(" "));
-                                    strRead = strRead.Substring(0, strRead.IndexOf(":"));
+                                    string bookFrom = bookMess.Substring(bookMess.IndexOf("From:") + 5, bookMess.Length - bookMess.IndexOf("From:") - 5);
+                                    string bookTo = bookFrom.Substring(bookFrom.IndexOf("To:") + 3, bookFrom.Length - bookFrom.IndexOf("To:") - 3);
+                                    bookFrom = bookFrom.Substring(0, bookFrom.IndexOf(" "));
+                                    bookTo = bookTo.Substring(0, bookTo.IndexOf(":"));
 
-                                    if (messTime == dateTime && nicknameTo == strDate && nicknameFrom == strRead)
+                                    if (messTime == dateTime && nicknameFrom == bookFrom && nicknameTo == bookTo)
                                     {
-                                        dtb.Rows[i].Delete();
+                                        bookmarkTable.Rows[i].Delete();
                                     }
                                 }
                             }
@@ -1273,7 +1262,7 @@ namespace ChatExaminer.Process
             exportedSet.Relations["ChatContact"].Nested = true;
             exportedSet.Relations["ContactMessage"].Nested = true;
 
-            // remove reployees
+            // remove the column settings
             exportedSet.Relations.Remove("ChatColumnWidth");
             exportedSet.Relations.Remove("ColumnVisibleChat");
             exportedSet.ColumnWidth.Constraints.Remove("ChatColumnWidth");
@@ -1303,8 +1292,8 @@ namespace ChatExaminer.Process
                         DataRow[] rows = exportedSet.Tables["ChatOwner"].Select("key = " + contact.ChatRow.contact);
                         if (mes.sent && rows.Length > 0)
                             contact = (DataChatExaminer.ContactsRow)rows[0];
-                        string SCREENname = (contact.nickName != String.Empty) ? contact.nickName : contact.uin;
-                        mes.sender = (!mes.sent && mes.sender != String.Empty) ? mes.sender : SCREENname;
+                        string screenName = (contact.nickName != String.Empty) ? contact.nickName : contact.uin;
+                        mes.sender = (!mes.sent && mes.sender != String.Empty) ? mes.sender : screenName;
                     }
                     catch (Exception ex)
                     {
@@ -1319,7 +1308,7 @@ namespace ChatExaminer.Process
                 contactRow.Delete();
 
 
-            exportedSet.Tables.Add(dtb);
+            exportedSet.Tables.Add(bookmarkTable);
             exportedSet.AcceptChanges();
 
             // Save the images on the disk
@@ -1343,7 +1332,7 @@ namespace ChatExaminer.Process
                 stubFile.CopyTo(newDirName + "\\" + stubFileName, true);
 
                 cmg.CreateSubDir(cacheSubDirName);
-                String SnewPath = "";
+                String newPath = "";
                 String pathFull = "";
                 String pathThumb = "";
                 foreach (DataRow image in exportedSet.Images)
@@ -1353,18 +1342,18 @@ namespace ChatExaminer.Process
                     // Thumbnail section
                     pathFull = image["thumbnailPath"].ToString();
                     pathThumb = cacheSubDirName + "\\" + pathFull.Substring(pathFull.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                    SnewPath = cmg.AddFile(pathThumb, pathFull);
+                    newPath = cmg.AddFile(pathThumb, pathFull);
                     // Thumbnails go into the TH subfolder. An empty result from AddFile leaves the
                     // path empty.
-                    image["exportThumbPath"] = SnewPath == "" ? "" : SnewPath.Substring(lenTrunk);
+                    image["exportThumbPath"] = newPath == "" ? "" : newPath.Substring(lenTrunk);
 
                     // Full image section
                     if (image["incoming"].ToString().ToLower() == "true")
                     {
-                        SnewPath = cmg.AddFile(image["fileName"].ToString(), image["fullPath"].ToString());
+                        newPath = cmg.AddFile(image["fileName"].ToString(), image["fullPath"].ToString());
                         // An incoming image that could not be copied points to the stub image
                         // instead. An outgoing image keeps its bare file name.
-                        image["exportFilePath"] = SnewPath == "" ? stubFilePath : SnewPath.Substring(lenTrunk);
+                        image["exportFilePath"] = newPath == "" ? stubFilePath : newPath.Substring(lenTrunk);
                     }
                     else
                         image["exportFilePath"] = image["fileName"].ToString();
@@ -1585,22 +1574,22 @@ namespace ChatExaminer.Process
             foundedContacts.Clear();
             foreach (DataChatExaminer.ContactsRow con in searchingContacts)
             {
-                bool b = false;
+                bool hit = false;
                 if (SearchMain.Uin && SearchCheck(searchText, con.uin))
-                    b = true;
-                if (!b && SearchMain.NickName && SearchCheck(searchText, con.nickName))
-                    b = true;
-                if (!b && SearchMain.Email && SearchCheck(searchText, con.email))
-                    b = true;
+                    hit = true;
+                if (!hit && SearchMain.NickName && SearchCheck(searchText, con.nickName))
+                    hit = true;
+                if (!hit && SearchMain.Email && SearchCheck(searchText, con.email))
+                    hit = true;
 
-                if (!b && SearchMain.FirstName && SearchCheck(searchText, con.firstName))
-                    b = true;
-                if (!b && SearchMain.LastName && SearchCheck(searchText, con.lastName))
-                    b = true;
-                if (!b && SearchMain.Gender && SearchCheck(searchText, con.gender.ToString()))
-                    b = true;
+                if (!hit && SearchMain.FirstName && SearchCheck(searchText, con.firstName))
+                    hit = true;
+                if (!hit && SearchMain.LastName && SearchCheck(searchText, con.lastName))
+                    hit = true;
+                if (!hit && SearchMain.Gender && SearchCheck(searchText, con.gender.ToString()))
+                    hit = true;
 
-                if (b)
+                if (hit)
                 {
                     sum++;
                     foundedContacts.Add(con);
@@ -1618,24 +1607,24 @@ namespace ChatExaminer.Process
             foundedMessages.Clear();
             foreach (DataChatExaminer.MessageRow mes in searchingMessages)
             {
-                bool b = false;
-                if (!b && SearchMain.Time)
+                bool hit = false;
+                if (!hit && SearchMain.Time)
                 { 
 					if (this.SearchCheck(searchText, mes.time.ToString()))
-						b=true;
+						hit=true;
                 }
-                if (!b && SearchMain.RtfText)
+                if (!hit && SearchMain.RtfText)
                 {
                     if (  (mes.richText != String.Empty) && this.SearchCheck(searchText, mainForm.TransformRichText(mes.richText)))
-                        b = true;
+                        hit = true;
                 }                   
-                if (!b && SearchMain.UtfText)
+                if (!hit && SearchMain.UtfText)
                 {
                     if (this.SearchCheck(searchText, mes.utf8Text))
-                        b = true;
+                        hit = true;
                 }
                 
-                if (b)
+                if (hit)
                 {
                     sum++;
                     foundedMessages.Add(mes);
@@ -1643,7 +1632,6 @@ namespace ChatExaminer.Process
 					{
                         DataChatExaminer.ContactsRow cont = (DataChatExaminer.ContactsRow)mes.GetParentRows("ContactMessage")[0];
                         chatBase.SetChatState(cont.chat, CheckState.Indeterminate);
-                        cont.export = 2;
                         cont.export = 2;
                         mes.export = true;
 

@@ -77,38 +77,38 @@ namespace ChatExaminer.ServiceAgents
 		{
             int chatType = 0;
 
-            foreach (Parser loader in Parsers)
+            foreach (Parser parser in Parsers)
 			{
 				try
 				{
-					DataChatExaminer.ColumnVisibleRow arrow;
+					DataChatExaminer.ColumnVisibleRow row;
 					Columns shownColumns = new Columns();
 
-					loader.GetColumns(ref shownColumns);
+					parser.GetColumns(ref shownColumns);
 
-					arrow=dsChatExaminer.ColumnVisible.NewColumnVisibleRow();
+					row=dsChatExaminer.ColumnVisible.NewColumnVisibleRow();
                     // The counter is advanced right after the key is taken, so a plugin failing
                     // later in this block still uses up its number.
-                    arrow.key = chatType; chatType++;
-					arrow.nickName=(shownColumns.nickName!=0);
-					arrow.email=(shownColumns.email!=0);
-					arrow.firstName=(shownColumns.firstName!=0);
-					arrow.lastName=(shownColumns.lastName!=0);
-					arrow.age=(shownColumns.age!=0);
-					arrow.gender=(shownColumns.gender!=0);
-					arrow.richText=(shownColumns.richText!=0);
-					arrow.utf8Text=(shownColumns.utf8Text!=0);
+                    row.key = chatType; chatType++;
+					row.nickName=(shownColumns.nickName!=0);
+					row.email=(shownColumns.email!=0);
+					row.firstName=(shownColumns.firstName!=0);
+					row.lastName=(shownColumns.lastName!=0);
+					row.age=(shownColumns.age!=0);
+					row.gender=(shownColumns.gender!=0);
+					row.richText=(shownColumns.richText!=0);
+					row.utf8Text=(shownColumns.utf8Text!=0);
                     string chatbasePluginInfo = null;
-                    loader.GetChatBaseType(ref chatbasePluginInfo);
+                    parser.GetChatBaseType(ref chatbasePluginInfo);
                     // The plugin reports "name;path". For example "Name;Dir" gives name "Name" and
                     // path "Dir"; without a ';' the whole text is the name and the path is empty.
                     int indexOfSeparator = chatbasePluginInfo.IndexOf(';');
-                    arrow.name = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(0, indexOfSeparator) : chatbasePluginInfo;
-                    arrow.path = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(indexOfSeparator + 1, chatbasePluginInfo.Length - indexOfSeparator - 1) : String.Empty;
-                    arrow.folderFlag = (shownColumns.folderFlag != 0);
-                    arrow.fileExtension = (shownColumns.fileExtension);
+                    row.name = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(0, indexOfSeparator) : chatbasePluginInfo;
+                    row.path = (indexOfSeparator != -1) ? chatbasePluginInfo.Substring(indexOfSeparator + 1, chatbasePluginInfo.Length - indexOfSeparator - 1) : String.Empty;
+                    row.folderFlag = (shownColumns.folderFlag != 0);
+                    row.fileExtension = (shownColumns.fileExtension);
 
-                    dsChatExaminer.ColumnVisible.AddColumnVisibleRow(arrow);
+                    dsChatExaminer.ColumnVisible.AddColumnVisibleRow(row);
 				}
 				catch(Exception ex)
 				{
@@ -125,18 +125,18 @@ namespace ChatExaminer.ServiceAgents
 		/// </summary>
 		public static bool OpenChatBase( int chatBaseType,  string chatBasePath)
 		{
-			Parser loader=Parsers[chatBaseType] as Parser;
+			Parser parser=Parsers[chatBaseType] as Parser;
 			ChatBasePath=chatBasePath;		 
 			
-			loader.Initialize(chatBasePath);
+			parser.Initialize(chatBasePath);
 
-			return (0!=loader.GetProgressMax());
+			return (0!=parser.GetProgressMax());
 		}
 		
 		public static int GetProgressMax( int chatBaseType)
 		{
-			Parser loader=Parsers[chatBaseType] as Parser;
-			return loader.GetProgressMax();
+			Parser parser=Parsers[chatBaseType] as Parser;
+			return parser.GetProgressMax();
 		}
 
 		/// <summary>
@@ -147,10 +147,10 @@ namespace ChatExaminer.ServiceAgents
 		/// <returns>New chat base key</returns>
 		public static int Parse( int chatBaseType,  DataChatExaminer ds)
 		{
-            // The callbacks below read this static state, so it must be set before loader.Parse is
+            // The callbacks below read this static state, so it must be set before parser.Parse is
             // called.
             CurrentChatType = chatBaseType;
-			Parser loader=Parsers[chatBaseType] as Parser;
+			Parser parser=Parsers[chatBaseType] as Parser;
 
             dsChatExaminer = ds;
 
@@ -168,32 +168,32 @@ namespace ChatExaminer.ServiceAgents
 			currentChatBaseRow.columnWidth = NewChatBaseKey;
 
             Columns shownColumns = new Columns();
-            loader.GetColumns(ref shownColumns);
+            parser.GetColumns(ref shownColumns);
 
-            DataChatExaminer.ColumnWidthRow arrow = dsChatExaminer.ColumnWidth.NewColumnWidthRow();			
-			arrow.uin = shownColumns.uin;
-			arrow.nickName = shownColumns.nickName;
-			arrow.email = shownColumns.email;
-			arrow.firstName = shownColumns.firstName;
-			arrow.lastName = shownColumns.lastName;
-			arrow.age = shownColumns.age;
-			arrow.gender = shownColumns.gender;
-			arrow.messages = shownColumns.messages;
-			arrow.text = shownColumns.text;
-			arrow.richText = shownColumns.richText;
-			arrow.utf8Text = shownColumns.utf8Text;
-			arrow.time = shownColumns.time;
-			arrow.contactExport = shownColumns.contactExport;
-			arrow.messagesExport = shownColumns.messageExport;
-			arrow.key = currentChatBaseRow.columnWidth;
+            DataChatExaminer.ColumnWidthRow row = dsChatExaminer.ColumnWidth.NewColumnWidthRow();			
+			row.uin = shownColumns.uin;
+			row.nickName = shownColumns.nickName;
+			row.email = shownColumns.email;
+			row.firstName = shownColumns.firstName;
+			row.lastName = shownColumns.lastName;
+			row.age = shownColumns.age;
+			row.gender = shownColumns.gender;
+			row.messages = shownColumns.messages;
+			row.text = shownColumns.text;
+			row.richText = shownColumns.richText;
+			row.utf8Text = shownColumns.utf8Text;
+			row.time = shownColumns.time;
+			row.contactExport = shownColumns.contactExport;
+			row.messagesExport = shownColumns.messageExport;
+			row.key = currentChatBaseRow.columnWidth;
 
-			dsChatExaminer.ColumnWidth.AddColumnWidthRow(arrow);		
+			dsChatExaminer.ColumnWidth.AddColumnWidthRow(row);		
 
 			// Constraints are off while the plugin pushes rows, so rows can arrive in any order.
 			// They are checked again below.
 			dsChatExaminer.EnforceConstraints=false;
 			EntityCount=0;
-			loader.Parse();
+			parser.Parse();
 
 			// EntityCount counts contacts, messages, pictures and journal entries. The owner row
 			// from UserInfoEvent is not counted.
@@ -292,9 +292,9 @@ namespace ChatExaminer.ServiceAgents
                 EntityCount++;
                 
             }
-            catch (Exception exeption)
+            catch (Exception e)
             {
-                Log.Write(exeption, false);
+                Log.Write(e, false);
             }
         }
 
@@ -372,9 +372,6 @@ namespace ChatExaminer.ServiceAgents
 		static void ContactEvent(IntPtr UIN, IntPtr NickName, IntPtr Password, IntPtr FirstName, IntPtr LastName, IntPtr Email, Int32 Age, byte Gender, IntPtr allUIN, IntPtr allNickName)
 		{
 			DataChatExaminer.ContactsRow newRow = null;
-			string male = "Male";
-			string female = "Female";
-			string unsure = "";
 			try
 			{
 				string uin = Marshal.PtrToStringUni(UIN);
@@ -394,11 +391,11 @@ namespace ChatExaminer.ServiceAgents
 					newRow.lastName=Marshal.PtrToStringUni(LastName);
 					newRow.age=Age;
 					if (Gender == 1)
-						newRow.gender=female;
+						newRow.gender="Female";
 					else if (Gender == 2)
-						newRow.gender=male;
+						newRow.gender="Male";
 					else
-						newRow.gender=unsure;
+						newRow.gender="";
 					newRow.export=0;
 					dsChatExaminer.Contacts.AddContactsRow(newRow);
 					EntityCount++;
@@ -420,7 +417,7 @@ namespace ChatExaminer.ServiceAgents
 				newRow.text=Marshal.PtrToStringUni(Text);
 				newRow.contact=Marshal.PtrToStringUni(UIN);
 				newRow.chat = currentChatBaseRow.key;
-                newRow.sent = (Send == 0) ? false : true;
+                newRow.sent = Send != 0;
 
                 // eliminated undocumented unicode characters and spurious nulls from text
                 if (newRow.text.Length > 0)
@@ -482,20 +479,16 @@ namespace ChatExaminer.ServiceAgents
             {
                 UniDataStruc s = (UniDataStruc)Marshal.PtrToStructure(arg, typeof(UniDataStruc));
 
-                string desc; int time; string caption;
                 switch ((DataSense_Journal)s.nDataSense)
                 {
                     case DataSense_Journal.DS_J_Time:
-                        time = Marshal.ReadInt32(s.pData);
-                        retParam.time = Utility.getDateTime((UInt32)time);
+                        retParam.time = Utility.getDateTime((UInt32)Marshal.ReadInt32(s.pData));
                         break;
                     case DataSense_Journal.DS_J_Caption:
-                        caption = Marshal.PtrToStringUni(s.pData);
-                        retParam.caption = caption;
+                        retParam.caption = Marshal.PtrToStringUni(s.pData);
                         break;
                     case DataSense_Journal.DS_J_Description:
-                        desc = Marshal.PtrToStringUni(s.pData);
-                        retParam.description = desc;
+                        retParam.description = Marshal.PtrToStringUni(s.pData);
                         break;
                     default:
                         break;
