@@ -109,9 +109,9 @@ namespace ChatExaminer.Tests
 					withPeer.Process.AddingBookMark("sent", description, withPeer.Process.messages, withPeer.Form.userMessages.gridMessages,
 						hello.key, "Alice", "Bob", hello.text, hello.time, withPeer.Process.chatBase.GetIndexOfCurrentInBase);
 					withPeer.Form.bookMarkTreeView.SelectedNode = withPeer.Form.bookMarkTreeView.Nodes[0].Nodes[0];
-					Assert.True(withPeer.Field<MenuItem>(withPeer.Form, "menuItem6").Enabled);
+					Assert.True(withPeer.Field<MenuItem>(withPeer.Form, "menuP2Commander").Enabled);
 
-					MenuItem send = withPeer.Field<MenuItem>(withPeer.Form, "menuItem7");
+					MenuItem send = withPeer.Field<MenuItem>(withPeer.Form, "menuSendBookmark");
 					send.PerformClick();
 					Assert.Contains("<Name>sent</Name>", received);
 					Assert.Contains("<Description>" + description + "</Description>", received);

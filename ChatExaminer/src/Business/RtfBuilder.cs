@@ -89,11 +89,11 @@ namespace ChatExaminer.Business
 						headerColor=headerColor.Insert(index2,";\\red"+Convert.ToString(styleColorsIn[j].R) + "\\green"+Convert.ToString(styleColorsIn[j].G) + "\\blue"+Convert.ToString(styleColorsIn[j].B));		
 					}
 					else { 
-						string _str=(string)colors[styleColorsIn[j]];							
+						string colorIndex=(string)colors[styleColorsIn[j]];							
 						// Strips the leading "\cf" from something like "\cf3 " and keeps the
 						// index, "3".
-						_str=_str.Substring(3).Trim();
-						styleColors[styleColorsIn[j]]="\\highlight"+_str+ " ";
+						colorIndex=colorIndex.Substring(3).Trim();
+						styleColors[styleColorsIn[j]]="\\highlight"+colorIndex+ " ";
 					}
 				}
 			}

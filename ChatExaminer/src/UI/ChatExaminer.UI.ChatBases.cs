@@ -194,7 +194,7 @@ namespace ChatExaminer.UI
 				// The filter is re-applied only when the same contact is chosen again right after
 				// its chat base was selected. updatesearch is set by chat-base selection and
 				// cleared below.
-				if ((updatesearch) &&(((ContactLeaf)e.Node).Value == previosvalue))
+				if ((updatesearch) &&(((ContactLeaf)e.Node).Value == previousValue))
 				{
 					process.MessageFilter = process.mainForm.ctrlMessageProperties.FilterString;
 					process.messages.RefreshControl();
@@ -207,7 +207,7 @@ namespace ChatExaminer.UI
 				}
 
 				
-				previosvalue = ((ContactLeaf)e.Node).Value;
+				previousValue = ((ContactLeaf)e.Node).Value;
 				
 				updatesearch = false;
 			}
@@ -239,8 +239,7 @@ namespace ChatExaminer.UI
 
 		private void onPanelClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			System.EventArgs arg = new System.EventArgs();
-			onClose(this,arg);
+			onClose(this,new System.EventArgs());
 			// Closing is always cancelled, so the panel is never destroyed here. onClose must be
 			// set before the panel's close button is used.
 			e.Cancel=true;
@@ -292,10 +291,10 @@ namespace ChatExaminer.UI
 						// Bind only after Add. Before that, TreeView is null and the parent walk
 						// in BindToTreeView cannot reach Process.
 						chatBase.BindToTreeView();
-                                                       foreach (DataRow ContactRow in chat.GetChildRows("ChatContact"))
+                                                       foreach (DataRow childRow in chat.GetChildRows("ChatContact"))
 						{
 							
-							ContactsRow contact = (ContactsRow) ContactRow;
+							ContactsRow contact = (ContactsRow) childRow;
 							nickName = contact.nickName;
 							// The uin is appended only when it differs from the nickname, so a
 							// contact whose nickname equals its uin shows once.
@@ -374,19 +373,19 @@ namespace ChatExaminer.UI
 		}
 		public void SelectChatBase(int Key, int Contact)
 		{
-			ChatBaseLeaf chatNode_tmp=null;
+			ChatBaseLeaf chatBaseNode=null;
 			foreach(CheckBoxNode columnNode in treeChatBases.Nodes)
 			{
 						foreach(ChatBaseLeaf chatNode in columnNode.Nodes)
 				{
 					if(chatNode.Value == Key)
-						chatNode_tmp = chatNode;
+						chatBaseNode = chatNode;
 				}
 			}
 
-			if (chatNode_tmp!=null)
+			if (chatBaseNode!=null)
 			{
-				foreach(ContactLeaf contactNode in chatNode_tmp.Nodes)
+				foreach(ContactLeaf contactNode in chatBaseNode.Nodes)
 				{
 					if(contactNode.Value == Contact)
 					{
@@ -569,7 +568,7 @@ namespace ChatExaminer.UI
 			treeChatBases_AfterSelect(treeChatBases, new TreeViewEventArgs(treeChatBases.SelectedNode));
         }
         private bool updatesearch = false;
-        private int previosvalue;
+        private int previousValue;
 		public bool IsATop()
 		{
 			if (treeChatBases.SelectedNode != null)
@@ -700,14 +699,14 @@ namespace ChatExaminer.UI
 			{
 				((CheckBoxNode)this.Nodes[0]).Refresh();
 				System.Windows.Forms.CheckState commonCheckState = ((CheckBoxNode)this.Nodes[0]).NodeCheckState;
-				bool commonFlag = false;
+				bool mixed = false;
 			foreach (CheckBoxNode node in this.Nodes)
 				{
 					node.Refresh();
 					if (node.NodeCheckState != commonCheckState)
-						commonFlag = true;
+						mixed = true;
 				}
-				if (commonFlag) commonCheckState = CheckState.Indeterminate;
+				if (mixed) commonCheckState = CheckState.Indeterminate;
 				this.NodeCheckState = commonCheckState;
 			}
 
@@ -725,16 +724,16 @@ namespace ChatExaminer.UI
 				// The parent's state is recomputed from all siblings: a single mismatch makes it
 				// Indeterminate.
 				System.Windows.Forms.CheckState commonCheckState = ((CheckBoxNode)parent.Nodes[0]).NodeCheckState;
-				bool commonFlag = false;
+				bool mixed = false;
 				foreach (CheckBoxNode node in parent.Nodes)
 				{
 					if (node.NodeCheckState != commonCheckState)
 					{
-						commonFlag = true;
+						mixed = true;
 						break;
 					}                    
 				}
-				if (commonFlag)
+				if (mixed)
 				{
 					parent.NodeCheckState = CheckState.Indeterminate;
 					parent.Refresh();
@@ -743,11 +742,11 @@ namespace ChatExaminer.UI
 					parent.NodeCheckState = commonCheckState;
 
 				// The new state is pushed two levels down, to children and grandchildren.
-				foreach (CheckBoxNode node1 in this.Nodes)
+				foreach (CheckBoxNode child in this.Nodes)
 				{
-					node1.NodeCheckState = this.CheckStatus;
-					foreach (CheckBoxNode node2 in node1.Nodes)
-						node2.NodeCheckState = this.CheckStatus;
+					child.NodeCheckState = this.CheckStatus;
+					foreach (CheckBoxNode grandchild in child.Nodes)
+						grandchild.NodeCheckState = this.CheckStatus;
 				}
 			}
 			else

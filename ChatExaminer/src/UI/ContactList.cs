@@ -30,7 +30,7 @@ namespace ChatExaminer.UI
 		private System.Windows.Forms.DataGridTextBoxColumn csAge;
 		private System.Windows.Forms.MenuItem menuProperties;
 		private System.Windows.Forms.ContextMenu menuContactList;
-		private System.Windows.Forms.DataGridTextBoxColumn csMessaages;
+		private System.Windows.Forms.DataGridTextBoxColumn csMessages;
 		private System.Windows.Forms.MenuItem menuItem9;
 		private System.Windows.Forms.MenuItem menuItem10;
 		private System.Windows.Forms.MenuItem menuUin;
@@ -129,7 +129,7 @@ namespace ChatExaminer.UI
             this.csContactExport = new ChatExaminer.UI.CheckBoxColumn();
             this.csUin = new System.Windows.Forms.DataGridTextBoxColumn();
             this.csNickName = new System.Windows.Forms.DataGridTextBoxColumn();
-            this.csMessaages = new System.Windows.Forms.DataGridTextBoxColumn();
+            this.csMessages = new System.Windows.Forms.DataGridTextBoxColumn();
             this.csEmail = new System.Windows.Forms.DataGridTextBoxColumn();
             this.csFirstName = new System.Windows.Forms.DataGridTextBoxColumn();
             this.csLastName = new System.Windows.Forms.DataGridTextBoxColumn();
@@ -294,7 +294,7 @@ namespace ChatExaminer.UI
             this.csContactExport,
             this.csUin,
             this.csNickName,
-            this.csMessaages,
+            this.csMessages,
             this.csEmail,
             this.csFirstName,
             this.csLastName,
@@ -336,15 +336,15 @@ namespace ChatExaminer.UI
             this.csNickName.ReadOnly = true;
             this.csNickName.Width = 75;
             // 
-            // csMessaages
+            // csMessages
             // 
-            this.csMessaages.Format = "";
-            this.csMessaages.FormatInfo = null;
-            this.csMessaages.HeaderText = "Msgs";
-            this.csMessaages.MappingName = "messages";
-            this.csMessaages.NullText = "0";
-            this.csMessaages.ReadOnly = true;
-            this.csMessaages.Width = 35;
+            this.csMessages.Format = "";
+            this.csMessages.FormatInfo = null;
+            this.csMessages.HeaderText = "Msgs";
+            this.csMessages.MappingName = "messages";
+            this.csMessages.NullText = "0";
+            this.csMessages.ReadOnly = true;
+            this.csMessages.Width = 35;
             // 
             // csEmail
             // 
@@ -438,8 +438,7 @@ namespace ChatExaminer.UI
 
 		private void onPanelClosing(CancelEventArgs e)
 		{
-			EventArgs eArgs = new EventArgs();
-			onClose(this, eArgs);
+			onClose(this, new EventArgs());
 			// The panel is never really closed. The owner's onClose handler must hide it, and
 			// onClose must have been set or this throws.
 			e.Cancel = true;
@@ -484,7 +483,6 @@ namespace ChatExaminer.UI
 						object export = ((DataRowView)contextContact.List[hTest.Row])["export"];
 						CheckState cs = (export is int && (int)export == 1) ? CheckState.Unchecked : CheckState.Checked;
 						gridContactList.BeginEdit(csContactExport, hTest.Row);
-						object obj = gridContactList.BindingContext[chatExaminer1, "Chat.ChatContact"].Current;
 						// The key is read from the binding's current row, so this relies on the
 						// click having already moved the current row to hTest.Row.
 						process.ChangeContactExport((int)((DataRowView)gridContactList.BindingContext[chatExaminer1, "Chat.ChatContact"].Current)["key"],cs);
@@ -530,37 +528,37 @@ namespace ChatExaminer.UI
 
 		public void SetCurrentKey(Hashtable hash, TreeNode node)
 		{
-			string FromTemp="",ToTemp="",TempText="";
-			bool foundText = true;
+			string fromNick="",toNick="",content="";
+			bool searching = true;
 			IDictionaryEnumerator dicEnt = hash.GetEnumerator();
-			while (dicEnt.MoveNext() && foundText != false)
+			while (dicEnt.MoveNext() && searching != false)
 			{
 				if (dicEnt.Key == node)
 				{
 					if (dicEnt.Value is BookmarkData)
 					{
-						TempText = ((BookmarkData)dicEnt.Value).Content;
+						content = ((BookmarkData)dicEnt.Value).Content;
 						
 					}
 					else
 					{
-						TempText = (string)dicEnt.Value;
+						content = (string)dicEnt.Value;
 
 					}
-					foundText = false;
+					searching = false;
 				}
 			}
 			//splitting user1 & user2
-			FromTemp= TempText.Substring(TempText.IndexOf("From:")+"From:".Length);
-			ToTemp= FromTemp.Substring(FromTemp.IndexOf("To:")+"To:".Length);     
+			fromNick= content.Substring(content.IndexOf("From:")+"From:".Length);
+			toNick= fromNick.Substring(fromNick.IndexOf("To:")+"To:".Length);     
 			
-			FromTemp = FromTemp.Remove(FromTemp.IndexOf(" To:"), FromTemp.Length - FromTemp.IndexOf(" To:"));
-			ToTemp = ToTemp.Remove(ToTemp.IndexOf(":   "), ToTemp.Length - ToTemp.IndexOf(":   "));
+			fromNick = fromNick.Remove(fromNick.IndexOf(" To:"), fromNick.Length - fromNick.IndexOf(" To:"));
+			toNick = toNick.Remove(toNick.IndexOf(":   "), toNick.Length - toNick.IndexOf(":   "));
 			for (int i = 0; i < contextContact.Count; i++)
 			{
 				// Column 2 is the nick name column in the table style, so these are matched by
 				// nick name.
-				if (((string)gridContactList[i, 2] == FromTemp) || ((string)gridContactList[i, 2] == ToTemp))
+				if (((string)gridContactList[i, 2] == fromNick) || ((string)gridContactList[i, 2] == toNick))
 				{
 					if (gridContactList.CurrentRowIndex != -1)
 						gridContactList.UnSelect(gridContactList.CurrentRowIndex);
@@ -657,7 +655,7 @@ namespace ChatExaminer.UI
 			GridColumnStylesCollection gcs = gridContactList.TableStyles[0].GridColumnStyles;
 			// Menu text without spaces ("Nick Name" -> "NickName") is used both as the preference
 			// key and as the column style lookup by mapping name.
-			string mitemText = mitem.Text.Replace(" ","");//remove spaces for csMessaages, csNickName and csFirstName
+			string mitemText = mitem.Text.Replace(" ","");//remove spaces for csMessages, csNickName and csFirstName
 			int width = 0;
 			
 			// A checked item restores the width saved in preferences. Otherwise the current width
@@ -675,11 +673,11 @@ namespace ChatExaminer.UI
 		/// </summary>
 		public void SynchronizeMenu(MenuItem mitem)
 		{
-			foreach (MenuItem MenuButton in menuContactList.MenuItems)
+			foreach (MenuItem item in menuContactList.MenuItems)
 			{
-				if (MenuButton.Text == mitem.Text) 
+				if (item.Text == mitem.Text) 
 				{
-					MenuButton.Checked = !MenuButton.Checked;
+					item.Checked = !item.Checked;
 				}
 			}
 		}
@@ -701,17 +699,17 @@ namespace ChatExaminer.UI
                 csLastName.Width = cv.lastName ? cw.lastName : 0;
                 csAge.Width = cv.age ? cw.age : 0;
                 csGender.Width = cv.gender ? cw.gender : 0;
-                csMessaages.Width = cw.messages;
+                csMessages.Width = cw.messages;
                 csContactExport.Width = cw.contactExport;
 
                 //uin - big column
-                if (this.Width - csNickName.Width - csEmail.Width - csFirstName.Width - csLastName.Width - csAge.Width - csGender.Width - csMessaages.Width - csContactExport.Width - 25 > 0)
+                if (this.Width - csNickName.Width - csEmail.Width - csFirstName.Width - csLastName.Width - csAge.Width - csGender.Width - csMessages.Width - csContactExport.Width - 25 > 0)
                 {
                     // Uin takes whatever width the other columns and a 25-pixel margin leave. For
                     // example, a control 800 wide with the other columns at
                     // 75+122+65+65+30+50+35+67 = 509 gives 800-509-25 = 266. If the result is zero
                     // or less, the stored uin width is kept.
-                    csUin.Width = this.Width - csNickName.Width - csEmail.Width - csFirstName.Width - csLastName.Width - csAge.Width - csGender.Width - csMessaages.Width - csContactExport.Width - 25;
+                    csUin.Width = this.Width - csNickName.Width - csEmail.Width - csFirstName.Width - csLastName.Width - csAge.Width - csGender.Width - csMessages.Width - csContactExport.Width - 25;
                 }
 
                 // Items for fields the chat doesn't expose stay disabled. Checked mirrors whether
@@ -722,14 +720,14 @@ namespace ChatExaminer.UI
                 menuLastName.Enabled = cv.lastName;
                 menuAge.Enabled = cv.age;
                 menuGender.Enabled = cv.gender;
-                menuUin.Checked = !(cw.uin == 0);
-                menuNickName.Checked = !(cw.nickName == 0);
-                menuMsgs.Checked = !(cw.messages == 0);
-                menuEmail.Checked = !(cw.email == 0);
-                menuFirstName.Checked = !(cw.firstName == 0);
-                menuLastName.Checked = !(cw.lastName == 0);
-                menuAge.Checked = !(cw.age == 0);
-                menuGender.Checked = !(cw.gender == 0);
+                menuUin.Checked = cw.uin != 0;
+                menuNickName.Checked = cw.nickName != 0;
+                menuMsgs.Checked = cw.messages != 0;
+                menuEmail.Checked = cw.email != 0;
+                menuFirstName.Checked = cw.firstName != 0;
+                menuLastName.Checked = cw.lastName != 0;
+                menuAge.Checked = cw.age != 0;
+                menuGender.Checked = cw.gender != 0;
             }
 		}
 		
@@ -753,7 +751,7 @@ namespace ChatExaminer.UI
 			        if (cv.lastName) cw.lastName = csLastName.Width;
 			        if (cv.age) cw.age = csAge.Width;
 			        if (cv.gender) cw.gender = csGender.Width;
-			        cw.messages = csMessaages.Width;
+			        cw.messages = csMessages.Width;
 			        cw.contactExport = csContactExport.Width;
 			    }
 			}
@@ -843,7 +841,7 @@ namespace ChatExaminer.UI
 				csLastName.Width		= visibleRow.lastName?widthRow.lastName:0;
 				csAge.Width				= visibleRow.age?widthRow.age:0;
 				csGender.Width			= visibleRow.gender?widthRow.gender:0;
-				csMessaages.Width		= widthRow.messages;
+				csMessages.Width		= widthRow.messages;
 				csContactExport.Width	= widthRow.contactExport;
 
 				gridContactList.Refresh();

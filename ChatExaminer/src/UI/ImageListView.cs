@@ -1,5 +1,6 @@
 using System;
 using ChatExaminer.Business;
+using ChatExaminer.Loader;
 using ChatExaminer.Process;
 using System.Windows.Forms;
 using System.Drawing;
@@ -17,7 +18,7 @@ namespace ChatExaminer.UI
 		private MainProcess process=null;
 
 		//data obtained from the process
-		private DataChatExaminer dataChatExaminer1=null;
+		private DataChatExaminer dataChatExaminer=null;
 
 		//ImageList for thumbnails
 		private System.Windows.Forms.ImageList imageListThumbnails;
@@ -44,7 +45,7 @@ namespace ChatExaminer.UI
             process = Process;
 
             //dataset being obtained from the process
-            dataChatExaminer1 = process.chatExaminer;
+            dataChatExaminer = process.chatExaminer;
         }
         #endregion
 
@@ -155,29 +156,29 @@ namespace ChatExaminer.UI
                 IntPtr listHandle = this.imageListThumbnails.Handle;
 
                 //Insert images
-                if (dataChatExaminer1 != null)
+                if (dataChatExaminer != null)
                 {
                     // Assigned again because the previous list was disposed above and the view
                     // must point at the new one before images are added.
                     this.LargeImageList = this.imageListThumbnails;
-                    ListViewItem listViewItem1 = null;
-                    for (int i = 0; i < dataChatExaminer1.Images.Count; i++)
+                    ListViewItem listViewItem = null;
+                    for (int i = 0; i < dataChatExaminer.Images.Count; i++)
                     {
                         // A thumbnail that fails to load ends the loop; items added before it
                         // stay, and the error is logged below.
-                        System.Drawing.Image img = System.Drawing.Image.FromFile(dataChatExaminer1.Images[i].thumbnailPath);
+                        System.Drawing.Image img = System.Drawing.Image.FromFile(dataChatExaminer.Images[i].thumbnailPath);
                         this.imageListThumbnails.Images.Add(img);
                         img.Dispose();
                         // The image index i matches because image i is added just before item i.
-                        listViewItem1 = new ListViewItem(dataChatExaminer1.Images[i].fileName, i);
+                        listViewItem = new ListViewItem(dataChatExaminer.Images[i].fileName, i);
                         // Subitem order is relied on elsewhere: 0 file name, 1 full path, 2 time,
                         // 3 incoming, 4 sender, 5 recipient.
-                        listViewItem1.SubItems.Add(dataChatExaminer1.Images[i].fullPath);
-                        listViewItem1.SubItems.Add(dataChatExaminer1.Images[i].time.ToString());
-                        listViewItem1.SubItems.Add(dataChatExaminer1.Images[i].incoming.ToString());
-                        listViewItem1.SubItems.Add(dataChatExaminer1.Images[i].senderUID);
-                        listViewItem1.SubItems.Add(dataChatExaminer1.Images[i].recipientUID);
-                        this.Items.Add(listViewItem1);
+                        listViewItem.SubItems.Add(dataChatExaminer.Images[i].fullPath);
+                        listViewItem.SubItems.Add(dataChatExaminer.Images[i].time.ToString());
+                        listViewItem.SubItems.Add(dataChatExaminer.Images[i].incoming.ToString());
+                        listViewItem.SubItems.Add(dataChatExaminer.Images[i].senderUID);
+                        listViewItem.SubItems.Add(dataChatExaminer.Images[i].recipientUID);
+                        this.Items.Add(listViewItem);
                     }
                 }
                 //redraw gui
@@ -231,9 +232,7 @@ namespace ChatExaminer.UI
         /// </summary>
         public string GetItemDescription(int number)
         {
-            ListViewItem li = this.Items[number];
-            string str = GetItemDescription(li);
-            return str;
+            return GetItemDescription(this.Items[number]);
         }
 
         /// <summary>
@@ -281,14 +280,10 @@ namespace ChatExaminer.UI
             //a tooltip is to be displayed only if the mouse is on an item otherwise not
             if (li != null)
             {
-                using (Graphics g = this.CreateGraphics())
-                {
-                    string str = GetItemDescription(li);
-                    // The tooltip belongs to the whole control, so its text is replaced on every
-                    // move over an item.
-                    _ToolTip.Active = true;
-                    _ToolTip.SetToolTip(this, str);
-                }
+                // The tooltip belongs to the whole control, so its text is replaced on every
+                // move over an item.
+                _ToolTip.Active = true;
+                _ToolTip.SetToolTip(this, GetItemDescription(li));
             }
             else
             {
@@ -305,10 +300,10 @@ namespace ChatExaminer.UI
             if (n != -1)
             {
                 // Clears the previous selection before selecting the match.
-                ListView.SelectedListViewItemCollection li1 = this.SelectedItems;
-                if (li1 != null)
+                ListView.SelectedListViewItemCollection selected = this.SelectedItems;
+                if (selected != null)
                 {
-                    foreach (ListViewItem li in li1)
+                    foreach (ListViewItem li in selected)
                     {
                         li.Selected = false;
                     }
@@ -332,13 +327,13 @@ namespace ChatExaminer.UI
         {
             if (this.SelectedItems.Count > 0)
             {
-                BookmarkData bookmarkData1 = new BookmarkData();
+                BookmarkData bookmarkData = new BookmarkData();
                 // Content is the item description, so GoToContent can find the same picture again.
-                bookmarkData1.ChatBaseKey = process.chatBase.GetIndexOfCurrentBase;
-                bookmarkData1.InfoType = 3;
-                bookmarkData1.Content = GetItemDescription(this.SelectedItems[0]);
-                BookMark bookMark1 = new BookMark(process, bookmarkData1);
-                bookMark1.ShowDialog();
+                bookmarkData.ChatBaseKey = process.chatBase.GetIndexOfCurrentBase;
+                bookmarkData.InfoType = (int)StoredInformationType.PictureInformation;
+                bookmarkData.Content = GetItemDescription(this.SelectedItems[0]);
+                BookMark bookMark = new BookMark(process, bookmarkData);
+                bookMark.ShowDialog();
             }
         }
 
@@ -353,8 +348,8 @@ namespace ChatExaminer.UI
             // both menu items.
             if (this.SelectedItems != null)
             {
-                foreach (ListViewItem li1 in this.SelectedItems)
-                    li1.Selected = false;
+                foreach (ListViewItem selected in this.SelectedItems)
+                    selected.Selected = false;
             }
             ListViewItem li = this.GetItemAt(e.X, e.Y);
 

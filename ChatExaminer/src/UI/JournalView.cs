@@ -1,5 +1,6 @@
 using System;
 using ChatExaminer.Business;
+using ChatExaminer.Loader;
 using ChatExaminer.Process;
 using System.Windows.Forms;
 using System.Drawing;
@@ -19,7 +20,7 @@ namespace ChatExaminer.UI
 		/// Stays null until BindTo is called; synchronizeDB with flag true before that throws
 		/// NullReferenceException.
 		/// </summary>
-		DataChatExaminer dataChatExaminer1=null;
+		DataChatExaminer dataChatExaminer=null;
 
         private System.Windows.Forms.ContextMenu menuJournal;
         private System.Windows.Forms.MenuItem menuBookMarks;
@@ -148,7 +149,7 @@ namespace ChatExaminer.UI
             {
             // For chatId 5 the filter is "chat = 5"; the rows are shown unsorted until a column
             // header is clicked.
-            DataRow[] journals= dataChatExaminer1.Journal.Select("chat = " + chatId.ToString());
+            DataRow[] journals= dataChatExaminer.Journal.Select("chat = " + chatId.ToString());
             foreach (DataRow row in journals)
             {
                 ListViewItem lvi = new ListViewItem(row["time"].ToString());
@@ -166,7 +167,7 @@ namespace ChatExaminer.UI
         /// <param name="ds">ds being bound to the user interface</param>
 		public void BindTo(DataChatExaminer ds)
 		{
-			dataChatExaminer1=ds;
+			dataChatExaminer=ds;
 		}
         #endregion
 
@@ -233,13 +234,13 @@ namespace ChatExaminer.UI
         {
             if (listviewJournal.SelectedItems.Count > 0)
             {
-                BookmarkData bookmarkData1 = new BookmarkData();
-                bookmarkData1.ChatBaseKey = process.chatBase.GetIndexOfCurrentBase;
-                bookmarkData1.InfoType = 1;
-                bookmarkData1.Content = GetItemDescription(listviewJournal.SelectedItems[0]);
-                BookMark bookMark1 = new BookMark(process, bookmarkData1);
-                bookMark1.ShowDialog();
-                bookMark1.Dispose();
+                BookmarkData bookmarkData = new BookmarkData();
+                bookmarkData.ChatBaseKey = process.chatBase.GetIndexOfCurrentBase;
+                bookmarkData.InfoType = (int)StoredInformationType.JournalInformation;
+                bookmarkData.Content = GetItemDescription(listviewJournal.SelectedItems[0]);
+                BookMark bookMark = new BookMark(process, bookmarkData);
+                bookMark.ShowDialog();
+                bookMark.Dispose();
             }
         }
 

@@ -15,8 +15,8 @@ namespace ChatExaminer.UI
 	{
 		#region Fields and Properties
 
-		private static ColorList clList = new ColorList();
-		private static ColorList styleclList = new ColorList();
+		private static ColorList fontColorList = new ColorList();
+		private static ColorList styleColorList = new ColorList();
 
 		private DataChatExaminer dataChatExaminer1;
 		private System.ComponentModel.IContainer components;
@@ -50,7 +50,7 @@ namespace ChatExaminer.UI
 		private System.Windows.Forms.ToolBar changeColorToolBar;
 		private System.Windows.Forms.ToolBarButton textButton;
 		private System.Windows.Forms.ImageList imageList;
-		private System.Windows.Forms.ToolBarButton undergroundButton;
+		private System.Windows.Forms.ToolBarButton highlightButton;
 		private System.Windows.Forms.ContextMenu contextMenuRTF;
 		private System.Windows.Forms.MenuItem menuItemRTFBookMark;
 
@@ -58,7 +58,7 @@ namespace ChatExaminer.UI
 		private System.Data.DataView rtfMessageView = null;
 		private string oldFilter = string.Empty;
 		private string oldSorting = string.Empty;
-		private bool synchronyzed;
+		private bool synchronized;
 
 		public MainProcess Process
 		{
@@ -146,7 +146,7 @@ namespace ChatExaminer.UI
 			this.pageRtf = new System.Windows.Forms.TabPage();
 			this.changeColorToolBar = new System.Windows.Forms.ToolBar();
 			this.textButton = new System.Windows.Forms.ToolBarButton();
-			this.undergroundButton = new System.Windows.Forms.ToolBarButton();
+			this.highlightButton = new System.Windows.Forms.ToolBarButton();
 			this.imageList = new System.Windows.Forms.ImageList(this.components);
 			this.changeColorComboBox = new System.Windows.Forms.ComboBox();
 			this.changeColorLabel = new System.Windows.Forms.Label();
@@ -380,7 +380,7 @@ namespace ChatExaminer.UI
 			this.changeColorToolBar.Appearance = System.Windows.Forms.ToolBarAppearance.Flat;
 			this.changeColorToolBar.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
 																								  this.textButton,
-																								  this.undergroundButton});
+																								  this.highlightButton});
 			this.changeColorToolBar.ButtonSize = new System.Drawing.Size(17, 17);
 			this.changeColorToolBar.Dock = System.Windows.Forms.DockStyle.None;
 			this.changeColorToolBar.DropDownArrows = true;
@@ -397,10 +397,10 @@ namespace ChatExaminer.UI
 			this.textButton.ImageIndex = 0;
 			this.textButton.ToolTipText = "Font Color";
 			// 
-			// undergroundButton
+			// highlightButton
 			// 
-			this.undergroundButton.ImageIndex = 1;
-			this.undergroundButton.ToolTipText = "Allocation Color";
+			this.highlightButton.ImageIndex = 1;
+			this.highlightButton.ToolTipText = "Allocation Color";
 			// 
 			// imageList
 			// 
@@ -479,8 +479,7 @@ namespace ChatExaminer.UI
 			{
 				if(e.Button == MouseButtons.Right)
 				{
-					Point p = new Point(e.X,e.Y);
-					DataGrid.HitTestInfo hit = gridMessages.HitTest(p);
+					DataGrid.HitTestInfo hit = gridMessages.HitTest(e.X,e.Y);
 					// A right click first moves the current row to the row under the mouse, so the
 					// context menu acts on that row.
 					if (gridMessages.CurrentRowIndex != hit.Row)
@@ -507,10 +506,9 @@ namespace ChatExaminer.UI
 
 		private void onPanelClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			System.EventArgs arg = new EventArgs();
 			// The panel close is always cancelled. The close is handed to the onClose handler,
 			// which must be set before the panel can be closed.
-			onClose(this,arg);
+			onClose(this,new EventArgs());
 			e.Cancel = true;
 		}
 
@@ -566,14 +564,14 @@ namespace ChatExaminer.UI
 				if(hit.Column == gridMessages.TableStyles["Message"].GridColumnStyles.IndexOf(this.csExport))
 				{
 					// Toggle export
-					bool t = false;
+					bool newExport = false;
 					// The new export value is the opposite of the cell value. A null or non-bool
 					// cell becomes false.
 					if(gridMessages[hit.Row,hit.Column] is bool)
-						t = !(bool)gridMessages[hit.Row,hit.Column];
+						newExport = !(bool)gridMessages[hit.Row,hit.Column];
 
 					gridMessages.BeginEdit(csExport,hit.Row);
-					process.ChangeMessageExport(((DataChatExaminer.MessageRow)((DataRowView)((CurrencyManager)this.BindingContext[gridMessages.DataSource, gridMessages.DataMember]).List[hit.Row]).Row).key,t);
+					process.ChangeMessageExport(((DataChatExaminer.MessageRow)((DataRowView)((CurrencyManager)this.BindingContext[gridMessages.DataSource, gridMessages.DataMember]).List[hit.Row]).Row).key,newExport);
 					gridMessages.EndEdit(csExport,hit.Row,false);
 				}			 
 
@@ -620,7 +618,7 @@ namespace ChatExaminer.UI
 
 		public bool Synchronized
 		{
-			get{ return synchronyzed;}
+			get{ return synchronized;}
 		}
 
 		/// <summary>
@@ -630,9 +628,9 @@ namespace ChatExaminer.UI
 		{
 			try
 			{
-				// The assignment is intentional: it stores flag into synchronyzed and then
+				// The assignment is intentional: it stores flag into synchronized and then
 				// branches on it. Passing false unbinds the grid by clearing its data source.
-				if(synchronyzed = flag)
+				if(synchronized = flag)
 				{
 					this.gridMessages.SetDataBinding(dataChatExaminer1, "Chat.ChatContact.ContactMessage");
 					((DataView)this.contextContact.List).ListChanged += new ListChangedEventHandler(this.MessageListChanged);
@@ -761,9 +759,9 @@ namespace ChatExaminer.UI
 				csExport.Width = widthRow.messagesExport;
 
 				menuRichText.Enabled = visibleRow.richText;
-				menuRichText.Checked = widthRow.richText == 0 ? false : true;
+				menuRichText.Checked = widthRow.richText != 0;
 
-				menuTime.Checked = widthRow.time == 0 ? false : true;
+				menuTime.Checked = widthRow.time != 0;
 			}
 		}
 
@@ -862,7 +860,7 @@ namespace ChatExaminer.UI
 
 		protected void DrawRtf()
 		{		 
-			DataView view = this.synchronyzed ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
+			DataView view = this.synchronized ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
 
 			// DrawRtf rebuilds only when the view object, its RowFilter or its Sort has changed
 			// since the last draw. Otherwise the current text and any colours the user chose are
@@ -881,10 +879,10 @@ namespace ChatExaminer.UI
 				// Both colour lists are static, so every Messages instance shares them. They are
 				// cleared together with the combo items to keep index i in all three pointing at
 				// the same participant.
-				if(clList.colorCount != 0) 
-					clList.ClearAllColor();
-				if(styleclList.colorCount != 0)
-					styleclList.ClearAllColor();
+				if(fontColorList.colorCount != 0) 
+					fontColorList.ClearAllColor();
+				if(styleColorList.colorCount != 0)
+					styleColorList.ClearAllColor();
 				this.changeColorComboBox.Items.Clear();
 
 				rtfMessages.Text = string.Empty;
@@ -899,11 +897,11 @@ namespace ChatExaminer.UI
 				// nick name is empty. The same rule is used for every other participant.
 				string text = contactRow.nickName != string.Empty ? contactRow.nickName : contactRow.uin;
 
-				// if synchronyzed get the contact sender
+				// if synchronized get the contact sender
 				DataChatExaminer.ContactsRow nextRow = null;    
 				string name = null;
 
-				if(synchronyzed)
+				if(synchronized)
 				{			 
 					nextRow = (DataChatExaminer.ContactsRow)((DataRowView)contextContact.Current).Row;
 					name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
@@ -923,7 +921,7 @@ namespace ChatExaminer.UI
 
 						// Each participant name is added once, and its default colours are
 						// appended at the same moment. The combo index of a name is therefore also
-						// its index in clList and styleclList.
+						// its index in fontColorList and styleColorList.
 						for(int i = 0; i < changeColorComboBox.Items.Count; i++)
 						{
 							if((string)changeColorComboBox.Items[i] == text)
@@ -935,8 +933,8 @@ namespace ChatExaminer.UI
 						if(!exists)
 						{
 							changeColorComboBox.Items.Add(text);
-							clList.AddColor(Color.Red);
-							styleclList.AddColor(Color.White);
+							fontColorList.AddColor(Color.Red);
+							styleColorList.AddColor(Color.White);
 						}
 
 						builder.Append(text,Color.Red);
@@ -953,7 +951,7 @@ namespace ChatExaminer.UI
 						{
 							name = mr.sender;
 						}
-						else if(!synchronyzed)
+						else if(!synchronized)
 						{
 							nextRow = (DataChatExaminer.ContactsRow)mr.GetParentRows("ContactMessage")[0];
 							name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
@@ -972,8 +970,8 @@ namespace ChatExaminer.UI
 						if(!exists)
 						{
 							changeColorComboBox.Items.Add(name);
-							clList.AddColor(Color.Blue);
-							styleclList.AddColor(Color.White);
+							fontColorList.AddColor(Color.Blue);
+							styleColorList.AddColor(Color.White);
 						}
 
 						builder.Append(name,Color.Blue);
@@ -1039,8 +1037,7 @@ namespace ChatExaminer.UI
 			// so when several rows share the time the last of them becomes current. Column 1 is
 			// read as a DateTime, which relies on the time column staying second in the table
 			// style.
-			int i = 0; 
-			for(i = 0; i < view.Count; i ++)
+			for(int i = 0; i < view.Count; i ++)
 			{
 				if((DateTime)gridMessages[i,1] == time)
 				{
@@ -1077,7 +1074,7 @@ namespace ChatExaminer.UI
 				gridMessages.Select(0);
 
 				// Get the view reference
-				DataView view = this.synchronyzed ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
+				DataView view = this.synchronized ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
 
 				// Save the view, filter and sort for future references
 				this.rtfMessageView = view;
@@ -1093,41 +1090,41 @@ namespace ChatExaminer.UI
 				DataChatExaminer.ContactsRow contactRow = ((DataChatExaminer.ChatRow)((DataRowView)context.Current).Row).ContactsRow;
 				string text = contactRow.nickName != string.Empty ? contactRow.nickName : contactRow.uin;
 
-				// if synchronyzed get the contact sender
+				// if synchronized get the contact sender
 				DataChatExaminer.ContactsRow nextRow = null;    
 				string name = null;
-				if(synchronyzed)
+				if(synchronized)
 				{			 
 					nextRow = (DataChatExaminer.ContactsRow)((DataRowView)contextContact.Current).Row;
 					name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
 				}
 
 				// Instead of doing one ColorList use two, one for backgrounds and the other for fonts.
-				Color [] cls = new Color[changeColorComboBox.Items.Count + 1];
-				Color [] fcls = new Color[changeColorComboBox.Items.Count + 1];
+				Color [] fontColors = new Color[changeColorComboBox.Items.Count + 1];
+				Color [] styleColors = new Color[changeColorComboBox.Items.Count + 1];
 				for(int i = 0; i < changeColorComboBox.Items.Count; i++)
 				{
 					// The picked colour replaces only the slot at the chosen contact's combo
-					// index. Every other slot keeps its colour from clList and styleclList, so the
+					// index. Every other slot keeps its colour from fontColorList and styleColorList, so the
 					// arrays line up with the combo items one to one.
 					if(i != changeColorComboBox.Items.IndexOf(selectedContact))
 					{
-						cls[i] = clList.GetColor(i);
-						fcls[i] = styleclList.GetColor(i);
+						fontColors[i] = fontColorList.GetColor(i);
+						styleColors[i] = styleColorList.GetColor(i);
 					}
 					else
 					{
-						cls[i] = currentColor;
-						fcls[i] = styleclList.GetColor(i);
+						fontColors[i] = currentColor;
+						styleColors[i] = styleColorList.GetColor(i);
 					}
 				}				 
 
 				// The last color is for active colors used for contact recognition
-				cls[changeColorComboBox.Items.Count] = Color.Black;
-				fcls[changeColorComboBox.Items.Count] = Color.White;
+				fontColors[changeColorComboBox.Items.Count] = Color.Black;
+				styleColors[changeColorComboBox.Items.Count] = Color.White;
 
 				// Change the chosen contact color
-				RtfBuilder builder = new RtfBuilder(cls,fcls);
+				RtfBuilder builder = new RtfBuilder(fontColors,styleColors);
 
 				// Draw the text
 				foreach(DataRowView dr in rtfMessageView)
@@ -1140,22 +1137,22 @@ namespace ChatExaminer.UI
 
 						if(text == selectedContact)
 						{
-							builder.Append(text, currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(text, currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 							// Remove then insert at the same index swaps in the new text colour
-							// while keeping clList aligned with the combo items. The next redraw
+							// while keeping fontColorList aligned with the combo items. The next redraw
 							// in this handler reads the swapped colour from that slot.
-							clList.RemoveColor(this.changeColorComboBox.Items.IndexOf(text));
-							clList.InsertColor(this.changeColorComboBox.Items.IndexOf(text), currentColor);
+							fontColorList.RemoveColor(this.changeColorComboBox.Items.IndexOf(text));
+							fontColorList.InsertColor(this.changeColorComboBox.Items.IndexOf(text), currentColor);
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
-							builder.Append(" : ", currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(mr.time.ToString(), currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(" : ", currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 						}
 						else
 						{
-							builder.Append(text, clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(text, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
-							builder.Append(" : ",clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(mr.time.ToString(), fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(" : ",fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 						}
 					}
 					else
@@ -1164,7 +1161,7 @@ namespace ChatExaminer.UI
 						{
 							name = mr.sender;
 						}
-						else if(!synchronyzed)
+						else if(!synchronized)
 						{
 							nextRow = (DataChatExaminer.ContactsRow)mr.GetParentRows("ContactMessage")[0];
 							name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
@@ -1173,19 +1170,19 @@ namespace ChatExaminer.UI
 						if(selectedContact == name)
 						{
 							// Change color
-							builder.Append(name, currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
-							clList.RemoveColor(this.changeColorComboBox.Items.IndexOf(name));
-							clList.InsertColor(this.changeColorComboBox.Items.IndexOf(name), currentColor);
+							builder.Append(name, currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							fontColorList.RemoveColor(this.changeColorComboBox.Items.IndexOf(name));
+							fontColorList.InsertColor(this.changeColorComboBox.Items.IndexOf(name), currentColor);
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
-							builder.Append(" : ", currentColor, styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(mr.time.ToString(), currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(" : ", currentColor, styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
 						}
 						else
 						{
-							builder.Append(name, clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(name, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
-							builder.Append(" : ", clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(mr.time.ToString(), fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(" : ", fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
 						}
 					}					 
 					string mssg = mr.text;
@@ -1200,8 +1197,8 @@ namespace ChatExaminer.UI
 				builder.Flush();
 				this.rtfMessages.Rtf = builder.Rtf;
 			}
-				// CHANGE MENSSAGE COLOR
-			else if(e.Button == undergroundButton && changeColorComboBox.Text != "")
+				// CHANGE HIGHLIGHT COLOR
+			else if(e.Button == highlightButton && changeColorComboBox.Text != "")
 			{
 				// Show the Color dialog to change the color
 				this.changeColorDialog.ShowDialog(this);
@@ -1214,7 +1211,7 @@ namespace ChatExaminer.UI
 				gridMessages.Select(0);
 
 				// Get the view reference
-				DataView view = this.synchronyzed ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
+				DataView view = this.synchronized ? (DataView)this.contextMessage.List : dataChatExaminer1.Message.DefaultView;
 
 				// Save the view, filter and sort for future references
 				this.rtfMessageView = view;
@@ -1230,37 +1227,37 @@ namespace ChatExaminer.UI
 				DataChatExaminer.ContactsRow contactRow = ((DataChatExaminer.ChatRow)((DataRowView)context.Current).Row).ContactsRow;
 				string text = contactRow.nickName != string.Empty ? contactRow.nickName : contactRow.uin;
 
-				// if synchronyzed get the contact sender
+				// if synchronized get the contact sender
 				DataChatExaminer.ContactsRow nextRow = null;    
 				string name = null;
-				if(synchronyzed)
+				if(synchronized)
 				{			 
 					nextRow = (DataChatExaminer.ContactsRow)((DataRowView)contextContact.Current).Row;
 					name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
 				}
 
 				// Instead of doing one ColorList use two, one for backgrounds and the other for fonts.
-				Color [] cls = new Color[changeColorComboBox.Items.Count + 1];
-				Color [] fcls = new Color[changeColorComboBox.Items.Count + 1];   
+				Color [] fontColors = new Color[changeColorComboBox.Items.Count + 1];
+				Color [] styleColors = new Color[changeColorComboBox.Items.Count + 1];   
 				for(int i = 0; i < changeColorComboBox.Items.Count; i++)
 				{
 					if(i != changeColorComboBox.Items.IndexOf(selectedContact))
 					{
-						cls[i] = clList.GetColor(i);
-						fcls[i] = styleclList.GetColor(i);
+						fontColors[i] = fontColorList.GetColor(i);
+						styleColors[i] = styleColorList.GetColor(i);
 					}
 					else
 					{
-						cls[i] = clList.GetColor(i);
-						fcls[i] = currentColor;
+						fontColors[i] = fontColorList.GetColor(i);
+						styleColors[i] = currentColor;
 					}
 				}
 				// The last color is for active colors used for contact recognition
-				cls[changeColorComboBox.Items.Count] = Color.Black;
-				fcls[changeColorComboBox.Items.Count] = Color.White;
+				fontColors[changeColorComboBox.Items.Count] = Color.Black;
+				styleColors[changeColorComboBox.Items.Count] = Color.White;
 
 				// Change the chosen contact color
-				RtfBuilder builder = new RtfBuilder(cls,fcls);
+				RtfBuilder builder = new RtfBuilder(fontColors,styleColors);
 
 				// Draw the text
 				foreach(DataRowView dr in rtfMessageView)
@@ -1273,22 +1270,22 @@ namespace ChatExaminer.UI
 
 						if(text == selectedContact)
 						{
-							builder.Append(text, clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
+							builder.Append(text, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
 							// Remove then insert at the same index swaps in the new highlight
-							// colour while keeping styleclList aligned with the combo items. It
+							// colour while keeping styleColorList aligned with the combo items. It
 							// has the same alignment rule as the text colour list.
-							styleclList.RemoveColor(this.changeColorComboBox.Items.IndexOf(text));
-							styleclList.InsertColor(this.changeColorComboBox.Items.IndexOf(text), currentColor);
+							styleColorList.RemoveColor(this.changeColorComboBox.Items.IndexOf(text));
+							styleColorList.InsertColor(this.changeColorComboBox.Items.IndexOf(text), currentColor);
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(),clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
-							builder.Append(" : ",clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
+							builder.Append(mr.time.ToString(),fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
+							builder.Append(" : ",fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), currentColor);
 						}
 						else
 						{
-							builder.Append(text, clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(text, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
-							builder.Append(" : ",clList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(mr.time.ToString(), fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
+							builder.Append(" : ",fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(text)));
 						}
 					}
 					else
@@ -1297,7 +1294,7 @@ namespace ChatExaminer.UI
 						{
 							name = mr.sender;
 						}
-						else if(!synchronyzed)
+						else if(!synchronized)
 						{
 							nextRow = (DataChatExaminer.ContactsRow)mr.GetParentRows("ContactMessage")[0];
 							name = nextRow.nickName != string.Empty ? nextRow.nickName : nextRow.uin;
@@ -1306,19 +1303,19 @@ namespace ChatExaminer.UI
 						if(selectedContact == name)
 						{
 							// Change color
-							builder.Append(name, clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
-							styleclList.RemoveColor(this.changeColorComboBox.Items.IndexOf(name));
-							styleclList.InsertColor(this.changeColorComboBox.Items.IndexOf(name), currentColor);
+							builder.Append(name, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
+							styleColorList.RemoveColor(this.changeColorComboBox.Items.IndexOf(name));
+							styleColorList.InsertColor(this.changeColorComboBox.Items.IndexOf(name), currentColor);
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
-							builder.Append(" : ", clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
+							builder.Append(mr.time.ToString(), fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
+							builder.Append(" : ", fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), currentColor);
 						}
 						else
 						{
-							builder.Append(name, clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(name, fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
 							builder.Append("  ",Color.Black);
-							builder.Append(mr.time.ToString(), clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
-							builder.Append(" : ", clList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleclList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(mr.time.ToString(), fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
+							builder.Append(" : ", fontColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)), styleColorList.GetColor(this.changeColorComboBox.Items.IndexOf(name)));
 						}
 					} 
 					string mssg = mr.text;

@@ -389,8 +389,7 @@ namespace ChatExaminer.UI {
     /// before the close button is used.
     /// </summary>
     private void onPanelClosing(System.ComponentModel.CancelEventArgs e) {
-      EventArgs args=new EventArgs();           
-      onClose(this,args);      
+      onClose(this,new EventArgs());
       e.Cancel=true;
     }
   }

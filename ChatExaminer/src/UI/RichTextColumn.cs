@@ -23,16 +23,16 @@ namespace ChatExaminer.UI {
     protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, bool alignToRight) {
       RichText.SuspendLayout();      
       RichText.ReadOnly=true;      
-      object obj = GetColumnValueAtRow(source,rowNum);
-      if (obj==null){
+      object value = GetColumnValueAtRow(source,rowNum);
+      if (value==null){
         RichText.ResetText();
       } else {
         // A value that is not valid RTF makes the Rtf setter throw, and it is then shown as raw
         // text instead.
         try{
-          RichText.Rtf = obj.ToString();
+          RichText.Rtf = value.ToString();
         }catch(Exception){
-          RichText.Text = obj.ToString();
+          RichText.Text = value.ToString();
         }        
       }
       

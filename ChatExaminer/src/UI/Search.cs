@@ -429,13 +429,13 @@ namespace ChatExaminer.UI
 		private void SearchingThread()
 		{
 			// The dialog's controls are read and set on its own thread.
-			int founded = Process.Find( (string)Invoke( new Func<string>( delegate { return cbxFind.Text; } ) ) );
+			int found = Process.Find( (string)Invoke( new Func<string>( delegate { return cbxFind.Text; } ) ) );
 			Invoke( new MethodInvoker( delegate
 			{
 				// With zero hits First, Next and Mark All stay disabled.
-				btnFirst.Enabled = btnNext.Enabled = btnCheckAll.Enabled = founded > 0;
+				btnFirst.Enabled = btnNext.Enabled = btnCheckAll.Enabled = found > 0;
 				Process.InvokeSelectNextFounded();
-				this.Text = founded.ToString() + " Items Found";
+				this.Text = found.ToString() + " Items Found";
 				btnFind.Enabled = true;
 				btnStop.Enabled = false;
 			} ) );

@@ -64,7 +64,7 @@ namespace ChatExaminer.UI {
 		private MenuItem menuContactListColumns;
 		private MenuItem menuMessagesColumns;
 		private MenuItem menuFile;
-		private MenuItem menuItem5;
+		private MenuItem menuHelp;
 		private MenuItem menuAbout;
 		private ToolBarButton buttonProperties;
 		private SaveFileDialog dialogExport;
@@ -99,8 +99,8 @@ namespace ChatExaminer.UI {
 		private StatusBarPanel statusBarPanel1;
 		private System.Windows.Forms.Button buttonApplyFilter;
 		private MenuItem menuItemHelp;
-		private MenuItem menuItem6;
-		private MenuItem menuItem7;
+		private MenuItem menuP2Commander;
+		private MenuItem menuSendBookmark;
 		public ToolBarButton buttonAddBookMark;
 		P2NCommonLib.ClientServer.P2NClient p2nClient=null;
 		public string commandLinePath="";
@@ -290,11 +290,11 @@ namespace ChatExaminer.UI {
 			this.menuSent = new System.Windows.Forms.MenuItem();
 			this.menuText = new System.Windows.Forms.MenuItem();
 			this.menuRichText = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.menuHelp = new System.Windows.Forms.MenuItem();
 			this.menuAbout = new System.Windows.Forms.MenuItem();
 			this.menuItemHelp = new System.Windows.Forms.MenuItem();
-			this.menuItem6 = new System.Windows.Forms.MenuItem();
-			this.menuItem7 = new System.Windows.Forms.MenuItem();
+			this.menuP2Commander = new System.Windows.Forms.MenuItem();
+			this.menuSendBookmark = new System.Windows.Forms.MenuItem();
 			this.mainToolbar = new System.Windows.Forms.ToolBar();
 			this.buttonOpen = new System.Windows.Forms.ToolBarButton();
 			this.removeButton = new System.Windows.Forms.ToolBarButton();
@@ -530,8 +530,8 @@ namespace ChatExaminer.UI {
 																					 this.menuFile,
 																					 this.menuEdit,
 																					 this.menuView,
-																					 this.menuItem5,
-																					 this.menuItem6});
+																					 this.menuHelp,
+																					 this.menuP2Commander});
 			// 
 			// menuFile
 			// 
@@ -786,13 +786,13 @@ namespace ChatExaminer.UI {
 			this.menuRichText.Text = "Rich Text";
 			this.menuRichText.Click += new System.EventHandler(this.menuViewMessages_Click);
 			// 
-			// menuItem5
+			// menuHelp
 			// 
-			this.menuItem5.Index = 3;
-			this.menuItem5.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuHelp.Index = 3;
+			this.menuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuAbout,
 																					  this.menuItemHelp});
-			this.menuItem5.Text = "&Help";
+			this.menuHelp.Text = "&Help";
 			// 
 			// menuAbout
 			// 
@@ -806,18 +806,18 @@ namespace ChatExaminer.UI {
 			this.menuItemHelp.Text = "&Chat Examiner Help...";
 			this.menuItemHelp.Click += new System.EventHandler(this.menuItemHelp_Click);
 			// 
-			// menuItem6
+			// menuP2Commander
 			// 
-			this.menuItem6.Index = 4;
-			this.menuItem6.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem7});
-			this.menuItem6.Text = "P2Commander";
+			this.menuP2Commander.Index = 4;
+			this.menuP2Commander.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					  this.menuSendBookmark});
+			this.menuP2Commander.Text = "P2Commander";
 			// 
-			// menuItem7
+			// menuSendBookmark
 			// 
-			this.menuItem7.Index = 0;
-			this.menuItem7.Text = "Send bookmark";
-			this.menuItem7.Click += new System.EventHandler(this.menuItem7_Click);
+			this.menuSendBookmark.Index = 0;
+			this.menuSendBookmark.Text = "Send bookmark";
+			this.menuSendBookmark.Click += new System.EventHandler(this.menuSendBookmark_Click);
 			// 
 			// mainToolbar
 			// 
@@ -987,7 +987,7 @@ namespace ChatExaminer.UI {
 			menuClear.Enabled=false;
 			// The P2Commander menu stays disabled until EnableP2Com receives an answer from the
 			// peer.
-			menuItem6.Enabled=false;
+			menuP2Commander.Enabled=false;
 
 			// we are loading a database from the command line. do not show a dialog box.
 			// the manner in which we load from the command line should not change.
@@ -1065,8 +1065,8 @@ namespace ChatExaminer.UI {
 		}
 			
 		private void menuAbout_Click(object sender, System.EventArgs e) {
-			About About = new About();
-			About.ShowDialog(this);
+			About about = new About();
+			about.ShowDialog(this);
 		}
 
 		private void onMenuProperties(object sender, System.EventArgs e) {
@@ -1364,7 +1364,7 @@ namespace ChatExaminer.UI {
 			Help.ShowHelp(this,Path.GetDirectoryName(Application.ExecutablePath)+"\\Help\\pce.chm");
 		}
 
-		private void menuItem7_Click(object sender, System.EventArgs e) {
+		private void menuSendBookmark_Click(object sender, System.EventArgs e) {
 			// Get the selected node.
 
 			TreeNode node = null;
@@ -1391,14 +1391,13 @@ namespace ChatExaminer.UI {
 			// it goes into the buffer.
 			serializer.Serialize(memstream,bookmark);
 
-			byte [] b1 = memstream.ToArray();
-			string postxml = Encoding.UTF8.GetString(b1);
-			byte [] b2 = Encoding.Unicode.GetBytes(postxml);
+			string postxml = Encoding.UTF8.GetString(memstream.ToArray());
+			byte [] unicodeXml = Encoding.Unicode.GetBytes(postxml);
 
 			// send an external bookmark to P2Commander			
 			P2BufferObject sendObject = new P2BufferObject();
 			sendObject.ObjectType = CallBackType.ExternalBookMark;
-			sendObject.ObjectBuffer = b2;
+			sendObject.ObjectBuffer = unicodeXml;
 
 			P2BufferObject recvObject = new P2BufferObject();
 			this.p2nClient.SendAndWaitDefault(sendObject,recvObject);
@@ -1415,9 +1414,8 @@ namespace ChatExaminer.UI {
 				bool availability = this.p2nClient.SendAndWaitDefault(sendObject,recvObject);
 				sendObject.Dispose();
 				recvObject.Dispose();
-				// The same as enabling && availability: the menu turns on only if the caller asks
-				// for it and the peer answered.
-				this.menuItem6.Enabled = !enabling?false:availability;
+				// The menu turns on only if the caller asks for it and the peer answered.
+				this.menuP2Commander.Enabled = enabling && availability;
 			}
 		}
 	}

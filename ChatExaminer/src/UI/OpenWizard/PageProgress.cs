@@ -126,7 +126,7 @@ namespace ChatExaminer.UI.OpenWizard
 					this.NextEnabled = this.BackEnabled  = false;
 				}
 				else
-					this.Switch2UnSuccess();
+					this.SwitchToFailure();
 				// Cancelling keeps the wizard on this page, so the same button can later act as
 				// "Finish".
 				e.Cancel = true;
@@ -140,7 +140,7 @@ namespace ChatExaminer.UI.OpenWizard
 			}
 		}
 
-		private void Switch2Success()
+		private void SwitchToSuccess()
 		{
 			this.NextVisible = this.NextEnabled = true;
 			this.CancelVisible = this.BackVisible = false;
@@ -149,7 +149,7 @@ namespace ChatExaminer.UI.OpenWizard
 			this.NextTitle = "Finish";
 			this.progressBar.Value = this.progressBar.Maximum;
 		}		
-		private void Switch2UnSuccess()
+		private void SwitchToFailure()
 		{
 			this.CancelEnabled = this.BackEnabled = true;
 			this.NextVisible = false;
@@ -162,7 +162,7 @@ namespace ChatExaminer.UI.OpenWizard
 		/// Loaded is set even on failure. The failure view hides Next, however, so only Back or
 		/// Cancel can follow.
 		/// </summary>
-		protected void ChatBaseLoaded(System.Boolean success)
+		protected void ChatBaseLoaded(bool success)
 		{
 			if (this.InvokeRequired)
 			{
@@ -171,9 +171,9 @@ namespace ChatExaminer.UI.OpenWizard
 			}
 			this.Loaded = true;
 			if(success)
-				Switch2Success();
+				SwitchToSuccess();
 			else
-				Switch2UnSuccess();
+				SwitchToFailure();
 		}
 
 		public override int OnButtonBack(System.ComponentModel.CancelEventArgs e)
@@ -215,7 +215,7 @@ namespace ChatExaminer.UI.OpenWizard
 					this.NextEnabled = this.BackEnabled  = false;
 				}
 				else
-					this.Switch2UnSuccess();
+					this.SwitchToFailure();
 			}
 			else
 			{
@@ -237,13 +237,10 @@ namespace ChatExaminer.UI.OpenWizard
 			}
 			this.progressBar.Maximum = Max;
 			this.progressBar.Value = Curr;
-			string Text = "";
-		
 			if (IntPtr.Zero != Description)
-				Text += "Loading:" + System.Runtime.InteropServices.Marshal.PtrToStringUni(Description);
+				this.lblText.Text = "Loading:" + System.Runtime.InteropServices.Marshal.PtrToStringUni(Description);
 			else
-				Text += "Loading ... ";
-			this.lblText.Text = Text;
+				this.lblText.Text = "Loading ... ";
 		}
 	}
 }

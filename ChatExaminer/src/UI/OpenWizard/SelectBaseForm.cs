@@ -18,7 +18,7 @@ namespace ChatExaminer.UI.OpenWizard
 		private System.Windows.Forms.Button buttonSearchAgain;    
 		public System.Windows.Forms.Label labelSelectDrive;
 		private System.Windows.Forms.Label labelFoundBase;
-		private PageSelectChat calls;
+		private PageSelectChat page;
 		private System.Windows.Forms.Button buttonSave;
 		private System.Windows.Forms.ListView listViewPaths;
 		private SearchingProcess searchingProcess;
@@ -38,12 +38,12 @@ namespace ChatExaminer.UI.OpenWizard
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			// This constructor leaves calls unset and fills no lists, so it supports only the
+			// This constructor leaves page unset and fills no lists, so it supports only the
 			// designer.
 			this.searchingProcess = new SearchingProcess(this);
 		}
 
-		public SelectBaseForm(int count, PageSelectChat call)
+		public SelectBaseForm(int count, PageSelectChat page)
 		{
 			// Only the length of this array is used, to count the types listed in AddingBases.
 			this.chatIndex = new int[count];
@@ -51,7 +51,7 @@ namespace ChatExaminer.UI.OpenWizard
 			{
 				this.chatIndex[i] = i;
 			}
-			this.calls = call;
+			this.page = page;
 			this.countBases = count;
 			//
 			// Required for Windows Form Designer support
@@ -88,7 +88,7 @@ namespace ChatExaminer.UI.OpenWizard
 				{
 					// The file name is the messenger type name plus ".xml", the same name
 					// SerializeBase writes.
-					pth = pth + "\\" + calls.GetNameBase(i) + ".xml";
+					pth = pth + "\\" + page.GetNameBase(i) + ".xml";
 					FileStream fs = null;
 					try
 					{
@@ -107,7 +107,7 @@ namespace ChatExaminer.UI.OpenWizard
 							DirectoryInfo dir = new DirectoryInfo(deserializePaths.arrayPaths[l]);
 							if (file.Exists || dir.Exists)
 							{
-								ListViewItem item = new ListViewItem(calls.GetNameBase(i),0);
+								ListViewItem item = new ListViewItem(page.GetNameBase(i),0);
 								item.SubItems.Add(deserializePaths.arrayPaths[l]);
 								this.listViewPaths.Items.Add(item);
 							}
@@ -295,14 +295,14 @@ namespace ChatExaminer.UI.OpenWizard
 			// Types are added in index order, so a row's index in checkedListBoxBase equals its
 			// GetNameBase index. buttonOk_Click and TryOpenFiles rely on this.
 			for(int i=0;i<this.chatIndex.Length;i++)
-				this.checkedListBoxBase.Items.Add(calls.GetNameBase(i));
+				this.checkedListBoxBase.Items.Add(page.GetNameBase(i));
 			if(this.checkedListBoxBase.Items.Count != 0)
 				this.checkedListBoxBase.SelectedItem = this.checkedListBoxBase.Items[0];
 		}
 
 		private void buttonCancel_Click(object sender, System.EventArgs e)
 		{
-			// Closing by Cancel leaves calls untouched, so no history is chosen.
+			// Closing by Cancel leaves page untouched, so no history is chosen.
 			// Under Mono only Close ends the dialog's modal loop.
 			this.Close();
 		}
@@ -337,10 +337,10 @@ namespace ChatExaminer.UI.OpenWizard
 			// Получаем выбранный путь к базе 
 			resultSearch = this.listViewPaths.SelectedItems[0].SubItems[1].Text;
 			// Получаем выбранный файл
-			this.calls.ChatIndex = this.checkedListBoxBase.Items.IndexOf(this.listViewPaths.SelectedItems[0].SubItems[0].Text);
+			this.page.ChatIndex = this.checkedListBoxBase.Items.IndexOf(this.listViewPaths.SelectedItems[0].SubItems[0].Text);
 			// Если файл существет, то дальше автоматически работает модуль в котором отсоществляется
 			// работа с картинками и последующим представлением отчета.
-			this.calls.SetFolderBase(resultSearch);
+			this.page.SetFolderBase(resultSearch);
 			//
 			// Under Mono only Close ends the dialog's modal loop.
 			this.Close();
@@ -401,8 +401,8 @@ namespace ChatExaminer.UI.OpenWizard
 						}
 					// Далее все файлы директории запускаются на проверку действительно ли он является базой
 					// данных определенной системы
-					FileInfo[] file = dir.GetFiles();
-					foreach (FileInfo f in file)
+					FileInfo[] files = dir.GetFiles();
+					foreach (FileInfo f in files)
 					{
 						{
 							for (int i=0;i<this.checkedListBoxBase.CheckedItems.Count;i++)
@@ -410,223 +410,223 @@ namespace ChatExaminer.UI.OpenWizard
 								this.currentChat = this.checkedListBoxBase.Items.IndexOf(this.checkedListBoxBase.CheckedItems[i]);
 								// The native check returns 1 when this file belongs to the given
 								// messenger type.
-								if(SelectBaseForm.CallBase(calls.GetNameBase(this.currentChat), f.FullName)==1)
+								if(SelectBaseForm.CallBase(page.GetNameBase(this.currentChat), f.FullName)==1)
 								{
 									//Проверка на наличие файла в списке выбраных файлов баз
-									bool flag = true;
-									if(calls.GetNameBase(this.currentChat)=="ICQ v.2003b")
+									bool notListed = true;
+									if(page.GetNameBase(this.currentChat)=="ICQ v.2003b")
 									{
 										//В этом блоке при добавлении основоной ICQ 2003b базы отбрасывается лог файлы этой базы
 										//однако, при добавлении, вначале происходит проверка существует ли в списке добавлений данная
 										//директория для выбора пользователя
-										string base2 = f.FullName;
+										string basePath = f.FullName;
 										// The folder holding the file is listed, so several
 										// matching files in one folder give a single row.
-										base2 = base2.Substring(0,base2.LastIndexOf("\\"));
-										for (int j=0; j<this.listViewPaths.Items.Count && flag != false;j++)
+										basePath = basePath.Substring(0,basePath.LastIndexOf("\\"));
+										for (int j=0; j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if (((this.listViewPaths.Items[j].Text=="ICQ v.2003b")) 
-												& (this.listViewPaths.Items[j].SubItems[1].Text==base2))
+												& (this.listViewPaths.Items[j].SubItems[1].Text==basePath))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-											item.SubItems.Add(base2);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+											item.SubItems.Add(basePath);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 										// Аналогичный блок кода как для ICQ 2003 только для ICQ 1999 - 2003 
-									else if(calls.GetNameBase(this.currentChat)=="ICQ v.1999 - 2003a")
+									else if(page.GetNameBase(this.currentChat)=="ICQ v.1999 - 2003a")
 									{
 										// Each type keeps its own duplicate check. A row is
 										// skipped only when both the type name and the listed path
 										// match.
-										flag=true;
-										for (int j=0;j<this.listViewPaths.Items.Count && flag != false;j++)
+										notListed=true;
+										for (int j=0;j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="ICQ v.1999 - 2003a" )
 												&(this.listViewPaths.Items[j].SubItems[1].Text == f.FullName))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
 											item.SubItems.Add(f.FullName);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 										// Аналогичный блок кода как для ICQ 2003 только для Yahoo Messenger
-									else if(calls.GetNameBase(this.currentChat)=="Yahoo Messenger")
+									else if(page.GetNameBase(this.currentChat)=="Yahoo Messenger")
 									{
-										flag=true;
-										string base3;
-										base3 = f.FullName;
+										notListed=true;
+										string basePath;
+										basePath = f.FullName;
 										// Four segments are removed. For example,
 										// C:\A\B\C\D\E\f.dat becomes C:\A\B. A path with fewer
 										// separators makes Substring throw, which the catch below
 										// logs.
-										base3 = base3.Substring(0,base3.LastIndexOf("\\")); 
+										basePath = basePath.Substring(0,basePath.LastIndexOf("\\")); 
 											// Отделяет лишний путь в полученом пути
-											base3 = base3.Substring(0,base3.LastIndexOf("\\")); 
-											base3 = base3.Substring(0,base3.LastIndexOf("\\")); 
-											base3 = base3.Substring(0,base3.LastIndexOf("\\")); 
-											for (int j=0;j<this.listViewPaths.Items.Count && flag != false;j++)
+											basePath = basePath.Substring(0,basePath.LastIndexOf("\\")); 
+											basePath = basePath.Substring(0,basePath.LastIndexOf("\\")); 
+											basePath = basePath.Substring(0,basePath.LastIndexOf("\\")); 
+											for (int j=0;j<this.listViewPaths.Items.Count && notListed != false;j++)
 											{
 												if ((this.listViewPaths.Items[j].Text=="Yahoo Messenger") 
-													& (this.listViewPaths.Items[j].SubItems[1].Text == base3))
+													& (this.listViewPaths.Items[j].SubItems[1].Text == basePath))
 												{
-													flag=false;
+													notListed=false;
 												}
 											}
-											if(flag)
+											if(notListed)
 											{
 												// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 												// созданные ListViewItem(результаты поиска отображаются в ListView).
-												ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-												item.SubItems.Add(base3);
+												ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+												item.SubItems.Add(basePath);
 												this.listViewPaths.Items.Add(item);
 											}
 		
 										}
 										// Аналогичный блок кода как для ICQ 2003 только для Msn Messenger 
 #region Msn Messenger
-									else if(calls.GetNameBase(this.currentChat)=="Msn Messenger v.6.1, 6.2")
+									else if(page.GetNameBase(this.currentChat)=="Msn Messenger v.6.1, 6.2")
 									{
-										flag=true;
-										string base4;
-										base4 = f.FullName;
-										base4 = base4.Substring(0,base4.LastIndexOf("\\"));
-										base4 = base4.Substring(0,base4.LastIndexOf("\\"));
-										for (int j=0;j<this.listViewPaths.Items.Count && flag != false;j++)
+										notListed=true;
+										string basePath;
+										basePath = f.FullName;
+										basePath = basePath.Substring(0,basePath.LastIndexOf("\\"));
+										basePath = basePath.Substring(0,basePath.LastIndexOf("\\"));
+										for (int j=0;j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Msn Messenger v.6.1, 6.2") 
-												& (this.listViewPaths.Items[j].SubItems[1].Text == base4))
+												& (this.listViewPaths.Items[j].SubItems[1].Text == basePath))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-											item.SubItems.Add(base4);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+											item.SubItems.Add(basePath);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 #endregion
 									// Аналогичный блок кода как для ICQ 2003 только для Trillian 
 #region Trillian
-									else if(calls.GetNameBase(this.currentChat)=="Trillian")
+									else if(page.GetNameBase(this.currentChat)=="Trillian")
 									{
-										flag=true;
-										string base5;
-										base5 = f.FullName;
-										while(base5.Substring(base5.LastIndexOf("\\")+1, base5.Length-base5.LastIndexOf("\\")-1) != "logs")
+										notListed=true;
+										string basePath;
+										basePath = f.FullName;
+										while(basePath.Substring(basePath.LastIndexOf("\\")+1, basePath.Length-basePath.LastIndexOf("\\")-1) != "logs")
 										{
-											base5 = base5.Substring(0,base5.LastIndexOf("\\"));
+											basePath = basePath.Substring(0,basePath.LastIndexOf("\\"));
 										}
 										// Отделяет лишний путь в полученом пути
-										base5 = base5.Substring(0,base5.LastIndexOf("\\"));
-										for (int j=0;j<this.listViewPaths.Items.Count && flag != false;j++)
+										basePath = basePath.Substring(0,basePath.LastIndexOf("\\"));
+										for (int j=0;j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Trillian") 
-												& (this.listViewPaths.Items[j].SubItems[1].Text == base5))
+												& (this.listViewPaths.Items[j].SubItems[1].Text == basePath))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-											item.SubItems.Add(base5);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+											item.SubItems.Add(basePath);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 #endregion
 										// Аналогичный блок кода как для ICQ 2003 только для Miranda 
 #region Miranda
-									else if(calls.GetNameBase(this.currentChat)=="Miranda")
+									else if(page.GetNameBase(this.currentChat)=="Miranda")
 									{
-										flag=true;
-										for (int j=0;j<this.listViewPaths.Items.Count && flag != false;j++)
+										notListed=true;
+										for (int j=0;j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Miranda") 
 												& (this.listViewPaths.Items[j].SubItems[1].Text == f.FullName))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
 											item.SubItems.Add(f.FullName);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 #endregion
 #region Skype
-									else if(calls.GetNameBase(this.currentChat)=="Skype")
+									else if(page.GetNameBase(this.currentChat)=="Skype")
 									{
-										flag=true;
-										string base6 = f.FullName;
+										notListed=true;
+										string basePath = f.FullName;
 										// Получение только путь без имени файла
-										base6 = base6.Substring(0,base6.LastIndexOf(Path.DirectorySeparatorChar));
-										for (int j=0; j<this.listViewPaths.Items.Count && flag != false;j++)
+										basePath = basePath.Substring(0,basePath.LastIndexOf(Path.DirectorySeparatorChar));
+										for (int j=0; j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Skype") 
-												& (this.listViewPaths.Items[j].SubItems[1].Text == base6))
+												& (this.listViewPaths.Items[j].SubItems[1].Text == basePath))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-											item.SubItems.Add(base6);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+											item.SubItems.Add(basePath);
 											this.listViewPaths.Items.Add(item);
 										}
 									}
 #endregion
 #region Hello
-									else if(calls.GetNameBase(this.currentChat)=="Hello")
+									else if(page.GetNameBase(this.currentChat)=="Hello")
 									{
-										flag=true;
+										notListed=true;
 										// The path is lowercased so the "\chatlog" search ignores
 										// case. The stored and compared paths are therefore
 										// lowercase.
-										string base7 = f.FullName.ToLower();
+										string basePath = f.FullName.ToLower();
 										// Получение только путь без имени файла
-										base7 = base7.Substring(0, base7.LastIndexOf("\\chatlog") );
-										for (int j=0; j<this.listViewPaths.Items.Count && flag != false;j++)
+										basePath = basePath.Substring(0, basePath.LastIndexOf("\\chatlog") );
+										for (int j=0; j<this.listViewPaths.Items.Count && notListed != false;j++)
 										{
 											if ((this.listViewPaths.Items[j].Text=="Hello") 
-												& (this.listViewPaths.Items[j].SubItems[1].Text == base7))
+												& (this.listViewPaths.Items[j].SubItems[1].Text == basePath))
 											{
-												flag=false;
+												notListed=false;
 											}
 										}
-										if(flag)
+										if(notListed)
 										{
 											// Добавляет запись определенной базы если таковой не существует и получает информацию во вновь
 											// созданные ListViewItem(результаты поиска отображаются в ListView).
-											ListViewItem item = new ListViewItem(calls.GetNameBase(this.currentChat),0);
-											item.SubItems.Add(base7);
+											ListViewItem item = new ListViewItem(page.GetNameBase(this.currentChat),0);
+											item.SubItems.Add(basePath);
 											this.listViewPaths.Items.Add(item);
 										}
 									}

@@ -24,9 +24,9 @@ namespace ChatExaminer.UI.OpenWizard
 				{
 					int count = 0;
 					foreach (ListViewItem item in this.listViewPaths.Items)
-						if (item.SubItems[0].Text == calls.GetNameBase(i))
+						if (item.SubItems[0].Text == page.GetNameBase(i))
 							count++;
-					this.SerializeBase(pth, calls.GetNameBase(i), count);
+					this.SerializeBase(pth, page.GetNameBase(i), count);
 				}
 			}
 			catch (Exception ex)

@@ -117,15 +117,15 @@ namespace ChatExaminer.UI.ReportsComponent
 				TreeNode htmlSimpleReport = new TreeNode("Simple Report");
 				// Both children show the same text. Descriptions are keyed by node instance, not
 				// text, so the lookup still tells them apart.
-				TreeNode xmlDetailedReport = new TreeNode("Simple Report");
+				TreeNode xmlSimpleReport = new TreeNode("Simple Report");
 				this.SchemesTreeView.Nodes.Add(html);
 				this.SchemesTreeView.Nodes.Add(xml);
 				this.SchemesTreeView.Nodes[0].Nodes.Add(htmlSimpleReport);
 				// Keys are TreeNode references, so only these exact node objects find a
 				// description.
 				this.hash.Add(htmlSimpleReport, "Creates the report in HTML format");
-				this.SchemesTreeView.Nodes[1].Nodes.Add(xmlDetailedReport);
-				this.hash.Add(xmlDetailedReport, "Creates the report in XML format");
+				this.SchemesTreeView.Nodes[1].Nodes.Add(xmlSimpleReport);
+				this.hash.Add(xmlSimpleReport, "Creates the report in XML format");
 			}
 			else
 			{
