@@ -101,12 +101,12 @@ namespace P2NCommonLib.ClientServer
                 P2NClient.Disconnect_P2NClient(self);
             }
         }
-        public bool SendAndWaitDefault(P2BufferObject inonj, P2BufferObject outobj)
+        public bool SendAndWaitDefault(P2BufferObject inobj, P2BufferObject outobj)
         {
             bool done = false;
             if (self != IntPtr.Zero)
             {
-                done = P2NClient.SendAndWaitDefault_P2NClient(self, clientPid, inonj.self, outobj.self) > 0;
+                done = P2NClient.SendAndWaitDefault_P2NClient(self, clientPid, inobj.self, outobj.self) > 0;
             }
             return done;
         }
@@ -133,8 +133,8 @@ namespace P2NCommonLib.ClientServer
         { 
             if (asynchClientXMLCallBack != null)
             {
-                string pXML=Marshal.PtrToStringAnsi(xml,(int)length);
-                this.asynchClientXMLCallBack(this, pXML);
+                string xmlText=Marshal.PtrToStringAnsi(xml,(int)length);
+                this.asynchClientXMLCallBack(this, xmlText);
             }
         }
         /*properties*/

@@ -142,9 +142,9 @@ namespace P2NCommonLib.ClientServer
         {
             if (this.serverXMLCallBack != null)
             {
-                string pxml= Marshal.PtrToStringAnsi(xml, (int)xmlsize);
+                string xmlText= Marshal.PtrToStringAnsi(xml, (int)xmlsize);
                 P2BufferObject outobj = new P2BufferObject(outP2BufferObject);
-                this.serverXMLCallBack(this, clientPid, pxml, outobj);
+                this.serverXMLCallBack(this, clientPid, xmlText, outobj);
             }
         }
         /*Properties*/

@@ -128,23 +128,23 @@ namespace P2NCommonLib.P2NRemoting
 
             // get URI from message header info
 
-            string m_URI = ExtractURI(msg);
+            string uri = ExtractURI(msg);
 
 
 
             // pack all informations to send to server
 
-            ChannelP2NData m_data = new ChannelP2NData(m_URI, requestHeaders, requestStream);
+            ChannelP2NData data = new ChannelP2NData(uri, requestHeaders, requestStream);
 
             // next step for general function - here we can assume bytes to send are stored in the buffer
 
-            SendRecieveThreadKeeper m_thread = new SendRecieveThreadKeeper(this, m_data);
+            SendRecieveThreadKeeper keeper = new SendRecieveThreadKeeper(this, data);
 
             if (!IsOneWayMethod((IMethodCallMessage)msg))
 
             {
 
-                AsyncDelegate del = new AsyncDelegate(m_thread.AsyncHandler);
+                AsyncDelegate del = new AsyncDelegate(keeper.AsyncHandler);
 
                 del.BeginInvoke(sinkStack, null, null);
 
@@ -184,23 +184,23 @@ namespace P2NCommonLib.P2NRemoting
 
             // get URI from message header info
 
-            string m_URI = ExtractURI(msg);
+            string uri = ExtractURI(msg);
 
 
 
             // pack all informations to send to server
 
-            ChannelP2NData m_data = new ChannelP2NData(m_URI, requestHeaders, requestStream);
+            ChannelP2NData data = new ChannelP2NData(uri, requestHeaders, requestStream);
 
             // next step for general function - here we can assume bytes to send are stored in the buffer
 
-            ChannelP2NData m_result = SendAndWait(m_data);
+            ChannelP2NData result = SendAndWait(data);
 
             // unpack the result
 
-            responseHeaders = m_result.header;
+            responseHeaders = result.header;
 
-            responseStream = m_result.stream;
+            responseStream = result.stream;
 
         }
 
@@ -308,11 +308,11 @@ namespace P2NCommonLib.P2NRemoting
 
                 client.Dispose();
 
-                foreach (SendRecieveThreadKeeper m_thread in SendRecieveKeepers)
+                foreach (SendRecieveThreadKeeper keeper in SendRecieveKeepers)
 
                 {
 
-                    m_thread.Dispose();
+                    keeper.Dispose();
 
                 }
 
