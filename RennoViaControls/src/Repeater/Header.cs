@@ -80,12 +80,12 @@ namespace RennoVia.Controls.Repeater
             {
                 for (int i = Columns.Count - 1; i >= 0; i--)
                 {
-                    int tmp = Columns[i].Width - Columns[i].MinWidth;
-                    if (tmp < 0) tmp = 0;
-                    if ((sum - tmp) > this.Width)
+                    int shrink = Columns[i].Width - Columns[i].MinWidth;
+                    if (shrink < 0) shrink = 0;
+                    if ((sum - shrink) > this.Width)
                     {
-                        sum -= tmp;
-                        Columns[i].Width -= tmp;
+                        sum -= shrink;
+                        Columns[i].Width -= shrink;
                     }
                     else
                     {
@@ -157,8 +157,6 @@ namespace RennoVia.Controls.Repeater
             sf.FormatFlags = sf.FormatFlags | StringFormatFlags.LineLimit;
             foreach (RepeaterColumn col in columns)
             {
-                Pen pen = new Pen(Color.Red);
-                pen.Width = 3;
                 // Title rectangle inset 4 pixels from the left edge and 2 from the right
                 // separator.
                 RectangleF rect = new RectangleF(
@@ -174,7 +172,6 @@ namespace RennoVia.Controls.Repeater
                     col.RigthPosition - 1, 2, col.RigthPosition - 1, Height - 3);
                 e.Graphics.DrawLine(penBright,
                     col.RigthPosition, 2, col.RigthPosition, Height - 3);
-                pen.Dispose();
             }
             penDark.Dispose();
             penBright.Dispose();

@@ -80,8 +80,7 @@ namespace RennoVia.Controls.Repeater
                 // Only rows held in Items can be selected; any other value clears the selection.
                 // Selecting goes through the row so the usual SelectedChanged path updates
                 // selectedRow.
-                RepeaterRow r = value;
-                int res = Items.IndexOf(r);
+                int res = Items.IndexOf(value);
                 if (res == -1)
                 {
                     // the row that was selected lets go of its selection too
@@ -91,7 +90,7 @@ namespace RennoVia.Controls.Repeater
                 }
                 else
                 {
-                    r.IsSelected = true;
+                    value.IsSelected = true;
                 }
             }
         }
@@ -264,29 +263,28 @@ namespace RennoVia.Controls.Repeater
         /// </summary>
         void RecalculateCanvasSize()
         {
-            int nameWidth = 0;
-            int nameHeight = 0;
-            int widthSrollSize = 0;
-            int heigthSrollSize = 0;
+            int canvasWidth = 0;
+            int canvasHeight = 0;
+            int scrollBarWidth = 0;
             if (Items.Count != 0)
             {
-                nameHeight = Items[Items.Count - 1].Top;
-                nameHeight += Items[Items.Count - 1].Height;
+                canvasHeight = Items[Items.Count - 1].Top;
+                canvasHeight += Items[Items.Count - 1].Height;
             }
             else
             {
-                nameHeight = Header.Height;
+                canvasHeight = Header.Height;
             }
-            if (nameHeight < (Height - borderPadding))
+            if (canvasHeight < (Height - borderPadding))
             {
-                nameHeight = Height - borderPadding - 1;
+                canvasHeight = Height - borderPadding - 1;
             }
             else
             {
-                widthSrollSize = SystemInformation.VerticalScrollBarWidth;
+                scrollBarWidth = SystemInformation.VerticalScrollBarWidth;
             }
-            nameWidth = Width - borderPadding - 1;
-            Canvas.Size = new Size(nameWidth - widthSrollSize, nameHeight - heigthSrollSize);
+            canvasWidth = Width - borderPadding - 1;
+            Canvas.Size = new Size(canvasWidth - scrollBarWidth, canvasHeight);
             // The header width follows the canvas, which in turn re-lays the columns.
             Header.Width = Canvas.Width;
         }
@@ -298,7 +296,7 @@ namespace RennoVia.Controls.Repeater
             // and BorderPadding during layout.
             row.Size = new Size(header.HeaderWidth, itemHeight);
             row.ParentRepeater = this;
-            Canvas.Controls.Add(value as Control);
+            Canvas.Controls.Add(row);
             RecalculateItemsLocation();
             row.SetLocation();
         }

@@ -11,7 +11,7 @@ namespace RennoVia.Controls.Repeater
     {
         public RepeaterColumn Add(RepeaterColumn value)
         {
-            List.Add(value as object);
+            List.Add(value);
             return value;
         }
 
@@ -25,17 +25,17 @@ namespace RennoVia.Controls.Repeater
 
         public void Remove(RepeaterColumn value)
         {
-            List.Remove(value as object);
+            List.Remove(value);
         }
 
         public void Insert(int index, RepeaterColumn value)
         {
-            List.Insert(index, value as object);
+            List.Insert(index, value);
         }
 
         public bool Contains(RepeaterColumn value)
         {
-            return List.Contains(value as object);
+            return List.Contains(value);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace RennoVia.Controls.Repeater
 
         public int IndexOf(RepeaterColumn value)
         {
-            return List.IndexOf(value as object);
+            return List.IndexOf(value);
         }
     }
 }

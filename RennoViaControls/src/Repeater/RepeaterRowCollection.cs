@@ -9,7 +9,7 @@ namespace RennoVia.Controls.Repeater
     /// </summary>
     public class RepeaterRowCollection:CollectionWithEvents {
         public RepeaterRow Add(RepeaterRow value) {
-            List.Add(value as object);
+            List.Add(value);
             return value;
         }
 
@@ -20,7 +20,7 @@ namespace RennoVia.Controls.Repeater
         }
 
         public void Remove(RepeaterRow value) {
-            List.Remove(value as object);
+            List.Remove(value);
         }
 
         /// <summary>
@@ -37,11 +37,11 @@ namespace RennoVia.Controls.Repeater
         }
 
         public void Insert(int index, RepeaterRow value) {
-            List.Insert(index, value as object);
+            List.Insert(index, value);
         }
 
         public bool Contains(RepeaterRow value) {
-            return List.Contains(value as object);
+            return List.Contains(value);
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace RennoVia.Controls.Repeater
         }
 
         public int IndexOf(RepeaterRow value) {
-            return List.IndexOf(value as object);
+            return List.IndexOf(value);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace RennoVia.Controls.Repeater
     /// </summary>
     public class RowItems:CollectionWithEvents {
         public Control Add(Control value) {
-            List.Add(value as object);
+            List.Add(value);
             return value;
         }
 
@@ -21,15 +21,15 @@ namespace RennoVia.Controls.Repeater
         }
 
         public void Remove(Control value) {
-            List.Remove(value as object);
+            List.Remove(value);
         }
 
         public void Insert(int index, Control value) {
-            List.Insert(index, value as object);
+            List.Insert(index, value);
         }
 
         public bool Contains(Control value) {
-            return List.Contains(value as object);
+            return List.Contains(value);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace RennoVia.Controls.Repeater
         }
 
         public int IndexOf(Control value) {
-            return List.IndexOf(value as object);
+            return List.IndexOf(value);
         }
     }
 }

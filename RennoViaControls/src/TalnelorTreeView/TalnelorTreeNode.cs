@@ -107,11 +107,7 @@ namespace RennoVia.Controls.TalnelorTreeView {
 				HatchBrush hb = new HatchBrush(HatchStyle.Percent50, Color.Gray, Color.White);
 				Pen p = new Pen(hb);
 
-				ImageAttributes attrib = new ImageAttributes();
-				attrib.SetColorKey(Color.Transparent, Color.Transparent);
 
-				int nSmallIconSizeWidth = SystemInformation.SmallIconSize.Width;
-				int nSmallIconSizeHeight = SystemInformation.SmallIconSize.Height;
 
 				// Expand/collapse column: regions[0] past the node's left edge, one small icon
 				// wide; connector lines run through its centre.
@@ -152,7 +148,6 @@ namespace RennoVia.Controls.TalnelorTreeView {
 				g.DrawLine(p, prevNodePt, nextNodePt);
 				p.Dispose();
 				hb.Dispose();
-				attrib.Dispose();
 			}
 
 			// Если узел видим ... 
@@ -164,7 +159,6 @@ namespace RennoVia.Controls.TalnelorTreeView {
 				ImageAttributes attrib = new ImageAttributes();
 				attrib.SetColorKey(Color.Transparent, Color.Transparent);
 
-				int nSmallIconSizeWidth = SystemInformation.SmallIconSize.Width;
 				int nSmallIconSizeHeight = SystemInformation.SmallIconSize.Height;
 
 				Point curPt = new Point(tntv.regions[0].X + Bounds.X, Bounds.Y);
@@ -173,7 +167,7 @@ namespace RennoVia.Controls.TalnelorTreeView {
 				// Если нет дочерних узлов
 				if (Nodes.Count == 0) {
 					// Рисование вертикальной скобки закрытия/открытия узлов
-					Point p1 = new Point(curRect.Left + curRect.Width / 2, Bounds.Top);
+					Point lineStart = new Point(curRect.Left + curRect.Width / 2, Bounds.Top);
 					TalnelorTreeNode nextNode = (TalnelorTreeNode)NextNode;
 					int nextNodeY = 0;
 					// A leaf with a following sibling draws through its full height; the last one
@@ -183,14 +177,14 @@ namespace RennoVia.Controls.TalnelorTreeView {
 					else
 						nextNodeY = Bounds.Bottom;
 
-					Point p2 = new Point(p1.X, nextNodeY);
-					g.DrawLine(p, p1, p2);
+					Point lineEnd = new Point(lineStart.X, nextNodeY);
+					g.DrawLine(p, lineStart, lineEnd);
 				}
 
 				// Рисование горизонтальной скобки закрытия/открытия узлов
 				Point topPoint = new Point(curRect.Left + curRect.Width / 2, curRect.Top + nSmallIconSizeHeight / 2);
-				Point p3 = new Point(curRect.Right, topPoint.Y);
-				g.DrawLine(p, topPoint, p3);
+				Point branchEnd = new Point(curRect.Right, topPoint.Y);
+				g.DrawLine(p, topPoint, branchEnd);
 
 				// Рисование кнопки открытия/закрытия узла
 				if (Nodes.Count > 0) {

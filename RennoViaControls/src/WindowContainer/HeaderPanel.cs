@@ -21,16 +21,16 @@ namespace RennoVia.Controls.WindowContainer
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.Container components = null;
-        private ClosingEvent ce;
+        private ClosingEvent closing;
 
         /// <summary>
-        /// Explicit accessors over the private delegate ce, so that OnClosing can test it for null
+        /// Explicit accessors over the private delegate closing, so that OnClosing can test it for null
         /// and invoke it directly.
         /// </summary>
         public event ClosingEvent Closing
         {
-                add{this.ce += value;}
-                remove{this.ce -= value;}	
+                add{this.closing += value;}
+                remove{this.closing -= value;}	
         }
 
         public HeaderPanel()
@@ -176,14 +176,14 @@ namespace RennoVia.Controls.WindowContainer
         /// </summary>
         public virtual void OnClosing()
         {
-            CancelEventArgs ce_ = new CancelEventArgs();
+            CancelEventArgs args = new CancelEventArgs();
 
-            if (ce != null)
+            if (closing != null)
             {
-                ce(ce_);
+                closing(args);
             }
 
-            if (!ce_.Cancel)
+            if (!args.Cancel)
             {
                 Visible = false;
             }

@@ -18,12 +18,12 @@ namespace RennoVia.Controls.WindowContainer
 		/// </summary>
 		private System.ComponentModel.Container components = null;
 
-        private ClosingEvent cf;
+        private ClosingEvent closing;
 
         public event ClosingEvent Closing
         {
-                add{this.cf += value;}
-                remove{this.cf -= value;}	
+                add{this.closing += value;}
+                remove{this.closing -= value;}	
         }
 
 		public ToolPanel()
@@ -97,9 +97,9 @@ namespace RennoVia.Controls.WindowContainer
         /// </summary>
         protected void Closing_Event(CancelEventArgs e)
         {
-            if (cf != null)
+            if (closing != null)
             {
-                cf(e);
+                closing(e);
             }
 
             Visible = e.Cancel;
