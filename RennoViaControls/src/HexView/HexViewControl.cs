@@ -760,7 +760,7 @@ namespace RennoVia.Controls.HexView
 		{
 			// Hex cells start at column 15 (10 offset + 5 margin), 3 columns per byte; byte 5 in a
 			// row is at column 30.
-			col=15+(index%binaryCharsCount)*3;
+			col=15+(index%binaryCharsCount)*hexChars;
 			row=index/binaryCharsCount;
 			// abs is the index of the cell in bData; col and row are then made relative to the
 			// visible window.
@@ -785,7 +785,7 @@ namespace RennoVia.Controls.HexView
 			if(isBinary(x,y))
 				num = y*binaryCharsCount+x-68-1;
 			if(isHex(x,y))
-				num = y*binaryCharsCount+(x-binaryCharsCount)/3;
+				num = y*binaryCharsCount+(x-binaryCharsCount)/hexChars;
 			return num;
 		}
 
@@ -800,7 +800,7 @@ namespace RennoVia.Controls.HexView
 		{
 			bool res = false;
 			// With 1-based x this covers columns 15 to 62, all 48 hex cells.
-			if(x> 15 && x<= (15+binaryCharsCount*3))
+			if(x> 15 && x<= (15+binaryCharsCount*hexChars))
 				res = true;
 			return res;
 		}

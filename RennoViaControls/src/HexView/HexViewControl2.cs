@@ -252,14 +252,11 @@ namespace RennoVia.Controls.HexView
 		}
 		protected string getPositionString(int pos)
 		{
-			string h = "";
-			h = "0x";
 			string s = this.getHex(pos);
 			string d = "00000000";
 			// Left-pads the hex offset to 8 digits, giving a 0x-prefixed, colon-terminated
 			// 11-character label.
-			string s2 = h + d.Substring(0, 8 - s.Length) + s + ":";
-			return s2;
+			return "0x" + d.Substring(0, 8 - s.Length) + s + ":";
 		}
 		protected string getHexString(byte[] data)
 		{
@@ -275,7 +272,7 @@ namespace RennoVia.Controls.HexView
 							// After half a row of bytes (3 characters each) an extra two-space gap
 							// splits the row into two halves, as the hex region is drawn in two
 							// parts.
-							if (s.Length == (binaryCharsCount / 2) * 3)
+							if (s.Length == (binaryCharsCount / 2) * hexChars)
 								s += "  ";
 							s1 = this.getHex(data[i]);
 							if (s1.Length == 1)
@@ -362,7 +359,7 @@ namespace RennoVia.Controls.HexView
 					{
 						for (int i = 0; i < data.Length; i++)
 						{
-							if (s.Length == (binaryCharsCount / 2) * 3)
+							if (s.Length == (binaryCharsCount / 2) * hexChars)
 								s += "  ";
 							s1 = this.getHex(data[i]);
 							if (s1.Length == 1)
@@ -500,11 +497,9 @@ namespace RennoVia.Controls.HexView
 
 		protected byte[] getPositionBytes(int pos)
 		{
-			string h = "";
-			h = "0x";
 			string s = this.getHex(pos);
 			string d = "00000000";
-			string s2 = h + d.Substring(0, 8 - s.Length) + s + ":";
+			string s2 = "0x" + d.Substring(0, 8 - s.Length) + s + ":";
 			return this.getStrBytes(s2);
 		}
 		protected byte[] getStrBytes(string s)
@@ -869,7 +864,7 @@ namespace RennoVia.Controls.HexView
 					Brush foreBrush, backBrush;
 					int x0 = 0;
 					int x1 = 14;
-					int x2 = 14 + binaryCharsCount / 2 * 3 + 2;
+					int x2 = 14 + binaryCharsCount / 2 * hexChars + 2;
 					int x3 = 14 + hexCharsCount + 2;
 
 					string firstMarginString = getPositionString(firstbyte);
@@ -888,8 +883,8 @@ namespace RennoVia.Controls.HexView
 					string secondMarginString = getHexString(data);
 					// Splits the hex text into two halves around the middle gap so each half can
 					// be placed and highlighted separately.
-					string str = secondMarginString.Substring(0, (binaryCharsCount / 2) * 3);
-					string str2 = secondMarginString.Substring(x2 - x1, (binaryCharsCount / 2) * 3);
+					string str = secondMarginString.Substring(0, (binaryCharsCount / 2) * hexChars);
+					string str2 = secondMarginString.Substring(x2 - x1, (binaryCharsCount / 2) * hexChars);
 
 
 					string str3 = getBinaryString(data);
@@ -976,11 +971,11 @@ namespace RennoVia.Controls.HexView
 							h = e.MeasureString(str3.Substring(0, ti), this.Font);
 							string ss = str3.Substring(ti, tj - ti);
 							s = e.MeasureString(ss, this.Font);
-							int costil = 0;
+							int widthCorrection = 0;
 							if (ti != 0)
-								costil = 3;
-							drawRectangle = new Rectangle(x + (int)(h.Width - 1.5), y, (int)s.Width - costil, brect.Height);
-							srcRectangle = new Rectangle((int)(h.Width - 1.5), 0, (int)s.Width - costil, brect.Height);
+								widthCorrection = 3;
+							drawRectangle = new Rectangle(x + (int)(h.Width - 1.5), y, (int)s.Width - widthCorrection, brect.Height);
+							srcRectangle = new Rectangle((int)(h.Width - 1.5), 0, (int)s.Width - widthCorrection, brect.Height);
 							e.DrawImage(hlb, drawRectangle, srcRectangle, GraphicsUnit.Pixel);
 							hlb.Dispose();
 							hlg.Dispose();
@@ -1013,22 +1008,22 @@ namespace RennoVia.Controls.HexView
 			int y = line * charSize.Height + visibleRectangle().Location.Y;
 			// Each byte takes 3 characters in one half of the hex text, so the offset is 3 times
 			// the column.
-			h = e.MeasureString(s2.Substring(0, 3 * seli), this.Font);
-			string ss = s2.Substring(seli, 3 * (seli2 - seli) - 1);
+			h = e.MeasureString(s2.Substring(0, hexChars * seli), this.Font);
+			string ss = s2.Substring(seli, hexChars * (seli2 - seli) - 1);
 			SizeF s = e.MeasureString(ss.Replace(" ", "_"), this.Font);
 			// The highlight is at least two characters wide so one byte stays visible.
 			s = new SizeF(Math.Max(s.Width, charSize.Width * 2), s.Height);
-			int costil = 5;
-			int costil2 = -2;
+			int offset = 5;
+			int widthCorrection = -2;
 			if (seli == 0)
 			{
-				costil = 3;
-				costil2 = -4;
+				offset = 3;
+				widthCorrection = -4;
 			}
 			if (tail)
-				costil2 += charSize.Width * 4;
-			Rectangle drawRectangle = new Rectangle(x + (int)(h.Width + costil), y, (int)(s.Width + costil2), brect.Height);
-			Rectangle srcRectangle = new Rectangle((int)(h.Width + costil), 0, (int)(s.Width + costil2), brect.Height);
+				widthCorrection += charSize.Width * 4;
+			Rectangle drawRectangle = new Rectangle(x + (int)(h.Width + offset), y, (int)(s.Width + widthCorrection), brect.Height);
+			Rectangle srcRectangle = new Rectangle((int)(h.Width + offset), 0, (int)(s.Width + widthCorrection), brect.Height);
 			e.DrawImage(hlb, drawRectangle, srcRectangle, GraphicsUnit.Pixel);
 			hlb.Dispose();
 			hlg.Dispose();
@@ -1158,11 +1153,11 @@ namespace RennoVia.Controls.HexView
 								h = e.MeasureString(str3.Substring(0, ti).Replace(" ", "_"), this.Font);
 								string ss = str3.Substring(ti, tj - ti);
 								s = e.MeasureString(ss.Replace(" ", "_"), this.Font);
-								int costil = 0;
+								int offset = 0;
 								if (ti != 0)
-									costil = 3;
-								drawRectangle = new Rectangle(x + (int)(h.Width - 1), y, (int)s.Width - costil, brect.Height);
-								srcRectangle = new Rectangle((int)(h.Width - 1), 0, (int)s.Width - costil, brect.Height);
+									offset = 3;
+								drawRectangle = new Rectangle(x + (int)(h.Width - 1), y, (int)s.Width - offset, brect.Height);
+								srcRectangle = new Rectangle((int)(h.Width - 1), 0, (int)s.Width - offset, brect.Height);
 								e.DrawImage(hlb, drawRectangle, srcRectangle, GraphicsUnit.Pixel);
 								hlb.Dispose();
 								hlg.Dispose();
@@ -1185,14 +1180,14 @@ namespace RennoVia.Controls.HexView
 								// group stays visible.
 								s = new SizeF(Math.Max(s.Width, 22), s.Height);
 								int costil1 = 5;
-								int costil2 = -2;
+								int widthCorrection = -2;
 								if (ti == 0)
 								{
 									costil1 = 3;
-									costil2 = -4;
+									widthCorrection = -4;
 								}
-								drawRectangle = new Rectangle(x + (int)(h.Width + costil1), y, (int)(s.Width + costil2), brect.Height);
-								srcRectangle = new Rectangle((int)(h.Width + costil1), 0, (int)(s.Width + costil2), brect.Height);
+								drawRectangle = new Rectangle(x + (int)(h.Width + costil1), y, (int)(s.Width + widthCorrection), brect.Height);
+								srcRectangle = new Rectangle((int)(h.Width + costil1), 0, (int)(s.Width + widthCorrection), brect.Height);
 								e.DrawImage(hlb, drawRectangle, srcRectangle, GraphicsUnit.Pixel);
 								hlb.Dispose();
 								hlg.Dispose();
@@ -1322,17 +1317,17 @@ namespace RennoVia.Controls.HexView
 							// The highlight is at least two characters wide so a single byte stays
 							// visible.
 							s = new SizeF(Math.Max(s.Width, charSize.Width * 2), s.Height);
-							int costil = 5;
-							int costil2 = -2;
+							int offset = 5;
+							int widthCorrection = -2;
 							if (ti == 0)
 							{
-								costil = 3;
-								costil2 = 3;
+								offset = 3;
+								widthCorrection = 3;
 								if (tj - ti < 2)
-									costil2 = 0;
+									widthCorrection = 0;
 							}
-							drawRectangle = new Rectangle(x + (int)(h.Width + costil), y, (int)(s.Width + costil2), brect.Height);
-							srcRectangle = new Rectangle((int)(h.Width + costil), 0, (int)(s.Width + costil2), brect.Height);
+							drawRectangle = new Rectangle(x + (int)(h.Width + offset), y, (int)(s.Width + widthCorrection), brect.Height);
+							srcRectangle = new Rectangle((int)(h.Width + offset), 0, (int)(s.Width + widthCorrection), brect.Height);
 							e.DrawImage(hlb, drawRectangle, srcRectangle, GraphicsUnit.Pixel);
 							hlb.Dispose();
 							hlg.Dispose();
@@ -1640,10 +1635,10 @@ namespace RennoVia.Controls.HexView
 			if (isBinary(x, y))
 				if (bytesview == BytesView.TwoBytes)
 				{
-					int preosnova = 14 + hexCharsCount + 2;
+					int textStart = 14 + hexCharsCount + 2;
 					// In two-byte view each text character stands for two bytes, so the column
 					// offset is doubled.
-					r = y * binaryCharsCount + (x - preosnova) * 2 - 1;
+					r = y * binaryCharsCount + (x - textStart) * 2 - 1;
 				}
 				else
 				{
@@ -1665,9 +1660,9 @@ namespace RennoVia.Controls.HexView
 				{
 					int xx = (x - 15);
 					// Every 16 characters past the hex start hold about 4 bytes (8 digits plus
-					// separators); subtracting kol corrects for the separator spaces.
-					int kol = xx / 16;
-					int xx2 = xx / 2 - kol;
+					// separators); subtracting separators corrects for the separator spaces.
+					int separators = xx / 16;
+					int xx2 = xx / 2 - separators;
 					r = y * binaryCharsCount + xx2;
 				}
 				else
@@ -1698,7 +1693,7 @@ namespace RennoVia.Controls.HexView
 		{
 			bool result = false;
 			// First half of the one-byte hex area.
-			if (x > 14 && x <= (14 + binaryCharsCount / 2 * 3 - 1))
+			if (x > 14 && x <= (14 + binaryCharsCount / 2 * hexChars - 1))
 				result = true;
 			return result;
 		}
@@ -1706,7 +1701,7 @@ namespace RennoVia.Controls.HexView
 		{
 			bool result = false;
 			// Second half, after the two-character middle gap.
-			if (x > (14 + binaryCharsCount / 2 * 3 + 2) && x <= (14 + hexCharsCount))
+			if (x > (14 + binaryCharsCount / 2 * hexChars + 2) && x <= (14 + hexCharsCount))
 				result = true;
 			return result;
 		}
@@ -1717,9 +1712,9 @@ namespace RennoVia.Controls.HexView
 			{
 				// The one-byte hex area has two halves separated by the middle gap, and points in
 				// the gap are not hex.
-				if (x > 14 && x <= (14 + binaryCharsCount / 2 * 3 - 1))
+				if (x > 14 && x <= (14 + binaryCharsCount / 2 * hexChars - 1))
 					result = true;
-				if (x > (14 + binaryCharsCount / 2 * 3 + 2) && x <= (14 + hexCharsCount))
+				if (x > (14 + binaryCharsCount / 2 * hexChars + 2) && x <= (14 + hexCharsCount))
 					result = true;
 			}
 			else

@@ -24,10 +24,10 @@ namespace RennoVia.Controls.Repeater
         }
 
         /// <summary>
-        /// Despite the name, removes the first row whose Object is the same reference as value;
-        /// does nothing when none matches.
+        /// Removes the first row whose Object is the same reference as value; does nothing when
+        /// none matches.
         /// </summary>
-        public void RemoveAt(object value) {
+        public void RemoveByObject(object value) {
             foreach (RepeaterRow row in List) {
                 if (row.Object == value) {
                     Remove(row);

@@ -259,13 +259,13 @@ namespace RennoVia.Controls.StreamControls
                             size = gg.MeasureString(binaryData.Substring(0, posSelStart), this.Font);
                             string str = binaryData.Substring(posSelStart, posSelEnd - posSelStart);
                             SizeF size1 = gg.MeasureString(str, this.Font);
-                            int oshibka = 0;
+                            int widthCorrection = 0;
                             if (posSelStart != 0)
-                                oshibka = 3;
+                                widthCorrection = 3;
 
 
-                            Rectangle r1 = new Rectangle(scrx + (int)(size.Width - 1.5), scry, (int)size1.Width - oshibka, rectBit.Height);
-                            Rectangle r2 = new Rectangle((int)(size.Width - 1.5), 0, (int)size1.Width - oshibka, rectBit.Height);
+                            Rectangle r1 = new Rectangle(scrx + (int)(size.Width - 1.5), scry, (int)size1.Width - widthCorrection, rectBit.Height);
+                            Rectangle r2 = new Rectangle((int)(size.Width - 1.5), 0, (int)size1.Width - widthCorrection, rectBit.Height);
 
                             gg.DrawImage(bitmapBit, r1, r2, GraphicsUnit.Pixel);
 
@@ -311,24 +311,24 @@ namespace RennoVia.Controls.StreamControls
             int scrx = firstMarginLength + this.visibleRectangle().Location.X + j2 * charSize.Width;
             int scry = line * charSize.Height + this.visibleRectangle().Location.Y;
 
-            size = gg.MeasureString(s2.Substring(0, 3 * seli), this.Font);
-            string str = s2.Substring(3 * seli, 3 * (seli2 - seli) - 1);
+            size = gg.MeasureString(s2.Substring(0, hexChars * seli), this.Font);
+            string str = s2.Substring(hexChars * seli, hexChars * (seli2 - seli) - 1);
             // MeasureString leaves out trailing spaces by default, so spaces are replaced for
             // measuring only. The width is at least two cells so that a single byte is fully
             // covered.
             SizeF size1 = gg.MeasureString(str.Replace(" ", "_"), this.Font);
             size1 = new SizeF(Math.Max(size1.Width, charSize.Width * 2), size1.Height);
             int offset = 5;
-            int oshibka = -2;
+            int widthCorrection = -2;
             if (seli == 0)
             {
                 offset = 3;
-                oshibka = -4;
+                widthCorrection = -4;
             }
-            if (tail) oshibka += charSize.Width * 4;
+            if (tail) widthCorrection += charSize.Width * 4;
 
-            Rectangle r1 = new Rectangle(scrx + (int)(size.Width + offset), scry, (int)size1.Width + oshibka, rectBit.Height);
-            Rectangle r2 = new Rectangle((int)(size.Width + offset), 0, (int)size1.Width + oshibka, rectBit.Height);
+            Rectangle r1 = new Rectangle(scrx + (int)(size.Width + offset), scry, (int)size1.Width + widthCorrection, rectBit.Height);
+            Rectangle r2 = new Rectangle((int)(size.Width + offset), 0, (int)size1.Width + widthCorrection, rectBit.Height);
 
             gg.DrawImage(bitmapBit, r1, r2, GraphicsUnit.Pixel);
 
@@ -531,9 +531,9 @@ namespace RennoVia.Controls.StreamControls
         {
             int xMin = this.visibleRectangle().Location.X;
             int yMin = this.visibleRectangle().Location.Y;
-            int xRaz = (x - xMin) / this.charSize.Width;
-            int yRaz = (y - yMin) / this.charSize.Height;
-            int result =  yRaz * charsInLine + xRaz;
+            int column = (x - xMin) / this.charSize.Width;
+            int row = (y - yMin) / this.charSize.Height;
+            int result =  row * charsInLine + column;
             return result;
         }
         #endregion
@@ -592,10 +592,10 @@ namespace RennoVia.Controls.StreamControls
                     if (vScrollBar.Value > vScrollBar.Minimum)
                     {
                         lastSelectedByte = firstVisibleLine * binaryCharsCount;
-                        int xxx = vScrollBar.Value;
-                        xxx--;
-                        controlVerticalValue(ref xxx);
-                        vScrollBar.Value = xxx;
+                        int value = vScrollBar.Value;
+                        value--;
+                        controlVerticalValue(ref value);
+                        vScrollBar.Value = value;
                     }
                 }
                 if (e.Y > this.visibleRectangle().Location.Y + this.visibleRectangle().Height)
@@ -607,10 +607,10 @@ namespace RennoVia.Controls.StreamControls
                         lastSelectedByte = (firstVisibleLine + visibleLinesCount + 1) * binaryCharsCount - 1;
                         if (lastSelectedByte >= this.Length)
                             lastSelectedByte = this.Length - 1;
-                        int xxx = vScrollBar.Value;
-                        xxx++;
-                        controlVerticalValue(ref xxx);
-                        vScrollBar.Value = xxx;
+                        int value = vScrollBar.Value;
+                        value++;
+                        controlVerticalValue(ref value);
+                        vScrollBar.Value = value;
                     }
                 }
 

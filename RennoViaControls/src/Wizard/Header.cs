@@ -62,10 +62,10 @@ namespace RennoVia.Controls.Wizard
 
 		private void Header_Paint(object sender, PaintEventArgs e)
 		{			
-			// The names do not match their roles; the line runs from (0, Height-2) to (Width,
-			// Height-2). For the 490x67 size that is a horizontal line at y = 65.
-			int sy = 0, ex = base.Size.Width, ey = base.Size.Height-2, sx = base.Size.Height-2;
-			e.Graphics.DrawLine(SystemPens.ControlDark, sy, ey, ex, sx);		
+			// The line runs from (0, Height-2) to (Width, Height-2). For the 490x67 size that is a
+			// horizontal line at y = 65.
+			int sx = 0, ex = base.Size.Width, sy = base.Size.Height-2, ey = base.Size.Height-2;
+			e.Graphics.DrawLine(SystemPens.ControlDark, sx, sy, ex, ey);		
 		}
 
 		#endregion

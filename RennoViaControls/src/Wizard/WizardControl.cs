@@ -200,7 +200,6 @@ namespace RennoVia.Controls.Wizard
 			// The index is derived from the welcome page's position in pages, so Next by order
 			// starts from wherever that page was added, not necessarily index 0.
 			selectedIndex = pages.IndexOf(hashtablePages[wellcomePage] as IWizardPage);
-			selectedPage = wellcomePage;			
 			ShowSelectedPage();
 			// Only the enter notification is raised here; no leave is sent because no page was
 			// current before activation.
