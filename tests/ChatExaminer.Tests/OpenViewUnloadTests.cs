@@ -125,6 +125,21 @@ namespace ChatExaminer.Tests
 			Assert.Equal(1, program.Process.chatBase.GetCountBases);
 			Assert.True(program.Field<MenuItem>(program.Form, "menuFile").Enabled);
 			Assert.True(program.Field<MenuItem>(program.Form, "menuRemove").Enabled);
+
+			// a base opened after the unload is selected and shows its contacts and their
+			// messages (Dave has one), and so does the base left behind (Grace has one)
+			Assert.True(program.Open(Miranda, "Miranda"));
+			Assert.Equal(((DataChatExaminer.ChatRow)data.Chat.Select("type = 0")[0]).key, program.Process.chatBase.GetCurrentKey());
+			DataGrid contacts = program.Field<DataGrid>(program.Process.contactList, "gridContactList");
+			Assert.Equal(3, Rows(contacts));
+			contacts.CurrentRowIndex = 2;
+			Application.DoEvents();
+			Assert.Equal(1, Rows(program.Form.userMessages.gridMessages));
+			program.Process.chatBase.SelectChatBase(skypeKey);
+			Assert.Equal(2, Rows(contacts));
+			contacts.CurrentRowIndex = 1;
+			Application.DoEvents();
+			Assert.Equal(1, Rows(program.Form.userMessages.gridMessages));
 		}
 
 		[Fact]

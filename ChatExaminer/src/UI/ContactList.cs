@@ -517,9 +517,18 @@ namespace ChatExaminer.UI
 			catch (IndexOutOfRangeException)
 			{
 				// Under Mono the contact list of the new chat reports a move before it has a
-				// position; its messages follow once it has one.
+				// position; its messages follow once it has one. Mono moves a bound grid to the
+				// new messages' row before it makes their rows, so the message grid is unbound
+				// meanwhile: one that showed no messages has no row to move to.
 				if (contextContact.Count > 0)
+				{
+					DataGrid messages = process.messages.gridMessages;
+					object messagesSource = messages.DataSource;
+					string messagesMember = messages.DataMember;
+					messages.DataSource = null;
 					contextContact.Position = 0;
+					messages.SetDataBinding(messagesSource, messagesMember);
+				}
 			}
 			// Clears the highlight left from the previous chat before the grid is refreshed.
 			if (gridContactList.VisibleRowCount>0 && gridContactList.CurrentRowIndex != -1) gridContactList.UnSelect(gridContactList.CurrentRowIndex);
