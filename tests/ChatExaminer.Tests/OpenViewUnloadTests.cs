@@ -48,6 +48,37 @@ namespace ChatExaminer.Tests
 		}
 
 		[Fact]
+		public void ContactWithMessagesAfterOneWithoutShowsThem()
+		{
+			string log = Path.Combine(Path.GetTempPath(), "no-messages.log");
+			File.WriteAllText(log, "#CHATLOG Miranda\nowner\t555\tZed\t\t\t\t0\t0\ncontact\t999\tWendy\t\t\t\t0\t0\n"
+				+ "contact\t777\tYara\t\t\t\t0\t0\nmessage\t777\t1\t1500000000\tMorning\nmessage\t777\t0\t1500000100\tGreat\n");
+			// a program whose first base this is
+			using (ProgramFixture first = new ProgramFixture())
+			{
+				Assert.True(first.Open(log, "Miranda"));
+				DataGrid contacts = first.Field<DataGrid>(first.Process.contactList, "gridContactList");
+				DataGrid messages = first.Form.userMessages.gridMessages;
+				contacts.CurrentRowIndex = 1;
+				Application.DoEvents();
+				contacts.CurrentRowIndex = 0;
+				Application.DoEvents();
+				Assert.Equal(0, Rows(messages));
+				contacts.CurrentRowIndex = 1;
+				Application.DoEvents();
+				Assert.Equal(2, Rows(messages));
+				Assert.Equal("Great", messages[1, 3]);
+
+				// the same through ChangeContact, as from the tree's contact leaf or a search hit
+				first.Process.ChangeContact(((DataChatExaminer.ContactsRow)first.Process.chatExaminer.Contacts.Select("uin = '999'")[0]).key);
+				Assert.Equal(0, Rows(messages));
+				first.Process.ChangeContact(((DataChatExaminer.ContactsRow)first.Process.chatExaminer.Contacts.Select("uin = '777'")[0]).key);
+				Assert.Equal(2, Rows(messages));
+				Assert.Equal("Great", messages[1, 3]);
+			}
+		}
+
+		[Fact]
 		public void FilePropertiesAfterAClickOnTheTreeShowsTheBase()
 		{
 			Assert.True(program.Open(Miranda, "Miranda"));

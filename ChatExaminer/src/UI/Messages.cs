@@ -634,6 +634,8 @@ namespace ChatExaminer.UI
 				{
 					this.gridMessages.SetDataBinding(dataChatExaminer1, "Chat.ChatContact.ContactMessage");
 					((DataView)this.contextContact.List).ListChanged += new ListChangedEventHandler(this.MessageListChanged);
+					this.contextContact.CurrentChanged -= new EventHandler(this.ContactCurrentChanged);
+					this.contextContact.CurrentChanged += new EventHandler(this.ContactCurrentChanged);
 
 					// Enable synchronized menus
 					if(this.contextMessage.Count > 0)
@@ -856,6 +858,17 @@ namespace ChatExaminer.UI
 		private void MessageListChanged(object sender, System.ComponentModel.ListChangedEventArgs e)
 		{
 			((DataView)this.contextMessage.List).AllowNew = false;
+		}
+
+		/// <summary>
+		/// Under Mono the grid is moved to a new contact's first message before it makes the rows
+		/// of those messages, so a grid that shows none is unbound until the contact list's
+		/// CurrentCellChanged binds it again.
+		/// </summary>
+		private void ContactCurrentChanged(object sender, System.EventArgs e)
+		{
+			if (synchronized && gridMessages.VisibleRowCount == 0)
+				gridMessages.DataSource = null;
 		}
 
 		protected void DrawRtf()

@@ -1110,9 +1110,11 @@ namespace ChatExaminer.UI {
 			// database.
 			this.mainToolbar.Enabled = menuFile.Enabled = menuEdit.Enabled = menuView.Enabled = this.userChatBases.Enabled = true;
 			userChatBases.fillTreeBases();
+			// The messages are bound first: under Mono their list then follows a move of the
+			// contact list before the contact grid reports the move and binds them again.
+			userMessages.synchronizeDB(true);
 			userContactList.Synchronize(true);
 			userContactList.RefreshControl();
-			userMessages.synchronizeDB(true);
 			userMessages.SetControlProperties();
 			userJournal.synchronizeDB(true,process.chatBase.GetCurrentKey());
 			if (progress.Value > 0) progress.Value = progress.Maximum;  
