@@ -867,7 +867,7 @@ namespace ChatExaminer.UI
 		/// </summary>
 		private void ContactCurrentChanged(object sender, System.EventArgs e)
 		{
-			if (synchronized && gridMessages.VisibleRowCount == 0)
+			if(synchronized && gridMessages.VisibleRowCount == 0)
 				gridMessages.DataSource = null;
 		}
 
